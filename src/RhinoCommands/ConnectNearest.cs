@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using Rhino;
+using Rhino.Commands;
+using Rhino.Geometry;
+using Rhino.Input;
+using Rhino.Input.Custom;
+
+namespace Corgi
+{
+    public class ConnectNearest : Command
+    {
+        public ConnectNearest()
+        {
+            Instance = this;
+        }
+
+        public static ConnectNearest Instance { get; private set; }
+
+        public override string EnglishName => "ConnectNearest";
+
+        protected override Result RunCommand(RhinoDoc doc, RunMode mode)
+        {
+            RhinoApp.WriteLine("Select first group of points.");
+
+            OptionToggle toggle = new OptionToggle(true, "Connect All", "Nearest");
+
+            var gs = new GetObject();
+            gs.SetCommandPrompt("Select first points");
+            gs.GeometryFilter = Rhino.DocObjects.ObjectType.Point;
+            gs.GetMultiple(1, 0);
+            gs.GroupSelect = true;
+            gs.AddOptionToggle("Connect Method", ref toggle);
+            if (gs.CommandResult() != Result.Success)
+              return gs.CommandResult();
+
+            Point3d[] ptsA = new Point3d[gs.ObjectCount];
+            for (int i = 0; i < ptsA.Length; i++)
+            {
+                ptsA[i] = gs.Object(i).Point().Location;
+            }
+            doc.Objects.UnselectAll();
+
+            var gs2 = new GetObject();
+            gs2.SetCommandPrompt("Select next points");
+            gs2.GeometryFilter = Rhino.DocObjects.ObjectType.Point;
+            gs2.GetMultiple(1, 0);
+            gs2.GroupSelect = true;
+            if (gs2.CommandResult() != Result.Success)
+                return gs2.CommandResult();
+
+            Point3d[] ptsB = new Point3d[gs2.ObjectCount];
+            for (int i = 0; i < ptsB.Length; i++)
+            {
+                ptsB[i] = gs2.Object(i).Point().Location;
+            }
+            doc.Objects.UnselectAll();
+
+            List<Line> finalLines = new List<Line>();
+
+            if (ptsA.Length >= ptsB.Length)
+            {
+                for (int i = 0; i < ptsA.Length; i++)
+                {
+                    double nearestDist = double.MaxValue;
+                    int iter = 0;
+                    for (int j = 0; j < ptsB.Length; j++)
+                    {
+                        double dist = ptsA[i].DistanceToSquared (ptsB[j]);
+                        if (dist < nearestDist)
+                        {
+                            nearestDist = dist;
+                            iter = j;
+                        }
+                    }
+                    Line line = new Line(ptsA[i], ptsB[iter]);
+                    finalLines.Add(line);
+                }
+            }
+            else
+            {
+                for (int i = 0; i < ptsB.Length; i++)
+                {
+                    double nearestDist = double.MaxValue;
+                    int iter = 0;
+                    for (int j = 0; j < ptsA.Length; j++)
+                    {
+                        double dist = ptsB[i].DistanceToSquared (ptsA[j]);
+                        if (dist < nearestDist)
+                        {
+                            nearestDist = dist;
+                            iter = j;
+                        }
+                    }
+                    Line line = new Line(ptsA[iter], ptsB[i]);
+                    finalLines.Add(line);
+                }
+            }
+            int groupIndex = doc.Groups.Add();
+
+            Rhino.DocObjects.ObjectAttributes attribs = new Rhino.DocObjects.ObjectAttributes();
+            attribs.AddToGroup(groupIndex);
+            for (int i = 0; i < finalLines.Count; i++)
+            {
+                doc.Objects.AddLine(finalLines[i], attribs);
+            }
+
+            doc.Views.Redraw();
+
+            return Result.Success;
+        }
+    }
+}

@@ -1,0 +1,161 @@
+using System.Collections.Generic;
+
+using Rhino;
+using Rhino.Commands;
+using Rhino.Input;
+using Rhino.Input.Custom;
+using Rhino.Geometry;
+using Rhino.DocObjects.Tables;
+
+using Eto.Forms;
+using Rhino.UI;
+
+namespace Corgi
+{
+    public class ImportNamedViewSelected : Command
+    {
+
+        public class MyClass
+        {
+            string myProperty;
+            public string MyProperty
+            {
+                get { return myProperty; }
+                set
+                {
+                    myProperty = value;
+                    RhinoApp.WriteLine("Set property to {0}", value);
+                }
+            }
+            public int SliderValue { get; set; }
+
+            public string TextAreaValue { get; set; }
+
+            public bool CheckValue { get; set; }
+
+            public Eto.Drawing.PointF EndPoint { get; set; }
+
+        }
+
+        public ImportNamedViewSelected()
+        {
+            Instance = this;
+            if (Eto.Platform.Instance.IsMac)
+            {
+                Eto.Style.Add<Label>("heading", label => label.TextAlignment = TextAlignment.Right);
+                Eto.Style.Add<Button>("ok", b => b.Text = "Apply");
+                Eto.Style.Add<Button>("cancel", b => b.Text = "Cancel");
+            }
+            else
+            {
+                Eto.Style.Add<Button>("ok", b => b.Text = "OK");
+                Eto.Style.Add<Button>("cancel", b => b.Text = "Cancel");
+            }
+        }
+
+        public static ImportNamedViewSelected Instance
+        {
+            get; private set;
+        }
+
+        public override string EnglishName => "ImportNamedViewSelected";
+
+        protected override Result RunCommand(RhinoDoc doc, RunMode mode)
+        {
+
+            NamedViewTable namedViewDoc;
+
+
+            RhinoApp.WriteLine("select 3dm file");
+
+            var openFileDialog = new Rhino.UI.OpenFileDialog
+            {
+                Title = "Select Rhino 3dm File",
+                Filter = "Rhino Files|*.3dm"
+            };
+
+            if (openFileDialog.ShowOpenDialog())
+            {
+                using (RhinoDoc doc2 = RhinoDoc.OpenHeadless(openFileDialog.FileName))
+                {
+                    namedViewDoc = doc2.NamedViews;
+                };
+            }
+            else
+                return Result.Cancel;
+
+
+            CheckBox checkbox = new CheckBox();
+
+            checkbox.CheckedBinding.BindDataContext(
+                        (MyClass inst) => inst.CheckValue, // get
+                        (MyClass inst, bool? val) => inst.CheckValue = val.GetValueOrDefault());
+
+            Dialog dlg = null;
+            var cancelButton = new Button { Style = "cancel" };
+            cancelButton.Click += (sender, e) => dlg.Close();
+            var okButton = new Button { Style = "ok" };
+            okButton.Click += (sender, e) =>
+            {
+                dlg.Close();
+                dlg.Close();
+            };
+
+            TableCell[] buttons;
+            if (Eto.Platform.Instance.IsMac)
+                buttons = new TableCell[] { cancelButton, okButton };
+            else
+                buttons = new TableCell[] { okButton, cancelButton };
+
+
+            var tableRows = new List<TableRow>();
+            for (int i = 0; i < namedViewDoc.Count; i++)
+            {
+                TableCell[] row = {
+                    checkbox,
+                    new Label
+                    {
+                        Text = namedViewDoc[i].Name,
+                        Style = "heading"
+                    }
+                };
+
+                var tableRow = new TableRow(row);
+
+                tableRows.Add(tableRow);
+            }
+
+
+            dlg = new Dialog
+            {
+                Title = "My Dialog",
+                DefaultButton = okButton,
+                AbortButton = cancelButton,
+                Resizable = true,
+                Content = new TableLayout(
+                            new TableRow(
+                                new TableCell(
+                                new TableLayout(tableRows)
+                                    )
+                            )
+                    {
+                        ScaleHeight = true
+                    },
+                    new TableLayout(
+                        new TableRow(buttons)
+                    )
+                )
+
+            };
+
+            dlg.ShowModal();
+
+            RhinoApp.WriteLine("named views imported");
+
+
+            return Result.Success;
+        }
+    }
+
+
+}
