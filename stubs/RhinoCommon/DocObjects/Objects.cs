@@ -1,0 +1,256 @@
+// Stand-in of RhinoCommon for Corgi: document objects, their attributes, references, layers,
+// groups and block definitions. Objects hold their geometry and attributes live.
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Drawing;
+using System.Linq;
+using Rhino.Geometry;
+using Point = Rhino.Geometry.Point;
+
+namespace Rhino.DocObjects
+{
+  [Flags]
+  public enum ObjectType : uint
+  {
+    None = 0, Point = 1, PointSet = 2, Curve = 4, Surface = 8, Brep = 0x10, Mesh = 0x20, Light = 0x100,
+    Annotation = 0x200, InstanceDefinition = 0x800, InstanceReference = 0x1000, TextDot = 0x2000, Grip = 0x4000,
+    Detail = 0x8000, Hatch = 0x10000, MorphControl = 0x20000, SubD = 0x40000, BrepLoop = 0x80000, PolysrfFilter = 0x200000,
+    EdgeFilter = 0x400000, PolyedgeFilter = 0x800000, MeshVertex = 0x01000000, MeshEdge = 0x02000000, MeshFace = 0x04000000,
+    Cage = 0x08000000, Phantom = 0x10000000, ClipPlane = 0x20000000, Extrusion = 0x40000000, AnyObject = 0xFFFFFFFF
+  }
+
+  public enum ObjectColorSource { ColorFromLayer = 0, ColorFromObject = 1, ColorFromMaterial = 2, ColorFromParent = 3 }
+  public enum ObjectMaterialSource { MaterialFromLayer = 0, MaterialFromObject = 1, MaterialFromParent = 3 }
+  public enum ObjectMode { Normal = 0, Hidden = 1, Locked = 2, InstanceDefinitionObject = 3 }
+
+  public partial class ObjectAttributes
+  {
+    internal NameValueCollection UserStrings = new NameValueCollection();
+    internal List<int> Groups = new List<int>();
+    public Guid ObjectId { get; internal set; }
+    public string Name { get; set; } = "";
+    public int LayerIndex { get; set; }
+    public Color ObjectColor { get; set; } = Color.Black;
+    public ObjectColorSource ColorSource { get; set; }
+    public int MaterialIndex { get; set; } = -1;
+    public ObjectMaterialSource MaterialSource { get; set; }
+    public int WireDensity { get; set; } = 1;
+    public ObjectMode Mode { get; set; }
+    public bool Visible { get => Mode != ObjectMode.Hidden; set => Mode = value ? ObjectMode.Normal : ObjectMode.Hidden; }
+    public int GroupCount => Groups.Count;
+    public void AddToGroup(int groupIndex) { if (!Groups.Contains(groupIndex)) Groups.Add(groupIndex); }
+    public void RemoveFromGroup(int groupIndex) => Groups.Remove(groupIndex);
+    public void RemoveFromAllGroups() => Groups.Clear();
+    public int[] GetGroupList() => Groups.Count == 0 ? null : Groups.ToArray();
+    public string GetUserString(string key) => UserStrings[key];
+    public bool SetUserString(string key, string value)
+    {
+      if (value == null) UserStrings.Remove(key); else UserStrings[key] = value;
+      return true;
+    }
+    public NameValueCollection GetUserStrings() => new NameValueCollection(UserStrings);
+    public int UserStringCount => UserStrings.Count;
+    public void DeleteAllUserStrings() => UserStrings.Clear();
+    public ObjectAttributes Duplicate()
+    {
+      var a = (ObjectAttributes)MemberwiseClone();
+      a.UserStrings = new NameValueCollection(UserStrings);
+      a.Groups = new List<int>(Groups);
+      return a;
+    }
+  }
+
+  public partial class RhinoObject
+  {
+    GeometryBase geometry;
+    internal RhinoObject(RhinoDoc doc, GeometryBase geometry, ObjectAttributes attributes)
+    {
+      Document = doc;
+      this.geometry = geometry;
+      Attributes = attributes ?? new ObjectAttributes();
+      Id = Guid.NewGuid();
+    }
+    internal static RhinoObject Create(RhinoDoc doc, GeometryBase g, ObjectAttributes a)
+    {
+      if (g is InstanceReferenceGeometry) return new InstanceObject(doc, g, a);
+      if (g is Point) return new PointObject(doc, g, a);
+      if (g is Curve) return new CurveObject(doc, g, a);
+      if (g is TextDot) return new TextDotObject(doc, g, a);
+      return CreateOther(doc, g, a) ?? new RhinoObject(doc, g, a);
+    }
+    /// <summary>Other kinds of objects, added beside their geometry.</summary>
+    static partial void CreateKind(RhinoDoc doc, GeometryBase g, ObjectAttributes a, ref RhinoObject o);
+    static RhinoObject CreateOther(RhinoDoc doc, GeometryBase g, ObjectAttributes a) { RhinoObject o = null; CreateKind(doc, g, a, ref o); return o; }
+
+    public RhinoDoc Document { get; internal set; }
+    public Guid Id { get; internal set; }
+    public GeometryBase Geometry { get => geometry; internal set => geometry = value; }
+    public GeometryBase DuplicateGeometry() => geometry.Duplicate();
+    public ObjectAttributes Attributes { get; set; }
+    public ObjectType ObjectType => geometry.ObjectType;
+    public string Name => Attributes.Name;
+    public bool IsDeleted { get; internal set; }
+    public bool IsReference { get; internal set; }
+    public bool IsHidden => Attributes.Mode == ObjectMode.Hidden;
+    public bool IsLocked => Attributes.Mode == ObjectMode.Locked;
+    public bool IsNormal => Attributes.Mode == ObjectMode.Normal;
+    public bool IsInstanceDefinitionGeometry { get; internal set; }
+    public uint RuntimeSerialNumber { get; } = ++serials;
+    static uint serials;
+    internal bool Selected;
+    public int IsSelected(bool checkSubObjects) => Selected ? 2 : 0;
+    public bool IsSelectable() => !IsDeleted && IsNormal && (Document?.Layers.LayerVisible(Attributes.LayerIndex) ?? true);
+    public int Select(bool on) { Selected = on && !IsDeleted; CommandLine.PostSelected.Remove(this); return Selected ? 1 : 0; }
+    public int Select(bool on, bool syncHighlight) => Select(on);
+    public bool CommitChanges() => true;
+    public bool Highlight(bool enable) => true;
+    public bool IsVisible => !IsDeleted && !IsHidden && (Document?.Layers.LayerVisible(Attributes.LayerIndex) ?? true);
+    public override string ToString() => ObjectType + " " + Id;
+  }
+
+  public partial class PointObject : RhinoObject
+  {
+    internal PointObject(RhinoDoc d, GeometryBase g, ObjectAttributes a) : base(d, g, a) { }
+    public Point PointGeometry => (Point)Geometry;
+  }
+  public partial class CurveObject : RhinoObject
+  {
+    internal CurveObject(RhinoDoc d, GeometryBase g, ObjectAttributes a) : base(d, g, a) { }
+    public Curve CurveGeometry => (Curve)Geometry;
+  }
+  public partial class TextDotObject : RhinoObject
+  {
+    internal TextDotObject(RhinoDoc d, GeometryBase g, ObjectAttributes a) : base(d, g, a) { }
+  }
+  public partial class InstanceObject : RhinoObject
+  {
+    internal InstanceObject(RhinoDoc d, GeometryBase g, ObjectAttributes a) : base(d, g, a) { }
+    InstanceReferenceGeometry Ref => (InstanceReferenceGeometry)Geometry;
+    public InstanceDefinition InstanceDefinition => RhinoDoc.FindInstanceDefinition(Ref.ParentIdefId);
+    public Transform InstanceXform => Ref.Xform;
+    public Point3d InsertionPoint => Ref.Xform * Point3d.Origin;
+  }
+
+  /// <summary>A reference to a document object (or to bare geometry).</summary>
+  public partial class ObjRef
+  {
+    readonly RhinoObject obj;
+    readonly GeometryBase geometry;
+    public ObjRef(RhinoObject rhinoObject) { obj = rhinoObject; }
+    public ObjRef(Guid id) : this(RhinoDoc.ActiveDoc?.Objects.FindId(id)) { }
+    public ObjRef(RhinoDoc doc, Guid id) : this(doc.Objects.FindId(id)) { }
+    internal ObjRef(GeometryBase g) { geometry = g; }
+    public RhinoObject Object() => obj;
+    public Guid ObjectId => obj?.Id ?? Guid.Empty;
+    public GeometryBase Geometry() => obj?.Geometry ?? geometry;
+    public Point Point() => Geometry() as Point;
+    public Curve Curve() => Geometry() as Curve;
+    public TextDot TextDot() => Geometry() as TextDot;
+    public InstanceObject InstanceObject() => obj as InstanceObject;
+    public RhinoDoc Document => obj?.Document;
+    public ObjectType ObjectType => Geometry()?.ObjectType ?? ObjectType.None;
+    public void Dispose() { }
+  }
+
+  public partial class ObjectEnumeratorSettings
+  {
+    public ObjectType ObjectTypeFilter { get; set; } = ObjectType.AnyObject;
+    public bool NormalObjects { get; set; } = true;
+    public bool LockedObjects { get; set; } = true;
+    public bool HiddenObjects { get; set; }
+    public bool DeletedObjects { get; set; }
+    public bool ReferenceObjects { get; set; } = true;
+    public bool IncludeLights { get; set; }
+    public bool IncludeGrips { get; set; }
+    public bool IncludePhantoms { get; set; }
+    public bool SelectedObjectsFilter { get; set; }
+    public bool VisibleFilter { get; set; }
+    public bool ActiveObjects { get; set; } = true;
+    public int LayerIndexFilter { get; set; } = -1;
+    public string NameFilter { get; set; }
+    internal bool Accepts(RhinoObject o)
+    {
+      if (o.IsDeleted && !DeletedObjects) return false;
+      if ((ObjectTypeFilter & o.ObjectType) == 0) return false;
+      if (o.IsHidden && !HiddenObjects) return false;
+      if (o.IsLocked && !LockedObjects) return false;
+      if (o.IsNormal && !NormalObjects) return false;
+      if (o.IsReference && !ReferenceObjects) return false;
+      if (!o.IsReference && !ActiveObjects) return false;
+      if (SelectedObjectsFilter && !o.Selected) return false;
+      if (VisibleFilter && !o.IsVisible) return false;
+      if (LayerIndexFilter >= 0 && o.Attributes.LayerIndex != LayerIndexFilter) return false;
+      if (NameFilter != null && o.Attributes.Name != NameFilter) return false;
+      return true;
+    }
+  }
+
+  public partial class Layer
+  {
+    public Layer() { }
+    public Guid Id { get; internal set; } = Guid.NewGuid();
+    public int Index { get; internal set; } = -1;
+    public string Name { get; set; } = "";
+    public Guid ParentLayerId { get; set; }
+    public Color Color { get; set; } = Color.Black;
+    public bool IsVisible { get; set; } = true;
+    public bool IsLocked { get; set; }
+    public bool IsDeleted { get; internal set; }
+    public bool IsReference { get; internal set; }
+    public int RenderMaterialIndex { get; set; } = -1;
+    public bool IsExpanded { get; set; } = true;
+    internal RhinoDoc Document;
+    internal NameValueCollection UserStrings = new NameValueCollection();
+    public string GetUserString(string key) => UserStrings[key];
+    public bool SetUserString(string key, string value) { UserStrings[key] = value; return true; }
+    public string FullPath
+    {
+      get
+      {
+        var parent = ParentLayerId == Guid.Empty ? null : Document?.Layers.FindId(ParentLayerId);
+        return parent == null ? Name : parent.FullPath + "::" + Name;
+      }
+    }
+    public bool GetPersistentVisibility() => IsVisible;
+    public void SetPersistentVisibility(bool v) => IsVisible = v;
+    public static Layer GetDefaultLayerProperties() => new Layer();
+    public Layer[] GetChildren() => Document?.Layers.Where(l => l.ParentLayerId == Id).ToArray() ?? new Layer[0];
+    public bool CommitChanges() => true;
+    public override string ToString() => FullPath;
+  }
+
+  public partial class Group
+  {
+    public string Name { get; set; }
+    public int Index { get; internal set; }
+    public Guid Id { get; } = Guid.NewGuid();
+    public bool IsDeleted { get; internal set; }
+  }
+
+  public partial class InstanceDefinition
+  {
+    internal readonly List<RhinoObject> Objects = new List<RhinoObject>();
+    internal RhinoDoc Document;
+    public Guid Id { get; internal set; } = Guid.NewGuid();
+    public int Index { get; internal set; }
+    public string Name { get; set; }
+    public string Description { get; set; } = "";
+    public bool IsDeleted { get; internal set; }
+    public bool IsReference { get; internal set; }
+    public int ObjectCount => Objects.Count;
+    public RhinoObject Object(int index) => Objects[index];
+    public RhinoObject[] GetObjects() => Objects.ToArray();
+    public InstanceObject[] GetReferences(int wheretoLook)
+    {
+      if (Document == null) return new InstanceObject[0];
+      var direct = Document.Objects.OfType<InstanceObject>().Where(o => o.InstanceDefinition == this);
+      if (wheretoLook == 0) return direct.ToArray();
+      // 1 and 2: also instances that sit inside other block definitions
+      var nested = Document.InstanceDefinitions.SelectMany(d => d.Objects).OfType<InstanceObject>().Where(o => o.InstanceDefinition == this);
+      return direct.Concat(nested).ToArray();
+    }
+    public bool InUse(int wheretoLook) => GetReferences(wheretoLook).Length > 0;
+    public override string ToString() => Name;
+  }
+}
