@@ -183,10 +183,7 @@ namespace Rhino
       var obj = doc.Objects.AddObject(g, a, l.Bool("reference", false));
       if (Guid.TryParse(l.Get("id"), out var id) && (!l.Importing || doc.Objects.FindId(id) == null)) { obj.Id = id; obj.Attributes.ObjectId = id; }
       if (l.Bool("selected", false)) obj.Selected = true;
-      ReadMore(l, obj);
     }
-    static partial void ReadMoreObject(TextLine l, RhinoObject o);
-    static void ReadMore(TextLine l, RhinoObject o) => ReadMoreObject(l, o);
 
     /// <summary>Finds or adds the layers of a path "Parent::Child".</summary>
     internal static int AddLayerPath(RhinoDoc doc, string path)

@@ -61,6 +61,14 @@ namespace Rhino.DocObjects
     }
   }
 
+  /// <summary>On a RhinoObject subclass with a (RhinoDoc, GeometryBase, ObjectAttributes) constructor: the object kind for that geometry.</summary>
+  [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+  internal sealed class RhinoObjectForAttribute : Attribute
+  {
+    public RhinoObjectForAttribute(Type geometryType) { GeometryType = geometryType; }
+    public Type GeometryType { get; }
+  }
+
   public partial class RhinoObject
   {
     GeometryBase geometry;
@@ -71,17 +79,22 @@ namespace Rhino.DocObjects
       Attributes = attributes ?? new ObjectAttributes();
       Id = Guid.NewGuid();
     }
+    /// <summary>The object of the kind that [RhinoObjectFor] names for the geometry's type (or a base of it).</summary>
     internal static RhinoObject Create(RhinoDoc doc, GeometryBase g, ObjectAttributes a)
     {
-      if (g is InstanceReferenceGeometry) return new InstanceObject(doc, g, a);
-      if (g is Point) return new PointObject(doc, g, a);
-      if (g is Curve) return new CurveObject(doc, g, a);
-      if (g is TextDot) return new TextDotObject(doc, g, a);
-      return CreateOther(doc, g, a) ?? new RhinoObject(doc, g, a);
+      if (kinds == null)
+      {
+        kinds = new Dictionary<Type, System.Reflection.ConstructorInfo>();
+        foreach (var t in typeof(RhinoObject).Assembly.GetTypes())
+          foreach (RhinoObjectForAttribute k in t.GetCustomAttributes(typeof(RhinoObjectForAttribute), false))
+            kinds[k.GeometryType] = t.GetConstructor(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public,
+              null, new[] { typeof(RhinoDoc), typeof(GeometryBase), typeof(ObjectAttributes) }, null);
+      }
+      for (var t = g.GetType(); t != typeof(object); t = t.BaseType)
+        if (kinds.TryGetValue(t, out var ctor)) return (RhinoObject)ctor.Invoke(new object[] { doc, g, a });
+      return new RhinoObject(doc, g, a);
     }
-    /// <summary>Other kinds of objects, added beside their geometry.</summary>
-    static partial void CreateKind(RhinoDoc doc, GeometryBase g, ObjectAttributes a, ref RhinoObject o);
-    static RhinoObject CreateOther(RhinoDoc doc, GeometryBase g, ObjectAttributes a) { RhinoObject o = null; CreateKind(doc, g, a, ref o); return o; }
+    static Dictionary<Type, System.Reflection.ConstructorInfo> kinds;
 
     public RhinoDoc Document { get; internal set; }
     public Guid Id { get; internal set; }
@@ -109,20 +122,24 @@ namespace Rhino.DocObjects
     public override string ToString() => ObjectType + " " + Id;
   }
 
+  [RhinoObjectFor(typeof(Point))]
   public partial class PointObject : RhinoObject
   {
     internal PointObject(RhinoDoc d, GeometryBase g, ObjectAttributes a) : base(d, g, a) { }
     public Point PointGeometry => (Point)Geometry;
   }
+  [RhinoObjectFor(typeof(Curve))]
   public partial class CurveObject : RhinoObject
   {
     internal CurveObject(RhinoDoc d, GeometryBase g, ObjectAttributes a) : base(d, g, a) { }
     public Curve CurveGeometry => (Curve)Geometry;
   }
+  [RhinoObjectFor(typeof(TextDot))]
   public partial class TextDotObject : RhinoObject
   {
     internal TextDotObject(RhinoDoc d, GeometryBase g, ObjectAttributes a) : base(d, g, a) { }
   }
+  [RhinoObjectFor(typeof(InstanceReferenceGeometry))]
   public partial class InstanceObject : RhinoObject
   {
     internal InstanceObject(RhinoDoc d, GeometryBase g, ObjectAttributes a) : base(d, g, a) { }
