@@ -33,9 +33,7 @@ namespace Rhino
       Views = new ViewTable(this);
       Strings = new StringTable();
       RuntimeSerialNumber = ++serials;
-      Init();
     }
-    partial void Init();
 
     public uint RuntimeSerialNumber { get; }
     public ObjectTable Objects { get; }
