@@ -232,7 +232,7 @@ namespace Rhino
     [TextFormWriter(10)]
     static IEnumerable<string> WriteLayers(RhinoDoc doc)
     {
-      foreach (var layer in doc.Layers)
+      foreach (var layer in doc.Layers.Where(l => l.ReferenceModelSerialNumber == 0))
       {
         var parent = layer.ParentLayerId == Guid.Empty ? null : doc.Layers.FindId(layer.ParentLayerId);
         yield return "layer " + TextLine.Quote(layer.Name) + (parent != null ? " parent=" + TextLine.Quote(parent.FullPath) : "")
@@ -296,7 +296,7 @@ namespace Rhino
     [TextFormWriter(30)]
     static IEnumerable<string> WriteObjects(RhinoDoc doc)
     {
-      foreach (var o in doc.Objects.All.Where(o => !o.IsDeleted && (!selectedOnlyWrite || o.Selected)))
+      foreach (var o in doc.Objects.All.Where(o => !o.IsDeleted && o.ReferenceModelSerialNumber == 0 && (!selectedOnlyWrite || o.Selected)))
         yield return o.Geometry.ToText() + Attributes(doc, o);
     }
   }
