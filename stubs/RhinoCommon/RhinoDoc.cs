@@ -102,7 +102,7 @@ namespace Rhino
       return true;
     }
     public bool Write3dmFile(string path, FileIO.FileWriteOptions options) => WriteFile(path, options ?? new FileIO.FileWriteOptions { UpdateDocumentPath = false });
-    public bool SaveAs(string path) => WriteFile(path, new FileIO.FileWriteOptions());
+    public bool SaveAs(string path) => WriteFile(path, new FileIO.FileWriteOptions { UpdateDocumentPath = true });
     public bool Save() => Path != null && SaveAs(Path);
     /// <summary>Reads another stand-in document's objects and layers into this one.</summary>
     public bool Import(string path)
@@ -161,7 +161,7 @@ namespace Rhino.FileIO
   public partial class FileWriteOptions
   {
     public bool WriteSelectedObjectsOnly { get; set; }
-    public bool UpdateDocumentPath { get; set; } = true;
+    public bool UpdateDocumentPath { get; set; }
     public bool IncludeRenderMeshes { get; set; } = true;
     public bool IncludePreviewImage { get; set; } = true;
     public bool SuppressAllInput { get; set; }

@@ -227,7 +227,7 @@ namespace Rhino
     [TextForm("units")] static void ReadUnits(TextLine l) => l.Doc.ModelUnitSystem = (UnitSystem)Enum.Parse(typeof(UnitSystem), l.Arg(0), true);
     [TextForm("tolerance")] static void ReadTolerance(TextLine l) => l.Doc.ModelAbsoluteTolerance = l.Double(0);
     [TextForm("notes")] static void ReadNotes(TextLine l) => l.Doc.Notes = l.Arg(0);
-    [TextForm("string")] static void ReadString(TextLine l) => l.Doc.Strings.SetString(l.Arg(0), l.Arg(1));
+    [TextForm("string")] static void ReadString(TextLine l) { if (!l.Importing) l.Doc.Strings.SetString(l.Arg(0), l.Arg(1)); }
 
     [TextFormWriter(10)]
     static IEnumerable<string> WriteLayers(RhinoDoc doc)
