@@ -227,12 +227,12 @@ namespace Rhino
     [TextForm("units")] static void ReadUnits(TextLine l) => l.Doc.ModelUnitSystem = (UnitSystem)Enum.Parse(typeof(UnitSystem), l.Arg(0), true);
     [TextForm("tolerance")] static void ReadTolerance(TextLine l) => l.Doc.ModelAbsoluteTolerance = l.Double(0);
     [TextForm("notes")] static void ReadNotes(TextLine l) => l.Doc.Notes = l.Arg(0);
-    [TextForm("string")] static void ReadString(TextLine l) => l.Doc.Strings.SetString(l.Arg(0), l.Arg(1));
+    [TextForm("string")] static void ReadString(TextLine l) { if (!l.Importing) l.Doc.Strings.SetString(l.Arg(0), l.Arg(1)); }
 
     [TextFormWriter(10)]
     static IEnumerable<string> WriteLayers(RhinoDoc doc)
     {
-      foreach (var layer in doc.Layers)
+      foreach (var layer in doc.Layers.Where(l => l.ReferenceModelSerialNumber == 0))
       {
         var parent = layer.ParentLayerId == Guid.Empty ? null : doc.Layers.FindId(layer.ParentLayerId);
         yield return "layer " + TextLine.Quote(layer.Name) + (parent != null ? " parent=" + TextLine.Quote(parent.FullPath) : "")
@@ -296,7 +296,7 @@ namespace Rhino
     [TextFormWriter(30)]
     static IEnumerable<string> WriteObjects(RhinoDoc doc)
     {
-      foreach (var o in doc.Objects.All.Where(o => !o.IsDeleted && (!selectedOnlyWrite || o.Selected)))
+      foreach (var o in doc.Objects.All.Where(o => !o.IsDeleted && o.ReferenceModelSerialNumber == 0 && (!selectedOnlyWrite || o.Selected)))
         yield return o.Geometry.ToText() + Attributes(doc, o);
     }
   }
