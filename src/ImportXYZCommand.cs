@@ -45,7 +45,7 @@ namespace Corgi
 
             string filePath;
 
-            OpenFileDialog ofd = new OpenFileDialog();
+            System.Windows.Forms.OpenFileDialog ofd = new System.Windows.Forms.OpenFileDialog();
             ofd.FilterIndex = 0;
 
             DialogResult result = ofd.ShowDialog();

@@ -174,7 +174,7 @@ namespace Corgi
 
             Rhino.RhinoApp.WriteLine(" ");
             Rhino.RhinoApp.WriteLine("loading OSM data");
-            string url = "https://overpass-api.de/api/map?bbox="
+            string url = (Environment.GetEnvironmentVariable("CORGI_OVERPASS_URL") ?? "https://overpass-api.de/api/map") + "?bbox="
                 + string.Format(CultureInfo.InvariantCulture, "{0:0.0000}", lowerCorner.X) + ","
                 + string.Format(CultureInfo.InvariantCulture, "{0:0.0000}", lowerCorner.Y) + ","
                 + string.Format(CultureInfo.InvariantCulture, "{0:0.0000}", upperCorner.X) + ","

@@ -32,7 +32,7 @@ namespace Corgi{
             RhinoApp.WriteLine("path = " + rootDir);
 
             //Create new directory "embedded_files" (to match Rhino workflow)
-            System.IO.Directory.CreateDirectory(rootDir + "\\embedded_files");
+            System.IO.Directory.CreateDirectory(Path.Combine(rootDir, "embedded_files"));
 
             //Find/info/prompt for location settings(saved with file)  Do first b/c this info is also needed for geometry calc.
             double lat = 32.78014;
@@ -74,7 +74,7 @@ namespace Corgi{
             double pictureWidth = rectCorners[1].DistanceTo(rectCorners[0]);
             double pictureHeight = rectCorners[3].DistanceTo(rectCorners[0]);
             //^^^values to be passed into AddPictureFrame
-            string filename = rootDir+ "\\embedded_files\\googleEarth01.png";
+            string filename = Path.Combine(rootDir, "embedded_files", "googleEarth01.png");
         
 
             doc.Objects.AddPictureFrame(earthPlane, filename, false, pictureWidth, pictureHeight, false, true);

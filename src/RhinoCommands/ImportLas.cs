@@ -127,7 +127,7 @@ namespace Corgi
                         case 3:
                         case 4:
                         case 5:
-                            offset_data_uint= 22;
+                            offset_data_uint= 15;
                             for (int j = 0; j < ptrs.Length; j++)
                             {
 
@@ -140,7 +140,7 @@ namespace Corgi
                                 double converted_point_z = scale_z * p_z + offset_z;
                                 //ここでpoint3dの値にスケールを掛け合わせる必要あり
                                     
-                                int intensity = (int)((double)BitConverter.ToInt16(valuesAsBytes, (int)offset + 12) / 65536 * 255);
+                                int intensity = (int)((double)BitConverter.ToUInt16(valuesAsBytes, (int)offset + 12) / 65536 * 255);
                                 if (intensity < 0)
                                 {
                                     intensity = 0;
@@ -178,7 +178,7 @@ namespace Corgi
                                 double converted_point_z = scale_z * p_z + offset_z;
                                 //ここでpoint3dの値にスケールを掛け合わせる必要あり
                                     
-                                int intensity = (int)((double)BitConverter.ToInt16(valuesAsBytes, (int)offset + 12) / 65536 * 255);
+                                int intensity = (int)((double)BitConverter.ToUInt16(valuesAsBytes, (int)offset + 12) / 65536 * 255);
                                 if (intensity < 0)
                                 {
                                     intensity = 0;
@@ -286,7 +286,7 @@ namespace Corgi
                 return false;
             if (count == 0)
                 return true;
-            ulong readSize = (ulong)((data[104] <= 5 ? 22 : 16) + 1);
+            ulong readSize = (ulong)((data[104] <= 5 ? 15 : 16) + 1);
             ulong available = (ulong)data.LongLength - offset;
             if (available < readSize)
                 return false;

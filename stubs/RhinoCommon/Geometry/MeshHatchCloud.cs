@@ -168,7 +168,7 @@ namespace Rhino.Geometry
     readonly PointCloud cloud; readonly int index;
     internal PointCloudItem(PointCloud cloud, int index) { this.cloud = cloud; this.index = index; }
     public Point3d Location { get => cloud.Points[index]; set => cloud.Points[index] = value; }
-    public Color Color { get => cloud.Colors.Count > index ? cloud.Colors[index] : Color.Black; set { if (cloud.Colors.Count > index) cloud.Colors[index] = value; } }
+    public Color Color { get => cloud.Colors.Count > index ? cloud.Colors[index] : Color.Black; set { while (cloud.Colors.Count < cloud.Count) cloud.Colors.Add(Color.Black); cloud.Colors[index] = value; } }
     public int Index => index;
   }
 
