@@ -170,6 +170,7 @@ namespace Rhino
           a.AddToGroup(doc.Groups.Find(gname) is int gi && gi >= 0 ? gi : doc.Groups.Add(gname));
       foreach (var kv in l.Named.Where(kv => kv.Key.StartsWith("user.", StringComparison.OrdinalIgnoreCase)))
         a.SetUserString(kv.Key.Substring(5), kv.Value);
+      foreach (var kv in l.Named.Where(kv => kv.Key.StartsWith("geo.", StringComparison.OrdinalIgnoreCase))) g.SetUserString(kv.Key.Substring(4), kv.Value);
       if (l.Has("block"))
       {
         var idef = doc.InstanceDefinitions.Find(l.Get("block")) ?? throw new FormatException("no block " + l.Get("block"));
@@ -212,6 +213,7 @@ namespace Rhino
       if (a.Mode != ObjectMode.Normal) sb.Append(" mode=").Append(a.Mode);
       if (a.Groups.Count > 0) sb.Append(" group=").Append(TextLine.Quote(string.Join(",", a.Groups.Select(i => doc.Groups[i]?.Name))));
       foreach (string k in a.UserStrings.AllKeys) sb.Append(" user.").Append(k).Append('=').Append(TextLine.Quote(a.UserStrings[k]));
+      foreach (string k in o.Geometry.UserStrings.AllKeys) sb.Append(" geo.").Append(k).Append('=').Append(TextLine.Quote(o.Geometry.UserStrings[k]));
       if (o.IsReference) sb.Append(" reference=true");
       return sb.ToString();
     }

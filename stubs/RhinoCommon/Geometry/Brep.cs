@@ -93,7 +93,7 @@ namespace Rhino.Geometry
     internal readonly List<BrepVertex> VertexList = new List<BrepVertex>();
     internal readonly List<BrepFace> FaceList = new List<BrepFace>();
     public override ObjectType ObjectType => ObjectType.Brep;
-    public BrepPartList<BrepVertex> Vertices => new BrepPartList<BrepVertex>(() => VertexList);
+    public BrepPartList<BrepVertex> Vertices => new BrepPartList<BrepVertex>(Corners);
     public BrepPartList<BrepFace> Faces => new BrepPartList<BrepFace>(() => FaceList);
     public BrepPartList<BrepLoop> Loops => new BrepPartList<BrepLoop>(() => FaceList.SelectMany(f => f.LoopList).ToList());
     /// <summary>The edges: each pair of consecutive loop vertices, once.</summary>
@@ -244,7 +244,7 @@ namespace Rhino.Geometry
     }
     public bool AddInnerProfile(Curve innerProfile)
     {
-      var loop = Loop(innerProfile);
+      var loop = Loop(innerProfile).Select(p => ProfileToWorld * p).ToList();
       if (Polygon.VectorArea(loop) * Polygon.VectorArea(Profiles[0]) > 0) loop.Reverse();
       Profiles.Add(loop);
       return true;

@@ -28,7 +28,7 @@ namespace Rhino.Geometry
       worldBox = new Box(plane, b);
       return b;
     }
-    public GeometryBase Duplicate() => DuplicateGeometry();
+    public GeometryBase Duplicate() => DuplicateGeometry().WithUserStrings(this);
     protected virtual GeometryBase DuplicateGeometry() => (GeometryBase)MemberwiseClone();
     public bool Translate(Vector3d v) => Transform(Geometry.Transform.Translation(v));
     public bool Translate(double x, double y, double z) => Translate(new Vector3d(x, y, z));

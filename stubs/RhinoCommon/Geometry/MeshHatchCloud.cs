@@ -61,7 +61,7 @@ namespace Rhino.Geometry
 
   public partial class Mesh : GeometryBase
   {
-    public Mesh() { }
+    public Mesh() { VertexColors.Mesh = this; }
     public MeshVertexList Vertices { get; private set; } = new MeshVertexList();
     public MeshFaceList Faces { get; private set; } = new MeshFaceList();
     public MeshVertexColorList VertexColors { get; private set; } = new MeshVertexColorList();

@@ -1,0 +1,101 @@
+// Stand-in of RhinoCommon for Corgi: curve planes, circles, reversing, joining and dividing,
+// on the curves' polyline forms.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Rhino.Geometry
+{
+  public abstract partial class Curve
+  {
+    /// <summary>The plane through the first point, normal by the polyline form's vector area (the curve runs counter-clockwise about it).</summary>
+    public bool TryGetPlane(out Plane plane)
+    {
+      var p = PolylinePoints();
+      var n = Polygon.VectorArea(p);
+      plane = Plane.Unset;
+      if (n.Length <= 1e-12) return false;
+      var pl = plane = new Plane(p[0], n);
+      return p.All(q => Math.Abs(pl.DistanceTo(q)) <= 1e-6);
+    }
+    /// <summary>A complete arc, or a closed planar polyline of 8 or more points on one circle (the stand-in's polyline form of a circle).</summary>
+    public bool TryGetCircle(out Circle circle)
+    {
+      circle = new Circle();
+      if (this is ArcCurve a && a.IsCompleteCircle) { circle = new Circle(a.Arc.Plane, a.Radius); return true; }
+      var p = Extrusion.Loop(this);
+      if (!IsClosed || p.Count < 8 || !TryGetPlane(out var plane)) return false;
+      var c = new Polyline(p).CenterPoint();
+      double r = c.DistanceTo(p[0]);
+      if (p.Any(q => Math.Abs(q.DistanceTo(c) - r) > 1e-6 * Math.Max(1, r))) return false;
+      plane.Origin = c;
+      circle = new Circle(plane, r);
+      return true;
+    }
+    public bool Reverse()
+    {
+      if (this is PolylineCurve pc) pc.Points.Reverse();
+      else if (this is LineCurve lc) lc.Line = new Line(lc.Line.To, lc.Line.From);
+      else return false;
+      return true;
+    }
+    /// <summary>Parameters that split the polyline form into equal lengths.</summary>
+    public double[] DivideByCount(int segmentCount, bool includeEnds)
+    {
+      if (segmentCount < 1) return null;
+      var p = PolylinePoints();
+      var len = new double[p.Length];
+      for (int i = 1; i < p.Length; i++) len[i] = len[i - 1] + p[i - 1].DistanceTo(p[i]);
+      var r = new List<double>();
+      for (int k = includeEnds ? 0 : 1; k <= (includeEnds ? segmentCount : segmentCount - 1); k++)
+      {
+        double target = len[p.Length - 1] * k / segmentCount;
+        int s = 0;
+        while (s < p.Length - 2 && len[s + 1] < target) s++;
+        double f = len[s + 1] == len[s] ? 0 : (target - len[s]) / (len[s + 1] - len[s]);
+        r.Add(Domain.ParameterAt((s + f) / (p.Length - 1)));
+      }
+      return r.ToArray();
+    }
+    /// <summary>Joins curves whose ends meet into polylines (reversing pieces where needed).</summary>
+    public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves)
+    {
+      const double tol = 1e-6;
+      var open = inputCurves.Where(c => c != null).Select(c => c.PolylinePoints().ToList()).ToList();
+      var joined = new List<Curve>();
+      while (open.Count > 0)
+      {
+        var chain = open[0];
+        open.RemoveAt(0);
+        for (bool grown = true; grown && chain[0].DistanceTo(chain[chain.Count - 1]) > tol;)
+        {
+          grown = false;
+          for (int i = 0; i < open.Count && !grown; i++)
+          {
+            var s = open[i];
+            grown = true;
+            if (chain.Last().DistanceTo(s[0]) <= tol) chain.AddRange(s.Skip(1));
+            else if (chain.Last().DistanceTo(s.Last()) <= tol) chain.AddRange(s.AsEnumerable().Reverse().Skip(1));
+            else if (chain[0].DistanceTo(s.Last()) <= tol) chain.InsertRange(0, s.Take(s.Count - 1));
+            else if (chain[0].DistanceTo(s[0]) <= tol) chain.InsertRange(0, s.Skip(1).Reverse());
+            else grown = false;
+            if (grown) open.RemoveAt(i);
+          }
+        }
+        if (chain.Count > 2 && chain[0].DistanceTo(chain.Last()) <= tol) chain[chain.Count - 1] = chain[0];
+        joined.Add(new PolylineCurve(chain));
+      }
+      return joined.ToArray();
+    }
+  }
+
+  public partial class PolylineCurve
+  {
+    public PolylineCurve(PolylineCurve other) : this(other.Points) { Domain = other.Domain; }
+  }
+
+  public partial struct Plane
+  {
+    public double OriginZ { get => Origin.Z; set => Origin.Z = value; }
+  }
+}
