@@ -28,7 +28,7 @@ namespace Rhino.Geometry
     public Brep Brep => Face.Brep;
     public BrepLoopType LoopType { get; }
     public int LoopIndex => Face.Brep.Loops.IndexOf(this);
-    internal Point3d[] Points => VertexIndices.Select(i => Face.Brep.Vertices[i].Location).ToArray();
+    internal Point3d[] Points => VertexIndices.Select(i => Face.Brep.VertexList[i].Location).ToArray();
     /// <summary>The loop as a closed polyline.</summary>
     public Curve To3dCurve() => new PolylineCurve(Points.Concat(new[] { Points[0] }));
   }
