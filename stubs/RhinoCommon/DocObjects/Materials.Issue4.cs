@@ -34,8 +34,8 @@ namespace Rhino.DocObjects
 
   public partial class ObjRef
   {
-    // copies, as RhinoCommon copies a document's geometry before changing it
-    public Brep Brep() => (Geometry() as Brep)?.DuplicateBrep();
+    // copies, as RhinoCommon copies a document's geometry before changing it; an extrusion's is its Brep form
+    public Brep Brep() => Geometry() is Extrusion e ? e.ToBrep() : (Geometry() as Brep)?.DuplicateBrep();
     public Mesh Mesh() => (Geometry() as Mesh)?.DuplicateMesh();
   }
 }

@@ -56,7 +56,7 @@ namespace Rhino.Geometry
     /// <summary>A one-face Brep: the face's loops laid on the surface.</summary>
     public static Brep CopyTrimCurves(BrepFace trimSource, Surface surfaceSource, double tolerance) =>
       CreateFromFaces(new[] { trimSource.LoopList.Select(l => l.Points.Select(p => surfaceSource is PlaneSurface s ? s.Plane.ClosestPoint(p) : p).ToList()).ToList() });
-    public Brep DuplicateSubBrep(IEnumerable<int> faceIndices) => CreateFromFaces(faceIndices.Select(i => FacePolygons()[i]));
+    public Brep DuplicateSubBrep(IEnumerable<int> faceIndices) { var f = FacePolygons(); return CreateFromFaces(faceIndices.Select(i => f[i])); }
     public void Standardize() { }
     public bool Compact() => true;
     public void SetVertices() { }
