@@ -12,12 +12,6 @@ using Rhino.Geometry;
 
 namespace Rhino.DocObjects
 {
-  public partial class Material
-  {
-    public string Name { get; set; } = "";
-    internal string DiffuseTexture;
-  }
-
   public partial class RhinoObject
   {
     /// <summary>The object's own material, or its layer's; a default one when neither has one.</summary>
@@ -31,14 +25,6 @@ namespace Rhino.DocObjects
 
 namespace Rhino.DocObjects.Tables
 {
-  public partial class MaterialTable
-  {
-    internal readonly List<Material> All = new List<Material>();
-    public int Count => All.Count;
-    public Material this[int index] => index >= 0 && index < All.Count ? All[index] : null;
-    public int Add(Material material) { All.Add(material); return All.Count - 1; }
-  }
-
   public partial class ObjectTable
   {
     /// <summary>A width by height rectangle on the plane (a Brep face, or a mesh) with a material showing the image.</summary>
@@ -49,24 +35,6 @@ namespace Rhino.DocObjects.Tables
       int m = doc.Materials.Add(new Material { Name = System.IO.Path.GetFileNameWithoutExtension(texturePath), DiffuseTexture = texturePath });
       return Add(shape, new ObjectAttributes { LayerIndex = doc.Layers.CurrentLayerIndex, MaterialIndex = m, MaterialSource = ObjectMaterialSource.MaterialFromObject });
     }
-  }
-}
-
-namespace Rhino
-{
-  public partial class RhinoDoc
-  {
-    MaterialTable materials;
-    public MaterialTable Materials => materials ?? (materials = new MaterialTable());
-  }
-
-  internal static partial class TextForm
-  {
-    [TextFormWriter(12)]
-    static IEnumerable<string> WriteMaterials(RhinoDoc doc) =>
-      doc.Materials.All.Select(m => "material " + TextLine.Quote(m.Name) + (m.DiffuseTexture != null ? " texture=" + TextLine.Quote(m.DiffuseTexture) : ""));
-    [TextForm("material")]
-    static void ReadMaterial(TextLine l) => l.Doc.Materials.Add(new Material { Name = l.Arg(0), DiffuseTexture = l.Get("texture") });
   }
 }
 
@@ -95,14 +63,6 @@ namespace Rhino.Render
   {
     public enum StandardChildSlots { None = 0, Diffuse = 1, Transparency = 2, Bump = 3, Environment = 4 }
     public string TextureChildSlotName(StandardChildSlots slot) => slot == StandardChildSlots.Diffuse ? "bitmap-texture" : slot.ToString();
-    /// <summary>A basic material of the document material: its bitmap texture becomes the diffuse child.</summary>
-    public static RenderMaterial CreateBasicMaterial(Material material, RhinoDoc doc)
-    {
-      if (material == null) return null;
-      var m = new RenderMaterial();
-      if (material.DiffuseTexture != null) m.Children["bitmap-texture"] = new RenderTexture { FileName = material.DiffuseTexture };
-      return m;
-    }
   }
 
   public partial class RenderTexture : RenderContent
