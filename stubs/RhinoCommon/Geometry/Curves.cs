@@ -282,7 +282,7 @@ namespace Rhino.Geometry
     internal List<Point3d> CvPoints;
     internal List<double> Weights;
     internal List<double> Knots;
-    public int Degree { get; }
+    public int Degree { get; private set; }
     public int Order => Degree + 1;
     public static NurbsCurve Create(bool periodic, int degree, IEnumerable<Point3d> points) => new NurbsCurve(degree, points);
     internal static NurbsCurve CreateFromArc(Arc arc)
