@@ -82,7 +82,7 @@ namespace Rhino
       var mode = bare.StartsWith("-") ? RunMode.Scripted : RunMode.Interactive;
       bare = bare.TrimStart('-', '_');
       var doc = RhinoDoc.ActiveDoc;
-      if (FindBuiltIn(bare) is MethodInfo builtIn) return (Result)builtIn.Invoke(null, new object[] { doc, mode });
+      if (FindBuiltIn(bare) is MethodInfo builtIn) return Command.LastCommandResult = (Result)builtIn.Invoke(null, new object[] { doc, mode });
       if (!commands.TryGetValue(bare, out var command))
       {
         Console.WriteLine($"Unknown command: {name}");
@@ -92,7 +92,7 @@ namespace Rhino
       CommandDepth++;
       try
       {
-        var result = command.Execute(doc, mode);
+        var result = Command.LastCommandResult = command.Execute(doc, mode);
         if (result == Result.Cancel) Console.WriteLine("Command canceled.");
         else if (result == Result.Failure) Console.WriteLine($"{command.EnglishName} failed.");
         return result;

@@ -78,7 +78,7 @@ namespace Rhino
       var views = l.Doc.Views;
       var view = views.Find(l.Arg(0), false);
       if (view == null) { view = new Display.RhinoView(l.Doc, l.Arg(0)); views.All.Add(view); }
-      if (l.Has("cplane") && Plane.TryParse(l.Get("cplane"), out var plane)) view.MainViewport.SetConstructionPlane(plane);
+      if (l.Has("cplane") && !l.Importing && Plane.TryParse(l.Get("cplane"), out var plane)) view.MainViewport.SetConstructionPlane(plane);
       if (l.Bool("active", false) && !l.Importing) views.ActiveView = view;
     }
   }
