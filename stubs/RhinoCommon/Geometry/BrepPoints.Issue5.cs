@@ -10,13 +10,13 @@ namespace Rhino.Geometry
   public partial class Brep
   {
     /// <summary>Each face as a plane surface: origin at its first vertex, X along its first edge, extents around its outer loop.</summary>
-    public BrepPartList<Surface> Surfaces => new BrepPartList<Surface>(() => FaceList.Select(f =>
+    internal static Surface FaceSurface(BrepFace f)
     {
       var p = f.OuterLoop.Points;
       var plane = new Plane(p[0], p[1] - p[0], Vector3d.CrossProduct(f.Normal, p[1] - p[0]));
       var uv = p.Select(q => { plane.ClosestParameter(q, out double u, out double v); return (u, v); }).ToList();
-      return (Surface)new PlaneSurface(plane, new Interval(uv.Min(t => t.u), uv.Max(t => t.u)), new Interval(uv.Min(t => t.v), uv.Max(t => t.v)));
-    }).ToList());
+      return new PlaneSurface(plane, new Interval(uv.Min(t => t.u), uv.Max(t => t.u)), new Interval(uv.Min(t => t.v), uv.Max(t => t.v)));
+    }
 
     /// <summary>Where the line through the point along the direction meets a face (inside its outer loop, outside its holes).</summary>
     internal IEnumerable<(double t, Point3d hit)> LineHits(Point3d point, Vector3d direction)
@@ -53,10 +53,7 @@ namespace Rhino.Geometry
     public override bool ClosestPoint(Point3d testPoint, out double u, out double v) => Plane.ClosestParameter(testPoint, out u, out v);
   }
 
-  public abstract partial class Curve
-  {
-    public NurbsCurve ToNurbsCurve() { var p = PolylinePoints(); return p.Length < 2 ? null : new NurbsCurve(1, p); }
-  }
+
 }
 
 namespace Rhino.Geometry.Intersect

@@ -32,13 +32,6 @@ namespace Rhino.Geometry
       circle = new Circle(plane, r);
       return true;
     }
-    public bool Reverse()
-    {
-      if (this is PolylineCurve pc) pc.Points.Reverse();
-      else if (this is LineCurve lc) lc.Line = new Line(lc.Line.To, lc.Line.From);
-      else return false;
-      return true;
-    }
     /// <summary>Parameters that split the polyline form into equal lengths.</summary>
     public double[] DivideByCount(int segmentCount, bool includeEnds)
     {
@@ -56,36 +49,6 @@ namespace Rhino.Geometry
         r.Add(Domain.ParameterAt((s + f) / (p.Length - 1)));
       }
       return r.ToArray();
-    }
-    /// <summary>Joins curves whose ends meet into polylines (reversing pieces where needed).</summary>
-    public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves)
-    {
-      const double tol = 1e-6;
-      var open = inputCurves.Where(c => c != null).Select(c => c.PolylinePoints().ToList()).ToList();
-      var joined = new List<Curve>();
-      while (open.Count > 0)
-      {
-        var chain = open[0];
-        open.RemoveAt(0);
-        for (bool grown = true; grown && chain[0].DistanceTo(chain[chain.Count - 1]) > tol;)
-        {
-          grown = false;
-          for (int i = 0; i < open.Count && !grown; i++)
-          {
-            var s = open[i];
-            grown = true;
-            if (chain.Last().DistanceTo(s[0]) <= tol) chain.AddRange(s.Skip(1));
-            else if (chain.Last().DistanceTo(s.Last()) <= tol) chain.AddRange(s.AsEnumerable().Reverse().Skip(1));
-            else if (chain[0].DistanceTo(s.Last()) <= tol) chain.InsertRange(0, s.Take(s.Count - 1));
-            else if (chain[0].DistanceTo(s[0]) <= tol) chain.InsertRange(0, s.Skip(1).Reverse());
-            else grown = false;
-            if (grown) open.RemoveAt(i);
-          }
-        }
-        if (chain.Count > 2 && chain[0].DistanceTo(chain.Last()) <= tol) chain[chain.Count - 1] = chain[0];
-        joined.Add(new PolylineCurve(chain));
-      }
-      return joined.ToArray();
     }
   }
 
