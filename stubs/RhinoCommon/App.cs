@@ -52,7 +52,7 @@ namespace Rhino
       { UnitSystem.Millimeters, 1e-3 }, { UnitSystem.Centimeters, 1e-2 }, { UnitSystem.Decimeters, 1e-1 }, { UnitSystem.Meters, 1 },
       { UnitSystem.Dekameters, 10 }, { UnitSystem.Hectometers, 100 }, { UnitSystem.Kilometers, 1000 }, { UnitSystem.Microinches, 2.54e-8 },
       { UnitSystem.Mils, 2.54e-5 }, { UnitSystem.Inches, 0.0254 }, { UnitSystem.Feet, 0.3048 }, { UnitSystem.Yards, 0.9144 },
-      { UnitSystem.Miles, 1609.344 }
+      { UnitSystem.Miles, 1609.344 }, { UnitSystem.Megameters, 1e6 }, { UnitSystem.Gigameters, 1e9 }
     };
     /// <summary>The factor that turns a length in 'from' units into 'to' units.</summary>
     public static double UnitScale(UnitSystem from, UnitSystem to) => Meters[from] / Meters[to];
