@@ -26,7 +26,8 @@ namespace Rhino.Input.Custom
     public ObjRef[] Objects() => picked.ToArray();
     public void EnablePreSelect(bool enable, bool ignoreUnacceptablePreselectedObjects) { preSelect = enable; }
     public void EnablePostSelect(bool enable) { }
-    public void EnableClearObjectsOnEntry(bool enable) { }
+    public void EnableClearObjectsOnEntry(bool enable) { clearOnEntry = enable; }
+    bool clearOnEntry = true;
     public void EnableUnselectObjectsOnExit(bool enable) { unselectOnExit = enable; }
     bool unselectOnExit = true;
     public void EnableHighlight(bool enable) { }
@@ -43,9 +44,9 @@ namespace Rhino.Input.Custom
     /// <summary>Takes the selected objects when pre-selection is on, else reads ids or names from a line.</summary>
     public GetResult GetMultiple(int minimumNumber, int maximumNumber)
     {
-      picked.Clear();
+      if (clearOnEntry) picked.Clear();
       var doc = RhinoDoc.ActiveDoc;
-      if (preSelect)
+      if (preSelect && picked.Count == 0)
       {
         var pre = doc.Objects.GetSelectedObjects(false, false).Where(Accepts).ToList();
         if (pre.Count > 0 && pre.Count >= minimumNumber)
@@ -61,6 +62,7 @@ namespace Rhino.Input.Custom
         if (line == null) return result;
         if (line.Length == 0)
         {
+          if (picked.Count > 0) return result = GetResult.Object;
           if (TakeCommon(line)) return result;
           return result = GetResult.Cancel;
         }
