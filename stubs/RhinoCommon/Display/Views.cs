@@ -70,7 +70,7 @@ namespace Rhino
     static IEnumerable<string> WriteViews(RhinoDoc doc)
     {
       foreach (var v in doc.Views.All.Where(v => v.GetType() == typeof(Display.RhinoView)))
-        yield return "view " + TextLine.Quote(v.MainViewport.Name) + " cplane=" + v.MainViewport.ConstructionPlane() + (doc.Views.ActiveView == v ? " active=true" : "");
+        yield return "view " + TextLine.Quote(v.MainViewport.Name) + " cplane=" + v.MainViewport.ConstructionPlane() + v.MainViewport.Text() + (doc.Views.ActiveView == v ? " active=true" : "");
     }
     [TextForm("view")]
     static void ReadView(TextLine l)
@@ -79,6 +79,7 @@ namespace Rhino
       var view = views.Find(l.Arg(0), false);
       if (view == null) { view = new Display.RhinoView(l.Doc, l.Arg(0)); views.All.Add(view); }
       if (l.Has("cplane") && Plane.TryParse(l.Get("cplane"), out var plane)) view.MainViewport.SetConstructionPlane(plane);
+      if (!l.Importing) view.MainViewport.Read(l);
       if (l.Bool("active", false) && !l.Importing) views.ActiveView = view;
     }
   }
