@@ -73,7 +73,8 @@ namespace Rhino
     /// <summary>Opens a stand-in document and makes it the active one.</summary>
     public static RhinoDoc Open(string filePath, out bool wasAlreadyOpen)
     {
-      wasAlreadyOpen = false;
+      var already = open.FirstOrDefault(d => d.Path == System.IO.Path.GetFullPath(filePath));
+      if (wasAlreadyOpen = already != null) return ActiveDoc = already;
       var doc = new RhinoDoc { Path = System.IO.Path.GetFullPath(filePath) };
       if (File.Exists(filePath)) TextForm.Read(doc, File.ReadAllLines(filePath));
       else doc.Layers.Add(new Layer { Name = "Default" });
