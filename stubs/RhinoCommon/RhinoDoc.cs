@@ -14,7 +14,7 @@ namespace Rhino
   public enum UnitSystem
   {
     None = 0, Angstroms = 12, Nanometers = 13, Microns = 1, Millimeters = 2, Centimeters = 3, Decimeters = 14, Meters = 4,
-    Dekameters = 15, Hectometers = 16, Kilometers = 5, Microinches = 6, Mils = 7, Inches = 8, Feet = 9, Yards = 19, Miles = 10,
+    Dekameters = 15, Decameters = 15, Hectometers = 16, Kilometers = 5, Megameters = 17, Gigameters = 18, Microinches = 6, Mils = 7, Inches = 8, Feet = 9, Yards = 19, Miles = 10,
     CustomUnits = 11, Unset = 255
   }
 
@@ -73,7 +73,8 @@ namespace Rhino
     /// <summary>Opens a stand-in document and makes it the active one.</summary>
     public static RhinoDoc Open(string filePath, out bool wasAlreadyOpen)
     {
-      wasAlreadyOpen = false;
+      var already = open.FirstOrDefault(d => d.Path == System.IO.Path.GetFullPath(filePath));
+      if (wasAlreadyOpen = already != null) return ActiveDoc = already;
       var doc = new RhinoDoc { Path = System.IO.Path.GetFullPath(filePath) };
       if (File.Exists(filePath)) TextForm.Read(doc, File.ReadAllLines(filePath));
       else doc.Layers.Add(new Layer { Name = "Default" });

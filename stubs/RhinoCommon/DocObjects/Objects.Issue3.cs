@@ -101,12 +101,6 @@ namespace Rhino.Display
   {
     /// <summary>The plane the view looks at, square on; its coordinates are the screen's (the stand-in has no camera).</summary>
     Plane viewPlane = Plane.WorldXY;
-    public bool SetToPlanView(Point3d planeOrigin, Vector3d planeXaxis, Vector3d planeYaxis, bool setConstructionPlane)
-    {
-      viewPlane = new Plane(planeOrigin, planeXaxis, planeYaxis);
-      if (setConstructionPlane) SetConstructionPlane(viewPlane);
-      return true;
-    }
     public Transform GetTransform(CoordinateSystem sourceSystem, CoordinateSystem destinationSystem) =>
       (destinationSystem == CoordinateSystem.World ? Transform.Identity : Transform.ChangeBasis(Plane.WorldXY, viewPlane))
       * (sourceSystem == CoordinateSystem.World ? Transform.Identity : Transform.ChangeBasis(viewPlane, Plane.WorldXY));

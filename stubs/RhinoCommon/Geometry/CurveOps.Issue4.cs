@@ -8,16 +8,6 @@ namespace Rhino.Geometry
 {
   public abstract partial class Curve
   {
-    /// <summary>The plane through the first point, normal by the polyline form's vector area (the curve runs counter-clockwise about it).</summary>
-    public bool TryGetPlane(out Plane plane)
-    {
-      var p = PolylinePoints();
-      var n = Polygon.VectorArea(p);
-      plane = Plane.Unset;
-      if (n.Length <= 1e-12) return false;
-      var pl = plane = new Plane(p[0], n);
-      return p.All(q => Math.Abs(pl.DistanceTo(q)) <= 1e-6);
-    }
     /// <summary>A complete arc, or a closed planar polyline of 8 or more points on one circle (the stand-in's polyline form of a circle).</summary>
     public bool TryGetCircle(out Circle circle)
     {
