@@ -164,7 +164,7 @@ namespace Corgi.Tests
       Assert.Equal(((Mesh)s.Named("terrain").Geometry).ClosestPoint(new Point3d(12, 4, 5)).Z, z[3], 9);
     }
 
-    [Fact(Skip = "DisplayColorByMaterial sits in src/corgiclipboardExport3.cs, out of the build until its other commands work")]
+    [Fact]
     public void DisplayColorByMaterialReachesIntoBlockDefinitions()
     {
       var s = Session.Run("block \"B\"\nline 0,0,0 1,0,0 block=B\ninstance B at=0,0,0 name=i", "DisplayColorByMaterial", "i");

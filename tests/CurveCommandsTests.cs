@@ -14,7 +14,7 @@ namespace Corgi.Tests
     static BoundingBox Box(RhinoObject o) => o.Geometry.GetBoundingBox(true);
     static T One<T>(Session s) => s.Doc.Objects.Select(o => o.Geometry).OfType<T>().Single();
 
-    [Fact(Skip = "Arrow is in src/corgiclipboardExport3.cs, out of the build until its other commands build")]
+    [Fact]
     public void ArrowFilletsTheCurveAndGroupsItWithAnArrowHead()
     {
       var s = Session.Run("polyline 0,0,0 10,0,0 10,10,0 name=path", "Arrow", "1", "path", "2", "3", "SelArrow");

@@ -25,12 +25,6 @@ namespace Corgi.Tests
 
     static PointCloud Cloud(Session s, string name) => (PointCloud)s.Named(name).Geometry;
 
-    /// <summary>Skips a test of a command that is not in the build yet.</summary>
-    sealed class CommandFactAttribute : FactAttribute
-    {
-      public CommandFactAttribute(string type) { if (typeof(global::Corgi.Corgi).Assembly.GetType("Corgi." + type) == null) Skip = type + " is not in the build yet (src/corgiclipboardExport3.cs)"; }
-    }
-
     [Fact]
     public void ImportXYZMakesOneCloudGreyByIntensityOrColouredByRgb()
     {
@@ -98,7 +92,7 @@ namespace Corgi.Tests
       AssertWays(s, "5-light", 4, "1-heavy", "0-x-heavy");
     }
 
-    [CommandFact("ImportOSMCommand")]
+    [Fact]
     public void ImportOSMDownloadsTheEightKilometreBoxFromTheMapServer()
     {
       var s = new Session("units Meters\n");
@@ -132,7 +126,7 @@ namespace Corgi.Tests
       Assert.Contains("material \"googleEarth01\" texture=\"" + image + "\"", saved);
     }
 
-    [CommandFact("ImportEarthAnchorPointCommand")]
+    [Fact]
     public void ImportEarthAnchorPointCopiesTheAnchorOfAnotherModel()
     {
       var s = new Session("");

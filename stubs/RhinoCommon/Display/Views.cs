@@ -8,6 +8,9 @@ namespace Rhino.Display
 {
   public enum DefinedViewportProjection { None = 0, Top = 1, Bottom = 2, Left = 3, Right = 4, Front = 5, Back = 6, Perspective = 7, TwoPointPerspective = 8 }
 
+  /// <summary>Draws extra things in the views; the stand-in draws nothing on screen.</summary>
+  public abstract partial class DisplayConduit { }
+
   public partial class RhinoViewport
   {
     Plane cplane = Plane.WorldXY;
