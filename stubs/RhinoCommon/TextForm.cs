@@ -47,7 +47,7 @@ namespace Rhino
       foreach (var (text, quoted) in tokens.Skip(1))
       {
         int eq = quoted ? -1 : text.IndexOf('=');
-        if (eq > 0 && !char.IsDigit(text[0]) && text[0] != '-') Named[text.Substring(0, eq)] = Unquote(text.Substring(eq + 1));
+        if (eq > 0 && !char.IsDigit(text[0]) && text[0] != '-') Named[text.Substring(0, eq).Replace("\"", "")] = Unquote(text.Substring(eq + 1));
         else Args.Add(text);
       }
     }
@@ -211,7 +211,7 @@ namespace Rhino
       if (a.MaterialSource != ObjectMaterialSource.MaterialFromLayer) sb.Append(" materialsource=").Append(a.MaterialSource);
       if (a.Mode != ObjectMode.Normal) sb.Append(" mode=").Append(a.Mode);
       if (a.Groups.Count > 0) sb.Append(" group=").Append(TextLine.Quote(string.Join(",", a.Groups.Select(i => doc.Groups[i]?.Name))));
-      foreach (string k in a.UserStrings.AllKeys) sb.Append(" user.").Append(k).Append('=').Append(TextLine.Quote(a.UserStrings[k]));
+      foreach (string k in a.UserStrings.AllKeys) sb.Append(" user.").Append(k.Contains(" ") ? TextLine.Quote(k) : k).Append('=').Append(TextLine.Quote(a.UserStrings[k]));
       if (o.IsReference) sb.Append(" reference=true");
       return sb.ToString();
     }

@@ -102,7 +102,7 @@ namespace Rhino.DocObjects
     public GeometryBase DuplicateGeometry() => geometry.Duplicate();
     public ObjectAttributes Attributes { get; set; }
     public ObjectType ObjectType => geometry.ObjectType;
-    public string Name => Attributes.Name;
+    public override string Name => Attributes.Name;
     public bool IsDeleted { get; internal set; }
     public bool IsReference { get; internal set; }
     public bool IsHidden => Attributes.Mode == ObjectMode.Hidden;
@@ -208,7 +208,7 @@ namespace Rhino.DocObjects
     public Layer() { }
     public Guid Id { get; internal set; } = Guid.NewGuid();
     public int Index { get; internal set; } = -1;
-    public string Name { get; set; } = "";
+    public override string Name { get; set; } = "";
     public Guid ParentLayerId { get; set; }
     public Color Color { get; set; } = Color.Black;
     public bool IsVisible { get; set; } = true;
