@@ -19,7 +19,7 @@ namespace Microsoft.Office.Interop.Excel
     {
         [DispId(0)]
         [IndexerName("_Default")]
-        object this[[MarshalAs(UnmanagedType.Struct)][In] object Index]
+        dynamic this[[MarshalAs(UnmanagedType.Struct)][In] object Index]
         {
             [MethodImpl(MethodImplOptions.InternalCall)]
             [return: MarshalAs(UnmanagedType.IDispatch)]

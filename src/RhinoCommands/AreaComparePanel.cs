@@ -14,7 +14,7 @@ using FuzzySharp;
 
 namespace Corgi
 {
-    [System.Runtime.InteropServices.Guid("1F0056CB-6DF9-4F03-A80F-46836A5D1A18")]
+    [System.Runtime.InteropServices.Guid("D6E3A743-5832-4BCE-9E5A-69B26A192238")]
     /// <summary>Represents a Rhino panel implemented with Eto.Forms.</summary>
     public class AreaComparePanel : Panel, Rhino.UI.IPanel
     {
@@ -197,6 +197,7 @@ namespace Corgi
                         layerName = layerName,
                         roomName = roomName,
                         elevationTxt = elevationTxt,
+                        elevation = elevation,
                         building = building,
                         phase = phase
                     });

@@ -68,7 +68,7 @@ namespace Corgi
             }
 
             string fileName = "";
-            string path = doc.Path.Remove(doc.Path.Length - doc.Name.Length) + "tsv\\";
+            string path = doc.Path.Remove(doc.Path.Length - doc.Name.Length) + "tsv" + Path.DirectorySeparatorChar;
             
             SaveFileDialog sfd = new SaveFileDialog { Filter = "*.tsv", InitialDirectory = path, FileName = doc.Name.Remove(doc.Name.Length-4) };
 

@@ -74,7 +74,7 @@ namespace Corgi
             //load commons
            
             string FilePathName = "";
-            string FilePathDir = doc.Path.Remove(doc.Path.Length - doc.Name.Length) + "tsv\\";
+            string FilePathDir = doc.Path.Remove(doc.Path.Length - doc.Name.Length) + "tsv" + Path.DirectorySeparatorChar;
             
             
             SaveFileDialog safd = new SaveFileDialog()

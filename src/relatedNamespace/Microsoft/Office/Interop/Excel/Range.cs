@@ -29,7 +29,7 @@ namespace Microsoft.Office.Interop.Excel
         
         [DispId(0)]
         [IndexerName("_Default")]
-        object this[[Optional][MarshalAs(UnmanagedType.Struct)][In] object RowIndex, [Optional][MarshalAs(UnmanagedType.Struct)][In] object ColumnIndex]
+        dynamic this[[Optional][MarshalAs(UnmanagedType.Struct)][In] object RowIndex, [Optional][MarshalAs(UnmanagedType.Struct)][In] object ColumnIndex]
         {
             [MethodImpl(MethodImplOptions.InternalCall | MethodImplOptions.PreserveSig)]
             [DispId(0)]
