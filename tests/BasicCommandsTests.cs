@@ -189,7 +189,7 @@ namespace Corgi.Tests
         timer.Tick += (t, a) =>
         {
           // a person's ten presses of the right arrow key on the focused slider
-          if (keys == null) keys = System.Diagnostics.Process.Start("xdotool", "search --name ^SelRandom$ windowfocus --sync key --delay 20" + string.Concat(Enumerable.Repeat(" Right", 10)));
+          if (keys == null) keys = System.Diagnostics.Process.Start("xdotool", "search --onlyvisible --name ^SelRandom$ windowfocus --sync key --delay 20" + string.Concat(Enumerable.Repeat(" Right", 10)));
           else if (keys.HasExited) { timer.Stop(); form.Close(); }
         };
         timer.Start();

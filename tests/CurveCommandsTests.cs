@@ -123,9 +123,8 @@ namespace Corgi.Tests
       var profiles = Path.Combine(s.Folder, "profiles.3dm");
       File.WriteAllText(profiles, "polyline -0.5,-0.5,0 0.5,-0.5,0 0.5,0.5,0 -0.5,0.5,0 -0.5,-0.5,0\n");
       // a person types the file's path into the real dialog and presses Return
-      var keys = Process.Start("sh", $"-c \"timeout 60 xdotool search --sync --name '^Select Profile to Sweep$' windowfocus --sync key ctrl+a type --delay 20 '{profiles}' && xdotool key Return\"");
+      Session.AnswerDialog("Select Profile to Sweep", profiles);
       s.Then("SweepProfile", "rail");
-      keys.WaitForExit();
       var sweep = One<Brep>(s);
       Assert.True(sweep.IsSolid);
       Assert.Equal(10, VolumeMassProperties.Compute(sweep).Volume, 9);

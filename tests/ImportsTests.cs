@@ -16,9 +16,8 @@ namespace Corgi.Tests
     /// <summary>Runs the lines while a person answers the Windows Forms file dialog: types the path, presses Enter.</summary>
     static Session Pick(Session s, string path, params string[] lines)
     {
-      var keys = Process.Start("sh", $"-c \"xdotool search --sync --name '^Open' windowfocus --sync; sleep 0.5; xdotool type --delay 10 '{path}'; xdotool key Return\"");
-      try { return s.Then(lines); }
-      finally { if (!keys.WaitForExit(5000)) keys.Kill(); }
+      Session.AnswerDialog("Open", path);
+      return s.Then(lines);
     }
 
     static string Write(Session s, string name, string text) { var p = Path.Combine(s.Folder, name); File.WriteAllText(p, text); return p; }

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Rhino;
+using System.Windows.Forms;
 using Rhino.DocObjects;
 using Xunit;
 
@@ -39,6 +41,28 @@ namespace Corgi.Tests
       Output = output.ToString();
       return this;
     }
+
+    /// <summary>
+    /// A person answers the next Windows Forms file dialog whose title starts so: writes the text into its
+    /// name box and clicks its accept button.
+    /// </summary>
+    public static void AnswerDialog(string title, string text)
+    {
+      EventHandler idle = null;
+      idle = (o, e) =>
+      {
+        var form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Text.StartsWith(title));
+        var box = form == null ? null : Controls(form).OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle != ComboBoxStyle.DropDownList);
+        if (box == null || !(form.AcceptButton is IButtonControl accept)) return;
+        Application.Idle -= idle;
+        box.Focus();
+        box.Text = text;
+        accept.PerformClick();
+      };
+      Application.Idle += idle;
+    }
+
+    static IEnumerable<Control> Controls(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(Controls(x)));
 
     public RhinoObject Named(string name) => Doc.Objects.Single(o => o.Attributes.Name == name);
     public RhinoObject[] Added => Doc.Objects.Where(o => o.Attributes.Name == "").ToArray();

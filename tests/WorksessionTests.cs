@@ -86,9 +86,8 @@ namespace Corgi.Tests
     {
       var s = new Session("");
       // a person types the folder and the file name the dialog offers, then Enter
-      var keys = Process.Start("sh", $"-c \"xdotool search --sync --name ^Open$ windowfocus --sync type --delay 20 {s.Folder}/Folder && xdotool key Return\"");
+      Session.AnswerDialog("Open", s.Folder + "/Folder");
       s.Then("OpenAsLocal", Path.Combine(s.Folder, "central.3dm"), Path.Combine(s.Folder, "local.3dm"));
-      Assert.True(keys.WaitForExit(10000) && keys.ExitCode == 0);
       Assert.Contains("Central: " + Path.Combine(s.Folder, "central.3dm") + "\nLocal: ", s.Output);
       Assert.DoesNotContain("canceled", s.Output);
     }
