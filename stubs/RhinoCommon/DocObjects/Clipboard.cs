@@ -1,4 +1,4 @@
-// Stand-in of RhinoCommon for Corgi (issue 3): more of the object table (Breps, extrusions,
+// Stand-in of RhinoCommon for Corgi: more of the object table (Breps, extrusions,
 // surfaces, objects since a serial number), the objects' space, the last command's result, the
 // plain _Copy, _Paste and _Move commands (the clipboard is a text-form file), plan views.
 using System;

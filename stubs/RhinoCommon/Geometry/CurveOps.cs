@@ -1,4 +1,4 @@
-// Stand-in of RhinoCommon for Corgi (issue 3): curve operations on the polyline form (lengths
+// Stand-in of RhinoCommon for Corgi: curve operations on the polyline form (lengths
 // between parameters, divisions, frames, offsets, corner fillets, end points, joins) and NURBS
 // Greville points, interpolation, degree elevation and end conditions.
 using System;

@@ -55,7 +55,6 @@ namespace Rhino.UI
   }
 }
 
-namespace Rhino.Collections { internal static class NamespaceIssue6 { } }
 
 namespace Rhino
 {

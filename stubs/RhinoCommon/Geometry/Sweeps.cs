@@ -1,4 +1,4 @@
-// Stand-in of RhinoCommon for Corgi (issue 3): lofts and one-rail sweeps built of polygon faces
+// Stand-in of RhinoCommon for Corgi: lofts and one-rail sweeps built of polygon faces
 // between sections sampled on the polyline forms, planar caps of open edges, the surfaces of such
 // Breps, and rays and projections that hit Brep faces.
 using System;
