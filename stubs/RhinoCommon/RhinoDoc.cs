@@ -68,6 +68,7 @@ namespace Rhino
     {
       var doc = new RhinoDoc { IsHeadless = true };
       doc.Layers.Add(new Layer { Name = "Default" });
+      headlessSeen.Add(doc);
       return doc;
     }
     /// <summary>Opens a stand-in document and makes it the active one.</summary>
@@ -86,12 +87,13 @@ namespace Rhino
     {
       if (!File.Exists(filePath)) return null;
       var doc = new RhinoDoc { Path = System.IO.Path.GetFullPath(filePath), IsHeadless = true };
+      headlessSeen.Add(doc);
       TextForm.Read(doc, File.ReadAllLines(filePath));
       return doc;
     }
     public static RhinoDoc FromRuntimeSerialNumber(uint serial) => open.FirstOrDefault(d => d.RuntimeSerialNumber == serial);
     public static IEnumerable<RhinoDoc> OpenDocuments() => open.ToArray();
-    public void Dispose() { open.Remove(this); }
+    public void Dispose() { open.Remove(this); headlessSeen.Remove(this); }
 
     /// <summary>Writes the document in the stand-in's text form.</summary>
     public bool WriteFile(string path, FileIO.FileWriteOptions options)
@@ -126,6 +128,7 @@ namespace Rhino
       }
       return null;
     }
+    /// <summary>Headless documents, whose block definitions their instances look up too.</summary>
     internal static readonly List<RhinoDoc> headlessSeen = new List<RhinoDoc>();
 
     // Undo records: each is a list of actions that put things back.

@@ -167,7 +167,7 @@ namespace Rhino.Geometry
       if (Count == 0) return Point3d.Unset;
       int i = (int)Math.Floor(t);
       if (i < 0) i = 0;
-      if (i >= Count - 1) return i == Count - 1 || Count == 1 ? this[Count - 1] : this[Count - 1];
+      if (i >= Count - 1) return this[Count - 1];
       return new Line(this[i], this[i + 1]).PointAt(t - i);
     }
     public void Transform(Transform x) { for (int i = 0; i < Count; i++) this[i] = x * this[i]; }

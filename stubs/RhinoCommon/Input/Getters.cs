@@ -55,20 +55,6 @@ namespace Rhino.Input
       if (r == GetResult.Number) outputNumber = gn.Number();
       return gn.CommandResult();
     }
-    public static Result GetInteger(string prompt, bool acceptNothing, ref int outputNumber)
-    {
-      double d = outputNumber;
-      var r = GetNumber(prompt, acceptNothing, ref d);
-      outputNumber = (int)Math.Round(d);
-      return r;
-    }
-    public static Result GetInteger(string prompt, bool acceptNothing, ref int outputNumber, int lowerLimit, int upperLimit)
-    {
-      double d = outputNumber;
-      var r = GetNumber(prompt, acceptNothing, ref d, lowerLimit, upperLimit);
-      outputNumber = (int)Math.Round(d);
-      return r;
-    }
     public static Result GetString(string prompt, bool acceptNothing, ref string outputString)
     {
       var gs = new GetString();
@@ -306,28 +292,6 @@ namespace Rhino.Input.Custom
         }
         if (TakeCommon(line)) return result;
         Console.WriteLine("A number is needed.");
-      }
-    }
-  }
-
-  public partial class GetInteger : GetBaseClass
-  {
-    readonly GetNumber inner = new GetNumber();
-    int? defaultInt;
-    public void SetDefaultInteger(int value) { defaultInt = value; PromptDefault = value.ToString(); }
-    public void SetLowerLimit(int lowerLimit, bool strictlyGreaterThan) => inner.SetLowerLimit(lowerLimit, strictlyGreaterThan);
-    public void SetUpperLimit(int upperLimit, bool strictlyLessThan) => inner.SetUpperLimit(upperLimit, strictlyLessThan);
-    public new int Number() => (int)Math.Round(number);
-    public GetResult Get()
-    {
-      while (true)
-      {
-        var line = ReadAnswer();
-        if (line == null) return result;
-        if (line.Length == 0 && defaultInt.HasValue) { number = defaultInt.Value; result = GetResult.Number; return result; }
-        if (int.TryParse(line, out var n)) { number = n; result = GetResult.Number; return result; }
-        if (TakeCommon(line)) return result;
-        Console.WriteLine("An integer is needed.");
       }
     }
   }
