@@ -71,6 +71,7 @@ namespace Corgi.Tests
       var s = Session.Run("line 0,0,0 4,0,3 name=ramp\nline 0,0,0 0,0,3 name=pole", "Slope", "ramp", "Slope", "pole");
       Assert.Contains("Slope = 0.75", s.Output);
       Assert.Contains("zero length = error", s.Output);
+      Assert.DoesNotContain("Slope =", Session.Run("layer \"A\" current=true\nlayer \"B\"\nline 0,0,0 4,0,3 name=ramp layer=B", "LayOff", "Slope", "ramp").Output);
     }
 
     const string Points = "point 0,0,0 name=a1\npoint 10,0,0 name=a2\npoint 1,0,0 name=b1\npoint 9,0,0 name=b2\npoint 20,0,0 name=b3\n";
@@ -121,7 +122,7 @@ namespace Corgi.Tests
     [Fact]
     public void SelArrowSelectsObjectsWhoseNameStringIsArrow()
     {
-      var s = Session.Run("line 0,0,0 1,0,0 name=arrow user.Name=Arrow\nline 0,0,0 1,0,0 name=other user.Name=Other", "SelArrow");
+      var s = Session.Run("line 0,0,0 1,0,0 name=arrow user.Name=Arrow\nline 0,0,0 1,0,0 name=other user.Name=Other\nline 0,0,0 1,0,0 name=hidden user.Name=Arrow mode=Hidden", "SelArrow");
       Assert.Equal(new[] { "arrow" }, s.Selected);
     }
 
@@ -135,14 +136,14 @@ namespace Corgi.Tests
     [Fact]
     public void SelObjectsOnLayerSelectsEverythingOnThePickedObjectsLayers()
     {
-      var s = Session.Run("layer \"A\"\nlayer \"B\"\npoint 0,0,0 name=a1 layer=A\npoint 1,0,0 name=a2 layer=A\npoint 2,0,0 name=b layer=B", "SelObjectsOnLayer", "a1", "");
+      var s = Session.Run("layer \"A\"\nlayer \"B\"\npoint 0,0,0 name=a1 layer=A\npoint 1,0,0 name=a2 layer=A\npoint 2,0,0 name=b layer=B\npoint 3,0,0 name=locked layer=A mode=Locked", "SelObjectsOnLayer", "a1", "");
       Assert.Equal(new[] { "a1", "a2" }, s.Selected);
     }
 
     [Fact]
     public void SelSameBlockSelectsEveryInstanceOfThePickedBlocks()
     {
-      var s = Session.Run("block \"Chair\"\npoint 0,0,0 block=Chair\nblock \"Desk\"\npoint 0,0,0 block=Desk\ninstance Chair at=1,0,0 name=c1\ninstance Chair at=2,0,0 name=c2\ninstance Desk at=3,0,0 name=d1",
+      var s = Session.Run("layer \"Default\"\nlayer \"Off\" visible=false\nblock \"Chair\"\npoint 0,0,0 block=Chair\nblock \"Desk\"\npoint 0,0,0 block=Desk\ninstance Chair at=1,0,0 name=c1\ninstance Chair at=2,0,0 name=c2\ninstance Desk at=3,0,0 name=d1\ninstance Chair at=4,0,0 name=c3 layer=Off",
         "SelSameBlock", "c1", "");
       Assert.Equal(new[] { "c1", "c2" }, s.Selected);
     }

@@ -39,6 +39,7 @@ namespace Corgi.Tests
       foreach (var (e, a) in expected.Zip(through, (e, a) => (e, a))) Near(e, a);
       Assert.Equal("Walls", s.Doc.Layers[o.Attributes.LayerIndex].Name);
       Assert.NotNull(o.Attributes.GetGroupList());
+      Assert.Null(s.Doc.Objects.Single(x => x.Geometry is LineCurve).Attributes.GetGroupList());
     }
 
     [Fact]
@@ -69,6 +70,8 @@ namespace Corgi.Tests
       Assert.Equal(2, s.Doc.Objects.GetSelectedObjects(false, false).Count());
       var joined = One<PolylineCurve>(s).ToPolyline();
       Assert.Equal(new[] { new Point3d(0, 0, 0), new Point3d(10.5, 0, 0), new Point3d(10, 10, 0) }, joined);
+      s = Session.Run("line 0,0,0 10,0,0 name=a\nline 10.5,0,0 10,10,0 name=b", "ForceJoin", "a b", "1", "no");
+      Assert.Equal(new Point3d(10, 0, 0), ((LineCurve)s.Named("a").Geometry).Line.To);
     }
 
     [Fact]
@@ -91,9 +94,9 @@ namespace Corgi.Tests
       var b = One<Brep>(s);
       Assert.True(b.IsSolid);
       Assert.Equal(40, VolumeMassProperties.Compute(b).Volume, 9);
-      var groups = s.Doc.Objects.GroupBy(o => o.Name, o => o.Attributes.GetGroupList().Single()).ToArray();
-      Assert.All(groups, g => Assert.Single(g.Distinct()));
-      Assert.NotEqual(groups[0].First(), groups[1].First());
+      var groups = s.Doc.Objects.ToLookup(o => o.Geometry is Curve, o => o.Attributes.GetGroupList());
+      Assert.All(groups[true], Assert.Null);
+      Assert.Equal(2, groups[false].Select(g => g.Single()).Distinct().Count());
     }
 
     [Fact]
@@ -143,12 +146,12 @@ namespace Corgi.Tests
     }
 
     [Fact]
-    public void DropMovesEveryObjectDownOntoWhatLiesBelow()
+    public void DropMovesThePickedObjectsDownOntoWhatLiesBelow()
     {
       var s = Session.Run(Base, "Drop", "b");
       Near(new Point3d(0, 0, 0), Box(s.Named("base")).Min);
       Near(new Point3d(2, 2, 1), Box(s.Named("b")).Min);
-      Near(new Point3d(5, 5, 1), Box(s.Named("p")).Min);
+      Near(new Point3d(5, 5, 3), Box(s.Named("p")).Min);
       Near(new Point3d(20, 20, 3), Box(s.Named("off")).Min);
     }
 

@@ -141,6 +141,7 @@ namespace Corgi.Tests
       var e = s.Doc.EarthAnchorPoint;
       Assert.Equal(new[] { 32.85, -96.85, 134 }, new[] { e.EarthBasepointLatitude, e.EarthBasepointLongitude, e.EarthBasepointElevation });
       Assert.Equal("usa_tx_dallas-love.field.722583_tmy3", e.Name);
+      Assert.DoesNotContain("Exception", s.Then("SetEarthAnchorPointFromName", "").Output);
     }
 
     [Fact]

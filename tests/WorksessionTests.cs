@@ -75,6 +75,7 @@ namespace Corgi.Tests
       finally { Environment.CurrentDirectory = cwd; }
       Assert.Equal(new[] { "a", "c", "d", "e" }, s.Doc.Objects.Select(o => o.Name).OrderBy(n => n));
       Assert.Equal(new Point3d(5, 0, 0), ((LineCurve)s.Named("a").Geometry).Line.To);
+      Assert.Equal(new Guid("dddddddd-0000-0000-0000-000000000000"), s.Named("d").Id);
       var merged = File.ReadAllText(Path.Combine(s.Folder, @"C:\temp\model.3dm"));
       Assert.Equal(merged, File.ReadAllText(central));
       Assert.Equal(merged, File.ReadAllText(Path.Combine(s.Folder, @"C:\temp\model_Merge.3dm")));

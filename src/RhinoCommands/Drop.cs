@@ -43,9 +43,9 @@ namespace Corgi
                     allGeometry.Add(allObjects[i].Geometry);
                 }
             }
-            for (int i = 0; i < allGeometry.Count; i++)
+            for (int i = 0; i < objs.Length; i++)
             {
-                BoundingBox bbox = allGeometry[i].GetBoundingBox(false);
+                BoundingBox bbox = objs[i].Geometry().GetBoundingBox(false);
                 Point3d bboxCenter = bbox.Center;
                 bboxCenter.Z = bbox.Min.Z;
                 Ray3d ray = new Ray3d(bboxCenter, Vector3d.ZAxis *-1);
@@ -56,7 +56,7 @@ namespace Corgi
                 {
                 Transform xyzMove = Transform.Translation(0, 0, (bboxCenter.Z - intersections[0].Z) * -1);
 
-                allGeometry[i].Transform(xyzMove);
+                doc.Objects.Transform(objs[i], xyzMove, true);
 
                 }
             }

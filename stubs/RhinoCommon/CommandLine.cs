@@ -105,7 +105,7 @@ namespace Rhino
       }
       finally
       {
-        CommandDepth--;
+        if (--CommandDepth == 0) DocObjects.RhinoObject.DropEdits();
         doc.EndUndoRecord(undo);
         foreach (var o in PostSelected) o.Selected = false;
         PostSelected.Clear();

@@ -182,7 +182,7 @@ namespace Rhino
         return;
       }
       var obj = doc.Objects.AddObject(g, a, l.Bool("reference", false));
-      if (Guid.TryParse(l.Get("id"), out var id) && (!l.Importing || doc.Objects.FindId(id) == null)) { obj.Id = id; obj.Attributes.ObjectId = id; }
+      if (Guid.TryParse(l.Get("id"), out var id) && (!l.Importing || doc.Objects.FindId(id) == null)) { obj.Id = id; obj.DocAttributes.ObjectId = id; }
       if (l.Bool("selected", false)) obj.Selected = true;
     }
 
@@ -199,7 +199,7 @@ namespace Rhino
 
     static string Attributes(RhinoDoc doc, RhinoObject o)
     {
-      var a = o.Attributes;
+      var a = o.DocAttributes;
       var sb = new StringBuilder();
       sb.Append(" id=").Append(o.Id);
       if (!string.IsNullOrEmpty(a.Name)) sb.Append(" name=").Append(TextLine.Quote(a.Name));
@@ -213,7 +213,7 @@ namespace Rhino
       if (a.Mode != ObjectMode.Normal) sb.Append(" mode=").Append(a.Mode);
       if (a.Groups.Count > 0) sb.Append(" group=").Append(TextLine.Quote(string.Join(",", a.Groups.Select(i => doc.Groups[i]?.Name))));
       foreach (string k in a.UserStrings.AllKeys) sb.Append(" user.").Append(k.Contains(" ") ? TextLine.Quote(k) : k).Append('=').Append(TextLine.Quote(a.UserStrings[k]));
-      foreach (string k in o.Geometry.UserStrings.AllKeys) sb.Append(" geo.").Append(k).Append('=').Append(TextLine.Quote(o.Geometry.UserStrings[k]));
+      foreach (string k in o.DocGeometry.UserStrings.AllKeys) sb.Append(" geo.").Append(k).Append('=').Append(TextLine.Quote(o.DocGeometry.UserStrings[k]));
       if (o.IsReference) sb.Append(" reference=true");
       return sb.ToString();
     }
@@ -274,7 +274,7 @@ namespace Rhino
       foreach (var idef in doc.InstanceDefinitions)
       {
         yield return "block " + TextLine.Quote(idef.Name) + " id=" + idef.Id + (idef.Description != "" ? " description=" + TextLine.Quote(idef.Description) : "");
-        foreach (var o in idef.Objects) yield return o.Geometry.ToText() + Attributes(doc, o) + " block=" + TextLine.Quote(idef.Name);
+        foreach (var o in idef.Objects) yield return o.DocGeometry.ToText() + Attributes(doc, o) + " block=" + TextLine.Quote(idef.Name);
       }
     }
     [TextForm("group")] static void ReadGroup(TextLine l) { if (l.Doc.Groups.Find(l.Arg(0)) < 0) l.Doc.Groups.Add(l.Arg(0)); }
@@ -299,7 +299,7 @@ namespace Rhino
     static IEnumerable<string> WriteObjects(RhinoDoc doc)
     {
       foreach (var o in doc.Objects.All.Where(o => !o.IsDeleted && o.ReferenceModelSerialNumber == 0 && (!selectedOnlyWrite || o.Selected)))
-        yield return o.Geometry.ToText() + Attributes(doc, o);
+        yield return o.DocGeometry.ToText() + Attributes(doc, o);
     }
   }
 }

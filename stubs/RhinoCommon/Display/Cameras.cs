@@ -76,9 +76,9 @@ namespace Rhino.Display
       if (ParentView is RhinoPageView page && page.MainViewport == this)
       {
         box = new BoundingBox(0, 0, 0, page.PageWidth, page.PageHeight, 0);
-        foreach (var dv in page.Details) box.Union(dv.Geometry.GetBoundingBox(true));
+        foreach (var dv in page.Details) box.Union(dv.DocGeometry.GetBoundingBox(true));
       }
-      else foreach (var o in ParentView.Document.Objects.Where(o => o.IsVisible)) box.Union(o.Geometry.GetBoundingBox(true));
+      else foreach (var o in ParentView.Document.Objects.Where(o => o.IsVisible)) box.Union(o.DocGeometry.GetBoundingBox(true));
       if (!box.IsValid) return false;
       Frame(out var loc, out var r, out var u, out var d);
       var c = box.GetCorners().Select(p => p - target).ToArray();
@@ -210,7 +210,7 @@ namespace Rhino
       {
         yield return "layout " + TextLine.Quote(page.PageName) + " " + GeometryBase.D(page.PageWidth) + " " + GeometryBase.D(page.PageHeight)
           + page.MainViewport.Text() + (doc.Views.ActiveView == page ? " active=true" : "");
-        foreach (var d in page.Details) yield return d.Geometry.ToText();
+        foreach (var d in page.Details) yield return d.DocGeometry.ToText();
       }
     }
     [TextForm("layout")]
@@ -234,6 +234,7 @@ namespace Rhino
       d.DetailGeometry.IsProjectionLocked = l.Bool("locked", false);
       foreach (var kv in l.Named.Where(kv => kv.Key.StartsWith("user.", StringComparison.OrdinalIgnoreCase))) d.DetailGeometry.SetUserString(kv.Key.Substring(5).Replace("_", " "), kv.Value);
       if (l.Bool("active", false)) page.SetActiveDetail(d.Id);
+      d.CommitChanges();
     }
   }
 }

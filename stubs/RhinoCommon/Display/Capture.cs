@@ -78,10 +78,10 @@ namespace Rhino.Display
         return new PointF((float)(rect.X + rect.Width / 2 + k * (v * r) / z), (float)(rect.Y + rect.Height / 2 - k * (v * u) / z));
       }
       g.SetClip(rect);
-      foreach (var o in doc.Objects.Where(o => o.IsVisible && !(doc.Layers[o.Attributes.LayerIndex]?.HiddenIn?.Contains(vp.Id) ?? false)
+      foreach (var o in doc.Objects.Where(o => o.IsVisible && !(doc.Layers[o.DocAttributes.LayerIndex]?.HiddenIn?.Contains(vp.Id) ?? false)
         && (s.DrawClippingPlanes || !(o is ClippingPlaneObject))))
         using (var pen = new Pen(ColorOf(doc, o, s.OutputColor), penWidth))
-          foreach (var w in Wires(o.Geometry))
+          foreach (var w in Wires(o.DocGeometry))
           {
             if (w.Length == 1 && cuts.All(c => c.DistanceTo(w[0]) >= 0)) { var q = Project(w[0]); g.FillRectangle(pen.Brush, q.X - penWidth, q.Y - penWidth, 2 * penWidth, 2 * penWidth); }
             for (int i = 1; i < w.Length; i++)
@@ -105,10 +105,10 @@ namespace Rhino.Display
 
     static Color ColorOf(RhinoDoc doc, RhinoObject o, ViewCaptureSettings.ColorMode mode)
     {
-      var layer = doc.Layers[o.Attributes.LayerIndex];
+      var layer = doc.Layers[o.DocAttributes.LayerIndex];
       if (mode == ViewCaptureSettings.ColorMode.BlackWhite) return Color.Black;
       if (mode == ViewCaptureSettings.ColorMode.PrintColor && layer != null && !layer.PlotColor.IsEmpty) return layer.PlotColor;
-      return o.Attributes.ColorSource == ObjectColorSource.ColorFromObject ? o.Attributes.ObjectColor : layer?.Color ?? Color.Black;
+      return o.DocAttributes.ColorSource == ObjectColorSource.ColorFromObject ? o.DocAttributes.ObjectColor : layer?.Color ?? Color.Black;
     }
 
     /// <summary>The geometry's wireframe: polylines (closed loops repeat their first point); one point is a dot.</summary>
@@ -127,7 +127,7 @@ namespace Rhino.Display
         case TextDot t: return new[] { new[] { t.Point } };
         case PointCloud pc: return pc.Points.Select(p => new[] { p });
         case InstanceReferenceGeometry i:
-          return RhinoDoc.FindInstanceDefinition(i.ParentIdefId)?.GetObjects().SelectMany(o => { var x = o.Geometry.Duplicate(); x.Transform(i.Xform); return Wires(x); }) ?? new Point3d[0][];
+          return RhinoDoc.FindInstanceDefinition(i.ParentIdefId)?.GetObjects().SelectMany(o => { var x = o.DocGeometry.Duplicate(); x.Transform(i.Xform); return Wires(x); }) ?? new Point3d[0][];
         default:
           var k = g.GetBoundingBox(true).GetCorners();
           return new[] { Loop(k.Take(4)), Loop(k.Skip(4)), new[] { k[0], k[4] }, new[] { k[1], k[5] }, new[] { k[2], k[6] }, new[] { k[3], k[7] } };

@@ -1,5 +1,6 @@
 // Stand-in of RhinoCommon for Corgi: document objects, their attributes, references, layers,
-// groups and block definitions. Objects hold their geometry and attributes live.
+// groups and block definitions. What a command gets of an object's geometry and attributes is its own
+// copy until it commits it, as in RhinoCommon; copies not committed are dropped when the command ends.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -28,7 +29,7 @@ namespace Rhino.DocObjects
   {
     internal NameValueCollection UserStrings = new NameValueCollection();
     internal List<int> Groups = new List<int>();
-    public Guid ObjectId { get; internal set; }
+    public Guid ObjectId { get; set; }
     public string Name { get; set; } = "";
     public int LayerIndex { get; set; }
     public Color ObjectColor { get; set; } = Color.Black;
@@ -71,12 +72,13 @@ namespace Rhino.DocObjects
 
   public partial class RhinoObject
   {
-    GeometryBase geometry;
+    GeometryBase geometry, editedGeometry;
+    ObjectAttributes editedAttributes;
     internal RhinoObject(RhinoDoc doc, GeometryBase geometry, ObjectAttributes attributes)
     {
       Document = doc;
       this.geometry = geometry;
-      Attributes = attributes ?? new ObjectAttributes();
+      DocAttributes = attributes ?? new ObjectAttributes();
       Id = Guid.NewGuid();
     }
     /// <summary>The object of the kind that [RhinoObjectFor] names for the geometry's type (or a base of it).</summary>
@@ -98,27 +100,46 @@ namespace Rhino.DocObjects
 
     public RhinoDoc Document { get; internal set; }
     public Guid Id { get; internal set; }
-    public GeometryBase Geometry { get => geometry; internal set => geometry = value; }
+    /// <summary>The document's geometry and attributes, as last committed.</summary>
+    internal GeometryBase DocGeometry { get => geometry; set { geometry = value; editedGeometry = null; } }
+    internal ObjectAttributes DocAttributes { get; set; }
+    /// <summary>The command's copy of the geometry: it reaches the document through CommitChanges.</summary>
+    public GeometryBase Geometry => editedGeometry ?? (editedGeometry = Edited(geometry.CommandCopy()));
     public GeometryBase DuplicateGeometry() => geometry.Duplicate();
-    public ObjectAttributes Attributes { get; set; }
+    public ObjectAttributes Attributes { get => editedAttributes ?? (editedAttributes = Edited(DocAttributes.Duplicate())); set => editedAttributes = Edited(value); }
+    T Edited<T>(T copy) { edited.Add(this); return copy; }
+    static readonly HashSet<RhinoObject> edited = new HashSet<RhinoObject>();
+    /// <summary>At the end of a command: the copies it did not commit are dropped.</summary>
+    internal static void DropEdits()
+    {
+      foreach (var o in edited) { o.editedGeometry = null; o.editedAttributes = null; }
+      edited.Clear();
+    }
     public ObjectType ObjectType => geometry.ObjectType;
-    public override string Name => Attributes.Name;
+    public override string Name => DocAttributes.Name;
     public bool IsDeleted { get; internal set; }
     public bool IsReference { get; internal set; }
-    public bool IsHidden => Attributes.Mode == ObjectMode.Hidden;
-    public bool IsLocked => Attributes.Mode == ObjectMode.Locked;
-    public bool IsNormal => Attributes.Mode == ObjectMode.Normal;
+    public bool IsHidden => DocAttributes.Mode == ObjectMode.Hidden;
+    public bool IsLocked => DocAttributes.Mode == ObjectMode.Locked;
+    public bool IsNormal => DocAttributes.Mode == ObjectMode.Normal;
     public bool IsInstanceDefinitionGeometry { get; internal set; }
     public uint RuntimeSerialNumber { get; } = ++serials;
     static uint serials;
     internal bool Selected;
     public int IsSelected(bool checkSubObjects) => Selected ? 2 : 0;
-    public bool IsSelectable() => !IsDeleted && IsNormal && (Document?.Layers.LayerVisible(Attributes.LayerIndex) ?? true);
-    public int Select(bool on) { Selected = on && !IsDeleted; CommandLine.PostSelected.Remove(this); return Selected ? 1 : 0; }
+    /// <summary>As in Rhino: not hidden or locked, nor on a layer that is off or locked (reference objects too are selectable).</summary>
+    public bool IsSelectable() => !IsDeleted && IsNormal && (Document?.Layers.LayerVisible(DocAttributes.LayerIndex, true) ?? true);
+    public int Select(bool on) { if (on && !IsSelectable()) return 0; Selected = on; CommandLine.PostSelected.Remove(this); return Selected ? 1 : 0; }
     public int Select(bool on, bool syncHighlight) => Select(on);
-    public bool CommitChanges() => true;
+    public bool CommitChanges()
+    {
+      if (IsDeleted) return false;
+      if (editedGeometry != null) Document.Objects.Replace(this, editedGeometry);
+      if (editedAttributes != null) Document.Objects.ModifyAttributes(this, editedAttributes, true);
+      return true;
+    }
     public bool Highlight(bool enable) => true;
-    public bool IsVisible => !IsDeleted && !IsHidden && (Document?.Layers.LayerVisible(Attributes.LayerIndex) ?? true);
+    public bool IsVisible => !IsDeleted && !IsHidden && (Document?.Layers.LayerVisible(DocAttributes.LayerIndex) ?? true);
     public override string ToString() => ObjectType + " " + Id;
   }
 
@@ -143,7 +164,7 @@ namespace Rhino.DocObjects
   public partial class InstanceObject : RhinoObject
   {
     internal InstanceObject(RhinoDoc d, GeometryBase g, ObjectAttributes a) : base(d, g, a) { }
-    InstanceReferenceGeometry Ref => (InstanceReferenceGeometry)Geometry;
+    InstanceReferenceGeometry Ref => (InstanceReferenceGeometry)DocGeometry;
     public InstanceDefinition InstanceDefinition => RhinoDoc.FindInstanceDefinition(Ref.ParentIdefId);
     public Transform InstanceXform => Ref.Xform;
     public Point3d InsertionPoint => Ref.Xform * Point3d.Origin;
@@ -153,14 +174,20 @@ namespace Rhino.DocObjects
   public partial class ObjRef
   {
     readonly RhinoObject obj;
-    readonly GeometryBase geometry;
+    GeometryBase geometry, copied;
     public ObjRef(RhinoObject rhinoObject) { obj = rhinoObject; }
     public ObjRef(Guid id) : this(RhinoDoc.ActiveDoc?.Objects.FindId(id)) { }
     public ObjRef(RhinoDoc doc, Guid id) : this(doc.Objects.FindId(id)) { }
     internal ObjRef(GeometryBase g) { geometry = g; }
     public RhinoObject Object() => obj;
     public Guid ObjectId => obj?.Id ?? Guid.Empty;
-    public GeometryBase Geometry() => obj?.Geometry ?? geometry;
+    /// <summary>The command's own copy of the object's geometry.</summary>
+    public GeometryBase Geometry()
+    {
+      if (obj == null) return geometry;
+      if (copied != obj.DocGeometry) { copied = obj.DocGeometry; geometry = copied?.CommandCopy(); }
+      return geometry;
+    }
     public Point Point() => Geometry() as Point;
     public Curve Curve() => Geometry() as Curve;
     public TextDot TextDot() => Geometry() as TextDot;
@@ -197,8 +224,8 @@ namespace Rhino.DocObjects
       if (!o.IsReference && !ActiveObjects) return false;
       if (SelectedObjectsFilter && !o.Selected) return false;
       if (VisibleFilter && !o.IsVisible) return false;
-      if (LayerIndexFilter >= 0 && o.Attributes.LayerIndex != LayerIndexFilter) return false;
-      if (NameFilter != null && o.Attributes.Name != NameFilter) return false;
+      if (LayerIndexFilter >= 0 && o.DocAttributes.LayerIndex != LayerIndexFilter) return false;
+      if (NameFilter != null && o.DocAttributes.Name != NameFilter) return false;
       return true;
     }
   }

@@ -28,6 +28,7 @@ namespace Rhino.DocObjects.Tables
       var a = attributes?.Duplicate() ?? new ObjectAttributes { LayerIndex = doc.Layers.CurrentLayerIndex };
       var o = RhinoObject.Create(doc, geometry.Duplicate(), a);
       o.IsReference = reference;
+      if (a.ObjectId != Guid.Empty && FindId(a.ObjectId) == null) o.Id = a.ObjectId; // an id that is set and free is kept
       a.ObjectId = o.Id;
       All.Add(o);
       doc.AddUndo(() => o.IsDeleted = true);
@@ -56,16 +57,16 @@ namespace Rhino.DocObjects.Tables
     public IEnumerable<RhinoObject> GetObjectList(ObjectType type) => Live.Where(o => (o.ObjectType & type) != 0).ToList();
     public IEnumerable<RhinoObject> GetObjectList(Type type) => Live.Where(type.IsInstanceOfType).ToList();
     public RhinoObject[] FindByObjectType(ObjectType type) => GetObjectList(type).ToArray();
-    public RhinoObject[] FindByLayer(Layer layer) => layer == null ? null : Live.Where(o => o.Attributes.LayerIndex == layer.Index).ToArray();
+    public RhinoObject[] FindByLayer(Layer layer) => layer == null ? null : Live.Where(o => o.DocAttributes.LayerIndex == layer.Index).ToArray();
     public RhinoObject[] FindByLayer(string layerName) => FindByLayer(doc.Layers.FindName(layerName));
-    public RhinoObject[] FindByGroup(int groupIndex) => Live.Where(o => o.Attributes.Groups.Contains(groupIndex)).ToArray();
+    public RhinoObject[] FindByGroup(int groupIndex) => Live.Where(o => o.DocAttributes.Groups.Contains(groupIndex)).ToArray();
     public RhinoObject[] FindByUserString(string key, string value, bool caseSensitive) =>
       FindByUserString(key, value, caseSensitive, false, false, ObjectType.AnyObject);
     public RhinoObject[] FindByUserString(string key, string value, bool caseSensitive, bool searchGeometry, bool searchAttributes, ObjectType filter)
     {
       var cmp = caseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
-      return Live.Where(o => (o.ObjectType & filter) != 0 && o.Attributes.UserStrings.AllKeys.Any(k => string.Equals(k, key, cmp)
-        && string.Equals(o.Attributes.UserStrings[k], value, cmp))).ToArray();
+      return Live.Where(o => (o.ObjectType & filter) != 0 && o.DocAttributes.UserStrings.AllKeys.Any(k => string.Equals(k, key, cmp)
+        && string.Equals(o.DocAttributes.UserStrings[k], value, cmp))).ToArray();
     }
     public IEnumerable<RhinoObject> GetSelectedObjects(bool includeLights, bool includeGrips) => Live.Where(o => o.Selected).ToList();
 
@@ -93,12 +94,12 @@ namespace Rhino.DocObjects.Tables
 
     public bool Replace(Guid id, GeometryBase geometry) => Replace(FindId(id), geometry);
     public bool Replace(ObjRef objref, GeometryBase geometry) => Replace(objref.Object(), geometry);
-    bool Replace(RhinoObject o, GeometryBase geometry)
+    internal bool Replace(RhinoObject o, GeometryBase geometry)
     {
       if (o == null || geometry == null) return false;
-      var old = o.Geometry;
-      o.Geometry = geometry.Duplicate();
-      doc.AddUndo(() => o.Geometry = old);
+      var old = o.DocGeometry;
+      o.DocGeometry = geometry.Duplicate();
+      doc.AddUndo(() => o.DocGeometry = old);
       return true;
     }
     public bool Replace(Guid id, Point3d point) => Replace(id, new Point(point));
@@ -111,16 +112,16 @@ namespace Rhino.DocObjects.Tables
     public Guid Transform(RhinoObject obj, Transform xform, bool deleteOriginal)
     {
       if (obj == null) return Guid.Empty;
-      var g = obj.Geometry.Duplicate();
+      var g = obj.DocGeometry.Duplicate();
       g.Transform(xform);
       if (deleteOriginal)
       {
         Replace(obj, g);
         return obj.Id;
       }
-      return Add(g, obj.Attributes);
+      return Add(g, obj.DocAttributes);
     }
-    public Guid Duplicate(Guid id) { var o = FindId(id); return o == null ? Guid.Empty : Add(o.Geometry, o.Attributes); }
+    public Guid Duplicate(Guid id) { var o = FindId(id); return o == null ? Guid.Empty : Add(o.DocGeometry, o.DocAttributes); }
 
     public bool ModifyAttributes(Guid id, ObjectAttributes attributes, bool quiet) => ModifyAttributes(FindId(id), attributes, quiet);
     public bool ModifyAttributes(ObjRef objref, ObjectAttributes attributes, bool quiet) => ModifyAttributes(objref.Object(), attributes, quiet);
@@ -128,12 +129,12 @@ namespace Rhino.DocObjects.Tables
     {
       if (obj == null || attributes == null) return false;
       var a = attributes.Duplicate(); a.ObjectId = obj.Id;
-      obj.Attributes = a;
+      obj.DocAttributes = a; obj.Attributes = null;
       return true;
     }
-    public bool Hide(Guid id, bool ignoreLayerMode) { var o = FindId(id); if (o == null) return false; o.Attributes.Mode = ObjectMode.Hidden; return true; }
-    public bool Show(Guid id, bool ignoreLayerMode) { var o = FindId(id); if (o == null) return false; o.Attributes.Mode = ObjectMode.Normal; return true; }
-    public bool Lock(Guid id, bool ignoreLayerMode) { var o = FindId(id); if (o == null) return false; o.Attributes.Mode = ObjectMode.Locked; return true; }
+    public bool Hide(Guid id, bool ignoreLayerMode) { var o = FindId(id); if (o == null) return false; o.DocAttributes.Mode = ObjectMode.Hidden; return true; }
+    public bool Show(Guid id, bool ignoreLayerMode) { var o = FindId(id); if (o == null) return false; o.DocAttributes.Mode = ObjectMode.Normal; return true; }
+    public bool Lock(Guid id, bool ignoreLayerMode) { var o = FindId(id); if (o == null) return false; o.DocAttributes.Mode = ObjectMode.Locked; return true; }
   }
 
   public partial class LayerTable : IEnumerable<Layer>
@@ -193,15 +194,15 @@ namespace Rhino.DocObjects.Tables
     public bool Delete(int index, bool quiet)
     {
       var l = this[index];
-      if (l == null || index == current || doc.Objects.Any(o => o.Attributes.LayerIndex == index)) return false;
+      if (l == null || index == current || doc.Objects.Any(o => o.DocAttributes.LayerIndex == index)) return false;
       l.IsDeleted = true;
       return true;
     }
-    /// <summary>A layer shows when it and all its parents are on.</summary>
-    internal bool LayerVisible(int index)
+    /// <summary>A layer shows when it and all its parents are on (and, asked so, none of them is locked).</summary>
+    internal bool LayerVisible(int index, bool andUnlocked = false)
     {
       for (var l = this[index]; l != null; l = l.ParentLayerId == Guid.Empty ? null : FindId(l.ParentLayerId))
-        if (!l.IsVisible) return false;
+        if (!l.IsVisible || andUnlocked && l.IsLocked) return false;
       return true;
     }
   }
@@ -229,13 +230,13 @@ namespace Rhino.DocObjects.Tables
     public int Add(string name, IEnumerable<Guid> objectIds)
     {
       int index = Add(name);
-      foreach (var id in objectIds) doc.Objects.FindId(id)?.Attributes.AddToGroup(index);
+      foreach (var id in objectIds) doc.Objects.FindId(id)?.DocAttributes.AddToGroup(index);
       return index;
     }
     public bool AddToGroup(int groupIndex, Guid objectId)
     {
       var o = doc.Objects.FindId(objectId);
-      o?.Attributes.AddToGroup(groupIndex);
+      o?.DocAttributes.AddToGroup(groupIndex);
       return o != null;
     }
     public bool AddToGroup(int groupIndex, IEnumerable<Guid> objectIds) => objectIds.All(id => AddToGroup(groupIndex, id));

@@ -58,9 +58,9 @@ namespace Rhino.DocObjects
       }
       foreach (var s in src.Objects)
       {
-        var a = s.Attributes.Duplicate();
+        var a = s.DocAttributes.Duplicate();
         a.LayerIndex = layers.TryGetValue(a.LayerIndex, out var li) ? li : layers.Values.First();
-        var o = doc.Objects.AddObject(s.Geometry, a, true);
+        var o = doc.Objects.AddObject(s.DocGeometry, a, true);
         o.Id = a.ObjectId = s.Id;
         o.ReferenceModelSerialNumber = m.Serial;
       }

@@ -34,8 +34,8 @@ namespace Rhino.FileIO
     readonly RhinoObject obj;
     internal File3dmObject(RhinoObject obj) { this.obj = obj; }
     public Guid Id => obj.Id;
-    public GeometryBase Geometry => obj.Geometry;
-    public ObjectAttributes Attributes => obj.Attributes;
+    public GeometryBase Geometry => obj.DocGeometry;
+    public ObjectAttributes Attributes => obj.DocAttributes;
   }
 }
 

@@ -21,6 +21,8 @@ namespace Rhino.Geometry
       c.ViewportIds = new List<Guid>(ViewportIds);
       return c;
     }
+    /// <summary>A command's copy shares the document's viewport list: RemoveClipViewportId on it frees the viewport (DisableAttachedClippingPlane).</summary>
+    internal override GeometryBase CommandCopy() { var c = (ClippingPlaneSurface)Duplicate(); c.ViewportIds = ViewportIds; return c; }
     internal override string ToText() => "clippingplane " + Plane + " " + XExtents + " " + YExtents + (ViewportIds.Count > 0 ? " viewports=" + string.Join(",", ViewportIds) : "");
     /// <summary>viewports= takes ids, or names of details and views read before.</summary>
     [TextForm("clippingplane")]
@@ -42,7 +44,7 @@ namespace Rhino.DocObjects
   public partial class ClippingPlaneObject : RhinoObject
   {
     internal ClippingPlaneObject(RhinoDoc d, GeometryBase g, ObjectAttributes a) : base(d, g, a) { }
-    internal ClippingPlaneSurface Surface => (ClippingPlaneSurface)Geometry;
+    internal ClippingPlaneSurface Surface => (ClippingPlaneSurface)DocGeometry;
     public bool AddClipViewport(RhinoViewport viewport, bool commit)
     {
       if (!Surface.ViewportIds.Contains(viewport.Id)) Surface.ViewportIds.Add(viewport.Id);

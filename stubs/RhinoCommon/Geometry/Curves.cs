@@ -30,6 +30,8 @@ namespace Rhino.Geometry
     }
     public GeometryBase Duplicate() => DuplicateGeometry().WithUserStrings(this);
     protected virtual GeometryBase DuplicateGeometry() => (GeometryBase)MemberwiseClone();
+    /// <summary>The copy a command gets of a document object's geometry.</summary>
+    internal virtual GeometryBase CommandCopy() => Duplicate();
     public bool Translate(Vector3d v) => Transform(Geometry.Transform.Translation(v));
     public bool Translate(double x, double y, double z) => Translate(new Vector3d(x, y, z));
     public bool Rotate(double angle, Vector3d axis, Point3d center) => Transform(Geometry.Transform.Rotation(angle, axis, center));
@@ -91,7 +93,7 @@ namespace Rhino.Geometry
     {
       var idef = RhinoDoc.FindInstanceDefinition(ParentIdefId);
       var b = BoundingBox.Empty;
-      if (idef != null) foreach (var o in idef.GetObjects()) b.Union(o.Geometry.GetBoundingBox(Xform));
+      if (idef != null) foreach (var o in idef.GetObjects()) b.Union(o.DocGeometry.GetBoundingBox(Xform));
       return b;
     }
     internal override string ToText()

@@ -36,8 +36,8 @@ namespace Rhino.Input.Custom
     /// <summary>Objects may be filtered further by a subclass.</summary>
     public virtual bool CustomGeometryFilter(RhinoObject rhObject, Geometry.GeometryBase geometry, Geometry.ComponentIndex componentIndex) => true;
 
-    bool Accepts(RhinoObject o) => o != null && !o.IsDeleted && (GeometryFilter & o.ObjectType) != 0
-      && (ReferenceObjectSelect || !o.IsReference) && CustomGeometryFilter(o, o.Geometry, default(Geometry.ComponentIndex));
+    bool Accepts(RhinoObject o) => o != null && o.IsSelectable() && (GeometryFilter & o.ObjectType) != 0
+      && (ReferenceObjectSelect || !o.IsReference) && CustomGeometryFilter(o, o.DocGeometry, default(Geometry.ComponentIndex));
 
     public GetResult Get() => GetMultiple(1, 1);
 
@@ -72,15 +72,15 @@ namespace Rhino.Input.Custom
         {
           var hits = Guid.TryParse(word, out var id)
             ? new[] { doc.Objects.FindId(id) }.Where(o => o != null).ToArray()
-            : doc.Objects.Where(o => string.Equals(o.Attributes.Name, word, StringComparison.OrdinalIgnoreCase)).ToArray();
+            : doc.Objects.Where(o => string.Equals(o.DocAttributes.Name, word, StringComparison.OrdinalIgnoreCase)).ToArray();
           var ok = hits.Where(Accepts).ToArray();
-          if (ok.Length == 0) { Console.WriteLine(hits.Length == 0 ? $"No object '{word}'." : $"'{word}' is not a {GeometryFilter}."); bad = true; }
+          if (ok.Length == 0) { Console.WriteLine(hits.Length == 0 ? $"No object '{word}'." : $"'{word}' is not a selectable {GeometryFilter}."); bad = true; }
           found.AddRange(ok);
         }
         if (bad && found.Count == 0) { if (TakeCommon(line)) return result; continue; }
         if (GroupSelect)
           foreach (var o in found.ToList())
-            foreach (var g in o.Attributes.Groups)
+            foreach (var g in o.DocAttributes.Groups)
               found.AddRange(doc.Groups.GroupMembers(g).Where(Accepts));
         found = found.Distinct().ToList();
         if (maximumNumber > 0) found = found.Take(maximumNumber).ToList();

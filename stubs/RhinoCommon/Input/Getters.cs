@@ -158,7 +158,7 @@ namespace Rhino.Input.Custom
     public int OptionIndex() => chosen?.Index ?? -1;
     public GetResult Result() => result;
     public double Number() => number;
-    public string StringResult() => text;
+    public string StringResult() => text ?? "";
     public Point3d Point() => point;
     public Result CommandResult()
     {

@@ -17,7 +17,7 @@ namespace Rhino.DocObjects
     /// <summary>The object's own material, or its layer's; a default one when neither has one.</summary>
     public Material GetMaterial(bool frontMaterial)
     {
-      int i = Attributes.MaterialSource == ObjectMaterialSource.MaterialFromObject ? Attributes.MaterialIndex : Document?.Layers[Attributes.LayerIndex]?.RenderMaterialIndex ?? -1;
+      int i = DocAttributes.MaterialSource == ObjectMaterialSource.MaterialFromObject ? DocAttributes.MaterialIndex : Document?.Layers[DocAttributes.LayerIndex]?.RenderMaterialIndex ?? -1;
       return Document?.Materials[i] ?? new Material();
     }
   }

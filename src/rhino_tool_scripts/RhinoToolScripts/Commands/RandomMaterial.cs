@@ -71,8 +71,10 @@ namespace Corgi
       for (int i = 0; i < objrefs.Length; i++)
       {
         int index = random.Next(0, 255);
-        objrefs[i].Object().Attributes.MaterialSource = ObjectMaterialSource.MaterialFromObject;
-        objrefs[i].Object().Attributes.RenderMaterial = materials[index];
+        var obj = objrefs[i].Object();
+        obj.Attributes.MaterialSource = ObjectMaterialSource.MaterialFromObject;
+        obj.Attributes.RenderMaterial = materials[index];
+        obj.CommitChanges();
       }
       doc.Views.RedrawEnabled = true;
       doc.Views.Redraw();
