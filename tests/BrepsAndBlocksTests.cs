@@ -23,6 +23,8 @@ namespace Corgi.Tests
       return "brep " + string.Join(" / ", faces);
     }
     static (double, double)[] Square(double x0, double y0, double size) => new[] { (x0, y0), (x0 + size, y0), (x0 + size, y0 + size), (x0, y0 + size) };
+    /// <summary>A square turned 45° about Z: its corners r from the centre along the axes.</summary>
+    static (double, double)[] Diamond(double x, double y, double r) => new[] { (x, y - r), (x + r, y), (x, y + r), (x - r, y) };
     static readonly (double, double)[] L = { (0, 0), (3, 0), (3, 1), (1, 1), (1, 2), (0, 2) };
     static double Volume(GeometryBase g) => VolumeMassProperties.Compute(g).Volume;
     static BoundingBox Box(RhinoObject o) => o.Geometry.GetBoundingBox(true);
@@ -30,17 +32,18 @@ namespace Corgi.Tests
     [Fact]
     public void ExtrusionsFromBoxReplacesBoxesWithBoxExtrusions()
     {
-      var s = Session.Run("layer \"Walls\"\nbox 0,0,0 2,1,3 name=b1 layer=Walls", "ExtrusionsFromBox", "b1");
+      var s = Session.Run($"layer \"Walls\"\n{Prism(3, Diamond(1, 1, 1))} name=b1 layer=Walls", "ExtrusionsFromBox", "b1");
       var e = Assert.IsType<Extrusion>(s.Named("b1").Geometry);
       Assert.True(e.IsCappedAtTop);
-      Assert.Equal(new Point3d(2, 1, 3), Box(s.Named("b1")).Max);
+      Assert.Equal(6, Volume(e), 9);
+      Assert.True(Box(s.Named("b1")).Max.DistanceTo(new Point3d(2, 2, 3)) < 1e-9);
       Assert.Equal("Walls", s.Doc.Layers[s.Named("b1").Attributes.LayerIndex].Name);
     }
 
     [Fact]
     public void ExtrusionsFromBoxNestedReplacesOnlyBreps_WhoseVolumeIsTheirBox_AlsoInBlocks()
     {
-      var s = Session.Run($"block \"B\"\nbox 0,0,0 1,1,1 block=B\ninstance B at=5,0,0 name=i\nbox 0,0,0 2,1,3 name=b1\n{Prism(1, L)} name=L",
+      var s = Session.Run($"block \"B\"\nbox 0,0,0 1,1,1 block=B\ninstance B at=5,0,0 name=i\n{Prism(3, Diamond(1, 1, 1))} name=b1\n{Prism(1, L)} name=L",
         "ExtrusionsFromBoxNested", "b1 L i");
       Assert.IsType<Extrusion>(s.Named("b1").Geometry);
       Assert.IsType<Brep>(s.Named("L").Geometry);
@@ -50,26 +53,28 @@ namespace Corgi.Tests
     [Fact]
     public void ExtrusionsFromBrepExtrudesPrismProfilesWithTheirHoles_AndLeavesOtherBreps()
     {
-      var s = Session.Run($"{Prism(1, L)} name=L\n{Prism(2, Square(10, 0, 4), Square(11, 1, 2).Reverse().ToArray())} name=H\n"
+      var s = Session.Run($"{Prism(1, L)} name=L\n{Prism(2, Diamond(12, 2, 2), Diamond(12, 2, 1).Reverse().ToArray())} name=H\n"
         + "brep 20,0,0 21,0,0 20,1,0 / 20,0,0 20,1,0 20,0,1 / 20,0,0 20,0,1 21,0,0 / 21,0,0 20,0,1 20,1,0 name=T", "ExtrusionsFromBrep", "L H T");
       var l = Assert.IsType<Extrusion>(s.Named("L").Geometry);
       var h = Assert.IsType<Extrusion>(s.Named("H").Geometry);
       Assert.Equal(4, Volume(l), 9);
       Assert.Equal(2, h.ProfileCount);
-      Assert.Equal(24, Volume(h), 9);
+      Assert.Equal(12, Volume(h), 9);
       Assert.Equal(new BoundingBox(10, 0, 0, 14, 4, 2), Box(s.Named("H")));
+      Assert.False(h.ToBrep().IsPointInside(new Point3d(12, 2, 1), 1e-9, false));
       Assert.IsType<Brep>(s.Named("T").Geometry);
     }
 
     [Fact]
     public void ExtrusionsFromBrepNestedSplitsBrepsIntoSolids_AndReachesIntoBlocks()
     {
-      var two = Prism(1, Square(0, 0, 1)) + " / " + Prism(2, Square(3, 0, 1)).Substring(5);
+      var two = Prism(1, Diamond(2, 2, 2), Diamond(2, 2, 1).Reverse().ToArray()) + " / " + Prism(2, Square(5, 0, 1)).Substring(5);
       var s = Session.Run($"block \"B\"\n{Prism(1, L)} block=B\ninstance B at=0,5,0 name=i\n{two} name=two", "ExtrusionsFromBrepNested", "No", "two i");
       Assert.Contains("converting", s.Output);
       var parts = s.Doc.Objects.Where(o => o.Name == "two").ToArray();
       Assert.All(parts, o => Assert.IsType<Extrusion>(o.Geometry));
-      Assert.Equal(new[] { 1.0, 2.0 }, parts.Select(o => Volume(o.Geometry)).OrderBy(v => v).Select(v => Math.Round(v, 9)));
+      Assert.Equal(new[] { 2.0, 6.0 }, parts.Select(o => Volume(o.Geometry)).OrderBy(v => v).Select(v => Math.Round(v, 9)));
+      Assert.DoesNotContain(parts, o => ((Extrusion)o.Geometry).ToBrep().IsPointInside(new Point3d(2, 2, 0.5), 1e-9, false));
       Assert.IsType<Extrusion>(s.Doc.InstanceDefinitions.Find("B").GetObjects().Single().Geometry);
     }
 

@@ -59,7 +59,7 @@ namespace Rhino.Geometry
     public bool TryGetPlane(out Plane plane)
     {
       var pts = OuterLoop.Points;
-      plane = new Plane(pts[0], Normal);
+      plane = new Plane(pts[0], pts[1] - pts[0], Vector3d.CrossProduct(Normal, pts[1] - pts[0]));
       var p = plane;
       return pts.All(q => Math.Abs(p.DistanceTo(q)) < 1e-6);
     }

@@ -115,7 +115,7 @@ namespace Rhino.Geometry
   public partial class Extrusion
   {
     /// <summary>Inner profiles come in the XY coordinates of the profile plane (the outer profile's, as Curve.TryGetPlane gives it), as in Rhino.</summary>
-    Transform ProfileToWorld => Geometry.Transform.PlaneToPlane(Plane.WorldXY, new Plane(Profiles[0][0], Polygon.VectorArea(Profiles[0])));
+    Transform ProfileToWorld { get { new PolylineCurve(Profiles[0]).TryGetPlane(out var p); return Geometry.Transform.PlaneToPlane(Plane.WorldXY, p); } }
     /// <summary>The box's base rectangle pushed along its Z side.</summary>
     public static Extrusion CreateBoxExtrusion(Box box, bool cap)
     {
