@@ -231,6 +231,7 @@ namespace Rhino
       if (Guid.TryParse(l.Get("id"), out var id)) d.Id = id;
       d.Viewport.Read(l);
       d.DetailGeometry.Ratio = l.Double("scale", 1);
+      if (!l.Has("width")) d.Viewport.Width /= d.DetailGeometry.Ratio;
       d.DetailGeometry.IsProjectionLocked = l.Bool("locked", false);
       foreach (var kv in l.Named.Where(kv => kv.Key.StartsWith("user.", StringComparison.OrdinalIgnoreCase))) d.DetailGeometry.SetUserString(kv.Key.Substring(5).Replace("_", " "), kv.Value);
       if (l.Bool("active", false)) page.SetActiveDetail(d.Id);
