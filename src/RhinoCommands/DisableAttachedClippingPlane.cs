@@ -69,6 +69,7 @@ namespace Corgi
                     var tres = rhdoc.Views.Find(view.ActiveViewport.Name, false);
                     
                     bool resultClip = clpl.RemoveClipViewportId(view.ActiveViewportID);
+                    rhobj.CommitChanges();
 
                     Rhino.FileIO.FileWriteOptions writeOptions = new Rhino.FileIO.FileWriteOptions();
                     writeOptions.SuppressDialogBoxes = true;
@@ -84,7 +85,7 @@ namespace Corgi
                 }
                 else
                 {
-                    clobjects[i].ClippingPlaneSurface().RemoveClipViewportId(view.ActiveViewportID);
+                    ((ClippingPlaneObject)clobjects[i].Object()).RemoveClipViewport(view.ActiveViewport, true);
                 }
                 
             }

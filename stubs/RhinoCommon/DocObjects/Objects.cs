@@ -104,7 +104,7 @@ namespace Rhino.DocObjects
     internal GeometryBase DocGeometry { get => geometry; set { geometry = value; editedGeometry = null; } }
     internal ObjectAttributes DocAttributes { get; set; }
     /// <summary>The command's copy of the geometry: it reaches the document through CommitChanges.</summary>
-    public GeometryBase Geometry => editedGeometry ?? (editedGeometry = Edited(geometry.CommandCopy()));
+    public GeometryBase Geometry => editedGeometry ?? (editedGeometry = Edited(geometry.Duplicate()));
     public GeometryBase DuplicateGeometry() => geometry.Duplicate();
     public ObjectAttributes Attributes { get => editedAttributes ?? (editedAttributes = Edited(DocAttributes.Duplicate())); set => editedAttributes = Edited(value); }
     T Edited<T>(T copy) { edited.Add(this); return copy; }
@@ -185,7 +185,7 @@ namespace Rhino.DocObjects
     public GeometryBase Geometry()
     {
       if (obj == null) return geometry;
-      if (copied != obj.DocGeometry) { copied = obj.DocGeometry; geometry = copied?.CommandCopy(); }
+      if (copied != obj.DocGeometry) { copied = obj.DocGeometry; geometry = copied?.Duplicate(); }
       return geometry;
     }
     public Point Point() => Geometry() as Point;

@@ -21,8 +21,6 @@ namespace Rhino.Geometry
       c.ViewportIds = new List<Guid>(ViewportIds);
       return c;
     }
-    /// <summary>A command's copy shares the document's viewport list: RemoveClipViewportId on it frees the viewport (DisableAttachedClippingPlane).</summary>
-    internal override GeometryBase CommandCopy() { var c = (ClippingPlaneSurface)Duplicate(); c.ViewportIds = ViewportIds; return c; }
     internal override string ToText() => "clippingplane " + Plane + " " + XExtents + " " + YExtents + (ViewportIds.Count > 0 ? " viewports=" + string.Join(",", ViewportIds) : "");
     /// <summary>viewports= takes ids, or names of details and views read before.</summary>
     [TextForm("clippingplane")]

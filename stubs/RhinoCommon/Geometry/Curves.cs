@@ -30,8 +30,6 @@ namespace Rhino.Geometry
     }
     public GeometryBase Duplicate() => DuplicateGeometry().WithUserStrings(this);
     protected virtual GeometryBase DuplicateGeometry() => (GeometryBase)MemberwiseClone();
-    /// <summary>The copy a command gets of a document object's geometry.</summary>
-    internal virtual GeometryBase CommandCopy() => Duplicate();
     public bool Translate(Vector3d v) => Transform(Geometry.Transform.Translation(v));
     public bool Translate(double x, double y, double z) => Translate(new Vector3d(x, y, z));
     public bool Rotate(double angle, Vector3d axis, Point3d center) => Transform(Geometry.Transform.Rotation(angle, axis, center));
