@@ -50,7 +50,7 @@ namespace Corgi
                 PolylineCurve crv = new PolylineCurve(pts);
                 
                 int iSubD = (int)((box.Max.Z - box.Min.Z) / dHeight);
-                dHeight = (box.Max.Z - box.Min.Z) / iSubD;
+                double dStep = (box.Max.Z - box.Min.Z) / iSubD;
                 var param = crv.DivideByCount(iSubD, true);
 
                 Plane[] stepPlanes = new Plane[param.Length - 1];
@@ -79,7 +79,7 @@ namespace Corgi
                             c[k].TryGetPlane(out Plane plane);
                             if (plane.PointAt(0, 0, 1).Z < plane.OriginZ) { c[k].Reverse(); }
                             // treads
-                            Extrusion ext = Extrusion.Create(c[k], dHeight, true);
+                            Extrusion ext = Extrusion.Create(c[k], dStep, true);
                             treads.Add(ext);
                         }
                     }

@@ -129,15 +129,20 @@ namespace Corgi.Tests
     [InlineData("StairsFromRamp")]
     public void RampsAreSlicedIntoGroupedTreadsAtTheStepHeight(string command)
     {
-      var s = Session.Run("units Meters\nbrep 0,0,0 8,0,1 8,2,1 0,2,0 name=r1", command, "r1", "0.25");
-      var treads = s.Added.OrderBy(o => Box(o).Min.Z).ToArray();
-      Assert.Equal(4, treads.Length);
-      for (int k = 0; k < 4; k++)
+      var s = Session.Run("units Meters\nbrep 0,0,0 8,0,1 8,2,1 0,2,0 name=r1\nbrep 0,5,0 8,5,1.5 8,7,1.5 0,7,0 name=r2", command, "r1 r2", "0.3");
+      // a group per ramp, each evening out the typed step on its own: 1 m in 3 treads, then 1.5 m in 5 of 0.3
+      var ramps = s.Added.GroupBy(o => o.Attributes.GetGroupList().Single()).OrderBy(g => Box(g.First()).Min.Y).ToArray();
+      Assert.Equal(new[] { 3, 5 }, ramps.Select(g => g.Count()));
+      for (int i = 0; i < 2; i++)
       {
-        var b = Box(treads[k]);
-        Assert.Equal((2.0 * k, 8.0, 0.25 * k, 0.25 * (k + 1)), (Math.Round(b.Min.X, 9), b.Max.X, Math.Round(b.Min.Z, 9), Math.Round(b.Max.Z, 9)));
+        var treads = ramps[i].OrderBy(o => Box(o).Min.Z).ToArray();
+        double n = treads.Length, rise = 1 + 0.5 * i;
+        for (int k = 0; k < n; k++)
+        {
+          var b = Box(treads[k]);
+          Assert.Equal((Math.Round(8 * k / n, 9), 8.0, Math.Round(rise * k / n, 9), Math.Round(rise * (k + 1) / n, 9)), (Math.Round(b.Min.X, 9), b.Max.X, Math.Round(b.Min.Z, 9), Math.Round(b.Max.Z, 9)));
+        }
       }
-      Assert.Single(treads.Select(o => o.Attributes.GetGroupList().Single()).Distinct());
     }
 
     [Fact]

@@ -52,7 +52,7 @@ namespace Corgi
                 ptsForInterSection.Add(minZ);
                 PolylineCurve IntersectionCrv = new PolylineCurve(ptsForInterSection);
                 int Divisions = (int)((bbox.Max.Z - bbox.Min.Z) / zStep);
-                zStep = (bbox.Max.Z - bbox.Min.Z) / Divisions;
+                double rampStep = (bbox.Max.Z - bbox.Min.Z) / Divisions;
 
                 //Create Plane Divisions
                 double[] DividedCrv = IntersectionCrv.DivideByCount(Divisions, true);
@@ -87,7 +87,7 @@ namespace Corgi
                             {
                                 joinedCurves[c].Reverse();
                             }
-                            Extrusion extrCurves = Extrusion.Create(joinedCurves[c], zStep, true);
+                            Extrusion extrCurves = Extrusion.Create(joinedCurves[c], rampStep, true);
                             extrusions.Add(extrCurves);
 
                         }
