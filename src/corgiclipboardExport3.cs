@@ -492,7 +492,7 @@ namespace Corgi
 
         public static Rhino.Commands.Result AddPlanFromLine(Rhino.RhinoDoc doc, Line sectionLine, double scale, double farOffset, int cutLineIndex, int farClippingIndex)
         {
-            double meterScale = RhinoMath.UnitScale(doc.ModelUnitSystem, UnitSystem.Meters);
+            double meterScale = RhinoMath.UnitScale(UnitSystem.Meters, doc.ModelUnitSystem);
             double nearOffset = 1.2 * meterScale;
 
             Vector3d xAxis = sectionLine.From - sectionLine.To;
