@@ -157,11 +157,11 @@ namespace Corgi
             doc.EarthAnchorPoint.EarthBasepointLatitude = latitude;
             doc.EarthAnchorPoint.EarthBasepointLongitude = longitude;
 
-            Transform modelToEarth = Rhino.RhinoDoc.ActiveDoc.EarthAnchorPoint.GetModelToEarthTransform(UnitSystem.None);
+            Transform modelToEarth = Rhino.RhinoDoc.ActiveDoc.EarthAnchorPoint.GetModelToEarthTransform(doc.ModelUnitSystem);
             Transform earthToModel;
             modelToEarth.TryGetInverse(out earthToModel);
 
-            double meterScale = RhinoMath.UnitScale(doc.ModelUnitSystem, UnitSystem.Meters);
+            double meterScale = RhinoMath.UnitScale(UnitSystem.Meters, doc.ModelUnitSystem);
             double halfExtent = 4000.0 * meterScale;
             Point3d basePoint = doc.EarthAnchorPoint.ModelBasePoint;
             Point3d upperCorner = basePoint + new Vector3d(halfExtent, halfExtent, 0.0);

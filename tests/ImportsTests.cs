@@ -72,12 +72,12 @@ namespace Corgi.Tests
       + "<way id=\"12\"><nd ref=\"5\"/><nd ref=\"6\"/><nd ref=\"3\"/><nd ref=\"5\"/><tag k=\"aeroway\" v=\"terminal\"/></way>\n"
       + "<way id=\"13\"><nd ref=\"7\"/><nd ref=\"8\"/><tag k=\"highway\" v=\"primary\"/></way>\n</osm>\n";
 
-    /// <summary>Ways per layer; the building's far corner, 0.001 degrees north-east of the anchor at latitude 35, in meters.</summary>
-    static void AssertWays(Session s, string all, int allCount, string buildings, string terminals)
+    /// <summary>Ways per layer; the building's far corner, 0.001 degrees north-east of the anchor at latitude 35, in meters (model units per meter given).</summary>
+    static void AssertWays(Session s, string all, int allCount, string buildings, string terminals, double perMeter = 1)
     {
       Assert.Equal(allCount, s.Doc.Objects.FindByLayer(all).Length);
       var b = s.Doc.Objects.FindByLayer(buildings).Single().Geometry.GetBoundingBox(true);
-      Assert.Equal(new[] { 0, 0, 91.19, 111.32 }, new[] { b.Min.X, b.Min.Y, b.Max.X, b.Max.Y }.Select(v => Math.Round(v, 2)));
+      Assert.Equal(new[] { 0, 0, 91.19, 111.32 }, new[] { b.Min.X, b.Min.Y, b.Max.X, b.Max.Y }.Select(v => Math.Round(v / perMeter, 2)));
       Assert.Single(s.Doc.Objects.FindByLayer(terminals));
       Assert.Equal(35, s.Doc.EarthAnchorPoint.EarthBasepointLatitude);
       Assert.Equal(139, s.Doc.EarthAnchorPoint.EarthBasepointLongitude);
@@ -94,7 +94,7 @@ namespace Corgi.Tests
     [Fact]
     public void ImportOSMDownloadsTheEightKilometreBoxFromTheMapServer()
     {
-      var s = new Session("units Meters\n");
+      var s = new Session("units Millimeters\n");
       var free = new TcpListener(IPAddress.Loopback, 0);
       free.Start();
       int port = ((IPEndPoint)free.LocalEndpoint).Port;
@@ -106,7 +106,7 @@ namespace Corgi.Tests
         Assert.StartsWith("Overpass replacement listening", server.StandardOutput.ReadLine());
         Environment.SetEnvironmentVariable("CORGI_OVERPASS_URL", $"http://127.0.0.1:{port}/api/map");
         s.Then("ImportOSM", "35", "139");
-        AssertWays(s, "05-light", 3, "01-heavy", "00-x-heavy");
+        AssertWays(s, "05-light", 3, "01-heavy", "00-x-heavy", 1000);
       }
       finally { Environment.SetEnvironmentVariable("CORGI_OVERPASS_URL", null); server.Kill(); }
     }
