@@ -102,17 +102,22 @@ brep 0,0,0 3,0,0 3,2,0 0,2,0 / 0,0,0 0,2,0 0,2,2 0,0,2 name=b1 layer=Plan user."
       {
         Xdotool("sleep 0.3"); // the window shows and lays out
         Assert.Equal(new[] { "65|Rooms|Plan||||||", "4|Offices|annex.3dm||||||", "69|Grand Total|||||||" }, Rows(form));
-        var grid = Find<swf.DataGridView>(form);
-        var header = grid.GetCellDisplayRectangle(grid.Columns["building"].Index, -1, false);
-        var at = grid.PointToScreen(new Point(header.X + header.Width / 2, header.Y + header.Height / 2));
-        Xdotool($"mousemove --sync {at.X} {at.Y} click 1");
+        Action<string> click = column => // the panel builds a new grid at each regrouping
+        {
+          var grid = Find<swf.DataGridView>(form);
+          var header = grid.GetCellDisplayRectangle(grid.Columns[column].Index, -1, false);
+          var at = grid.PointToScreen(new Point(header.X + header.Width / 2, header.Y + header.Height / 2));
+          Xdotool($"mousemove --sync {at.X} {at.Y} click 1");
+        };
+        click("building");
         Assert.Equal(new[] { "54||||||A||", "15||||||B||", "69|Grand Total|||||||" }, Rows(form));
+        click("elevation");
         s.Doc.Objects.Delete(s.Named("h2"), true);
         Find<swf.Button>(form, "Update").PerformClick();
-        Assert.Equal(new[] { "54||||||A||", "54|Grand Total|||||||" }, Rows(form));
+        Assert.Equal(new[] { "50||||||||0", "4||||||||6", "54|Grand Total|||||||" }, Rows(form));
         Find<swf.Button>(form, "Copy").PerformClick();
         Assert.Equal("Area (m)\tLayer Name\tLayer Parent 1\tLayer Parent 2\tLayer Parent 3\tRoom Name\tBuilding\tPhase\tElevation\t" + Environment.NewLine
-          + "54\t\t\t\t\t\tA\t\t0\t" + Environment.NewLine + "54\tGrand Total\t\t\t\t\t\t\t0\t" + Environment.NewLine, swf.Clipboard.GetText());
+          + "50\t\t\t\t\t\t\t\t0\t" + Environment.NewLine + "4\t\t\t\t\t\t\t\t6\t" + Environment.NewLine + "54\tGrand Total\t\t\t\t\t\t\t\t" + Environment.NewLine, swf.Clipboard.GetText());
       }
       finally { form.Close(); }
     }

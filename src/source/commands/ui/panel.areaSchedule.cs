@@ -657,9 +657,9 @@ namespace Corgi
                     clipboardText = clipboardText + collection[i].phase.ToString();
                 }
                 clipboardText = clipboardText + "\t";
-                if (collection[i].elevation != Double.NaN)
+                if (collection[i].elevationTxt != null)
                 {
-                    clipboardText = clipboardText + collection[i].elevation.ToString();
+                    clipboardText = clipboardText + collection[i].elevationTxt.ToString();
                 }
                 clipboardText = clipboardText + "\t" ;
                 clipboardText = clipboardText + Environment.NewLine;
