@@ -47,7 +47,8 @@ namespace Corgi.Tests
       BitConverter.GetBytes(3u).CopyTo(las, 107);
       for (int k = 0; k < 3; k++) BitConverter.GetBytes(0.01).CopyTo(las, 131 + 8 * k);
       BitConverter.GetBytes(1000.0).CopyTo(las, 155); BitConverter.GetBytes(2000.0).CopyTo(las, 163);
-      int[][] points = { new[] { 150, 250, 300, 65535, 2 }, new[] { 0, 0, 0, 0, 2 }, new[] { 100, 100, 100, 40000, 6 } };
+      // classes 2, 2 and 6; the second point withheld (0x80), the third synthetic (0x20): flags, not classes
+      int[][] points = { new[] { 150, 250, 300, 65535, 2 }, new[] { 0, 0, 0, 0, 0x82 }, new[] { 100, 100, 100, 40000, 0x26 } };
       for (int j = 0; j < 3; j++)
       {
         int o = 227 + 20 * j;

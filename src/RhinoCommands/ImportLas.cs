@@ -149,7 +149,7 @@ namespace Corgi
                                 {
                                     intensity = 255;
                                 }
-                                int classification = valuesAsBytes[offset + offset_data_uint];
+                                int classification = valuesAsBytes[offset + offset_data_uint] & 0x1F;
                                 ptrs[j] = new Point3d(converted_point_x, converted_point_y, converted_point_z
                                                         
                                                         );
