@@ -157,11 +157,11 @@ namespace Corgi
             doc.EarthAnchorPoint.EarthBasepointLatitude = latitude;
             doc.EarthAnchorPoint.EarthBasepointLongitude = longitude;
 
-            Transform modelToEarth = Rhino.RhinoDoc.ActiveDoc.EarthAnchorPoint.GetModelToEarthTransform(UnitSystem.None);
+            Transform modelToEarth = Rhino.RhinoDoc.ActiveDoc.EarthAnchorPoint.GetModelToEarthTransform(doc.ModelUnitSystem);
             Transform earthToModel;
             modelToEarth.TryGetInverse(out earthToModel);
 
-            double meterScale = RhinoMath.UnitScale(doc.ModelUnitSystem, UnitSystem.Meters);
+            double meterScale = RhinoMath.UnitScale(UnitSystem.Meters, doc.ModelUnitSystem);
             double halfExtent = 4000.0 * meterScale;
             Point3d basePoint = doc.EarthAnchorPoint.ModelBasePoint;
             Point3d upperCorner = basePoint + new Vector3d(halfExtent, halfExtent, 0.0);
@@ -492,7 +492,7 @@ namespace Corgi
 
         public static Rhino.Commands.Result AddPlanFromLine(Rhino.RhinoDoc doc, Line sectionLine, double scale, double farOffset, int cutLineIndex, int farClippingIndex)
         {
-            double meterScale = RhinoMath.UnitScale(doc.ModelUnitSystem, UnitSystem.Meters);
+            double meterScale = RhinoMath.UnitScale(UnitSystem.Meters, doc.ModelUnitSystem);
             double nearOffset = 1.2 * meterScale;
 
             Vector3d xAxis = sectionLine.From - sectionLine.To;
