@@ -73,7 +73,7 @@ namespace Rhino.DocObjects
   public partial class RhinoObject
   {
     GeometryBase geometry, editedGeometry;
-    ObjectAttributes editedAttributes;
+    ObjectAttributes attributes, editedAttributes;
     internal RhinoObject(RhinoDoc doc, GeometryBase geometry, ObjectAttributes attributes)
     {
       Document = doc;
@@ -102,7 +102,7 @@ namespace Rhino.DocObjects
     public Guid Id { get; internal set; }
     /// <summary>The document's geometry and attributes, as last committed.</summary>
     internal GeometryBase DocGeometry { get => geometry; set { geometry = value; editedGeometry = null; } }
-    internal ObjectAttributes DocAttributes { get; set; }
+    internal ObjectAttributes DocAttributes { get => attributes; set { attributes = value; editedAttributes = null; } }
     /// <summary>The command's copy of the geometry: it reaches the document through CommitChanges.</summary>
     public GeometryBase Geometry => editedGeometry ?? (editedGeometry = Edited(geometry.Duplicate()));
     public GeometryBase DuplicateGeometry() => geometry.Duplicate();

@@ -129,7 +129,7 @@ namespace Rhino.DocObjects.Tables
     {
       if (obj == null || attributes == null) return false;
       var a = attributes.Duplicate(); a.ObjectId = obj.Id;
-      obj.DocAttributes = a; obj.Attributes = null;
+      obj.DocAttributes = a;
       return true;
     }
     public bool Hide(Guid id, bool ignoreLayerMode) { var o = FindId(id); if (o == null) return false; o.DocAttributes.Mode = ObjectMode.Hidden; return true; }

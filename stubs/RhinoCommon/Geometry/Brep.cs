@@ -244,7 +244,8 @@ namespace Rhino.Geometry
     }
     public bool AddInnerProfile(Curve innerProfile)
     {
-      var loop = Loop(innerProfile).Select(p => ProfileToWorld * p).ToList();
+      var toWorld = ProfileToWorld;
+      var loop = Loop(innerProfile).Select(p => toWorld * p).ToList();
       if (Polygon.VectorArea(loop) * Polygon.VectorArea(Profiles[0]) > 0) loop.Reverse();
       Profiles.Add(loop);
       return true;
