@@ -95,12 +95,12 @@ namespace Rhino
     public static IEnumerable<RhinoDoc> OpenDocuments() => open.ToArray();
     public void Dispose() { open.Remove(this); headlessSeen.Remove(this); }
 
-    /// <summary>Writes the document in the stand-in's text form.</summary>
+    /// <summary>Writes the document in the stand-in's text form; false when the file can't be written, as in Rhino.</summary>
     public bool WriteFile(string path, FileIO.FileWriteOptions options)
     {
       var dir = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(path));
-      Directory.CreateDirectory(dir);
-      File.WriteAllLines(path, TextForm.Write(this, options?.WriteSelectedObjectsOnly == true));
+      try { Directory.CreateDirectory(dir); File.WriteAllLines(path, TextForm.Write(this, options?.WriteSelectedObjectsOnly == true)); }
+      catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) { return false; }
       if (options == null || options.UpdateDocumentPath) { Path = System.IO.Path.GetFullPath(path); Modified = false; }
       return true;
     }
