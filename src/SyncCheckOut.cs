@@ -25,41 +25,48 @@ namespace Corgi
             if (refs == null) return Rhino.Commands.Result.Cancel;
 
             List<Guid> refIds = new List<Guid>();
+            List<String> refPaths = new List<String>();
 
             uint num = 0;
-            String refPath = "";
+            Rhino.Commands.Result result = Rhino.Commands.Result.Success;
             for (int i = 0; i < refs.Length; i++)
             {
                 if (refs[i].Object().IsReference)
                 {
                     num = refs[i].Object().ReferenceModelSerialNumber;
-                    refPath = doc.Worksession.ModelPathFromSerialNumber(num);
+                    String refPath = doc.Worksession.ModelPathFromSerialNumber(num);
+                    if (!string.IsNullOrEmpty(refPath) && !refPaths.Contains(refPath)) refPaths.Add(refPath);
                     Guid refId = refs[i].Object().Id;
                     refIds.Add(refId);
                 }                
             }
 
 
-            if (!string.IsNullOrEmpty(refPath))
+            foreach (String refPath in refPaths)
             {
                 RhinoDoc refDoc = RhinoDoc.OpenHeadless(refPath);
+                if (refDoc == null) { result = Rhino.Commands.Result.Failure; continue; }
                 int objCount = refDoc.Objects.Select(refIds);
                 
                 string slPath = @"C:\temp\clipboard.3dm";
-                refDoc.ExportSelected(slPath);
+                bool exported = refDoc.ExportSelected(slPath);
 
-                doc.Import(slPath);                
-                bool save = doc.Save();
+                bool imported = exported && doc.Import(slPath);
+                bool save = imported && doc.Save();
                 
                 if (save)
                 {
                     refDoc.Objects.Delete(refIds, true);
                     refDoc.Save();
                 }
+                else
+                {
+                    result = Rhino.Commands.Result.Failure;
+                }
 
                 refDoc.Dispose();
             }
-            else
+            if (refPaths.Count == 0)
             {
                 RhinoApp.WriteLine("refPath == null");
             }
@@ -67,7 +74,7 @@ namespace Corgi
             string script = @"-Worksession Refresh Enter";
             RhinoApp.RunScript(script, false);
 
-            return Rhino.Commands.Result.Success;
+            return result;
         }
     }
 }

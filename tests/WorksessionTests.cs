@@ -38,6 +38,26 @@ namespace Corgi.Tests
       Assert.False(s.Named("w1").IsReference);
       Assert.True(s.Named("w2").IsReference);
       Assert.Equal("Walls::Inner", s.Doc.Layers[s.Named("w1").Attributes.LayerIndex].FullPath);
+
+      // objects picked from two reference models leave both
+      var two = InFolder("point 0,0,0 name=mine", f => { File.WriteAllText(Path.Combine(f, "central.3dm"), Central); File.WriteAllText(Path.Combine(f, "other.3dm"), "point 5,5,5 name=o1 id=33333333-0000-0000-0000-000000000000\npoint 6,6,6 name=o2 id=44444444-0000-0000-0000-000000000000\n"); },
+        "-Worksession", "Attach", "central.3dm", "Attach", "other.3dm", "", "SyncCheckOut", "w1 o1", "");
+      Assert.Equal(new[] { "w2" }, Names(Path.Combine(two.Folder, "central.3dm")));
+      Assert.Equal(new[] { "o2" }, Names(Path.Combine(two.Folder, "other.3dm")));
+      Assert.Equal(new[] { "mine", "o1", "w1" }, Names(two.Doc.Path));
+
+      // the temp file can't be written (a folder stands in its place): the central file keeps its objects
+      var blocked = InFolder("point 0,0,0 name=mine", f => { File.WriteAllText(Path.Combine(f, "central.3dm"), Central); Directory.CreateDirectory(Path.Combine(f, @"C:\temp\clipboard.3dm")); },
+        "-Worksession", "Attach", "central.3dm", "", "SyncCheckOut", "w1", "");
+      Assert.Equal(new[] { "w1", "w2" }, Names(Path.Combine(blocked.Folder, "central.3dm")));
+      Assert.Contains("SyncCheckOut failed.", blocked.Output);
+
+      // the reference model's file is gone since it was attached
+      var gone = InFolder("point 0,0,0 name=mine", f => File.WriteAllText(Path.Combine(f, "central.3dm"), Central), "-Worksession", "Attach", "central.3dm", "");
+      File.Delete(Path.Combine(gone.Folder, "central.3dm"));
+      gone.Then("SyncCheckOut", "w1", "");
+      Assert.Contains("SyncCheckOut failed.", gone.Output);
+      Assert.DoesNotContain("Exception", gone.Output);
     }
 
     [Fact]
