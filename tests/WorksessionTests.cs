@@ -75,6 +75,10 @@ namespace Corgi.Tests
     {
       const string baseline = "line 0,0,0 1,0,0 name=a id=aaaaaaaa-0000-0000-0000-000000000000\n"
         + "point 1,1,1 name=b id=bbbbbbbb-0000-0000-0000-000000000000\npoint 2,2,2 name=c id=cccccccc-0000-0000-0000-000000000000\n";
+      var none = InFolder(baseline, f => { }, "SyncWithCentral");
+      Assert.Contains("SyncWithCentral failed.", none.Output);
+      Assert.DoesNotContain("Exception", none.Output);
+
       string central = null;
       var s = InFolder(baseline + "point 7,7,7 name=e", f =>
       {
@@ -100,6 +104,14 @@ namespace Corgi.Tests
       Assert.Equal(merged, File.ReadAllText(central));
       Assert.Equal(merged, File.ReadAllText(Path.Combine(s.Folder, @"C:\temp\model_Merge.3dm")));
       Assert.Equal(new[] { "a", "c", "d", "e" }, Names(central));
+
+      // c moved here and in central since the last sync: the local edit stays and goes to central
+      File.WriteAllText(central, File.ReadAllText(central).Replace("point 2,2,2", "point 2,2,9"));
+      Environment.CurrentDirectory = s.Folder;
+      try { s.Then("_Move", "c", "", "0,0,0", "0,0,1", "SyncWithCentral"); }
+      finally { Environment.CurrentDirectory = cwd; }
+      Assert.Equal(new Point3d(2, 2, 3), ((Point)s.Named("c").Geometry).Location);
+      Assert.Equal(new Point3d(2, 2, 3), ((Point)RhinoDoc.OpenHeadless(central).Objects.Single(o => o.Name == "c").Geometry).Location);
     }
 
     [Fact]

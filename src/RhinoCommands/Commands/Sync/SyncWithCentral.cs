@@ -35,6 +35,11 @@ namespace RhinoCommands
         protected override Result RunCommand(RhinoDoc doc, RunMode mode)
         {
             var path = "C:\\temp\\";
+            if (!File.Exists(path + doc.Name + ".txt"))
+            {
+                Dialogs.ShowMessage("No central file path in " + path + doc.Name + ".txt", "Sync Failed");
+                return Rhino.Commands.Result.Failure;
+            }
             var filePathLines = File.ReadAllLines(path + doc.Name + ".txt");
 
             if (filePathLines.Length < 1)
@@ -58,6 +63,8 @@ namespace RhinoCommands
 
             var originFileComparable = File3dm.Read(path + originPathName);
             var centralFile = File3dm.Read(filePath);
+            if (originFileComparable == null || centralFile == null)
+                return Rhino.Commands.Result.Failure;
 
             var localGuidList = new List<Guid>();
             var originGuidList = new List<Guid>();
@@ -205,6 +212,8 @@ namespace RhinoCommands
                 }
 
             }
+            changedCentralGuid.RemoveAll(addtoServerGuid.Contains);//edited here too: the local edit goes to the server
+            centralUniqueGuid.RemoveAll(addtoServerGuid.Contains);
             for (int i = 0; i < originCentralGuid.Count; i++ )//add from server
             {
                 var id = originCentralGuid[i];
@@ -230,7 +239,8 @@ namespace RhinoCommands
 
 
             var options = new FileWriteOptions { SuppressDialogBoxes = true };
-            doc.WriteFile(path + centralServerName, options);
+            if (!doc.WriteFile(path + centralServerName, options))
+                return Rhino.Commands.Result.Failure;
 
             File.Copy(path + centralServerName, path + originPathName, true);
             File.Copy(path + centralServerName, System.IO.Path.Combine(direc, centralServerName), true);
