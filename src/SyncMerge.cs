@@ -73,12 +73,17 @@ namespace Corgi
                 }
                 string tempSL = @"C:\temp\clipboard.3dm";
 
-                doc.Write3dmFile(tempSL, writeOptions);
-                refDoc.Import(tempSL);
-                refDoc.SaveAs(fp);
+                bool written = doc.Write3dmFile(tempSL, writeOptions);
+                bool imported = written && refDoc.Import(tempSL);
+                bool saved = imported && refDoc.SaveAs(fp);
                 refDoc.Dispose();
                 File.Delete(tempSL);
 
+                if (!saved)
+                {
+                    RhinoApp.WriteLine("central file not saved. sync aborted");
+                    return Rhino.Commands.Result.Failure;
+                }
                 doc.Objects.Clear();
             }
 
