@@ -38,6 +38,26 @@ namespace Corgi.Tests
       Assert.False(s.Named("w1").IsReference);
       Assert.True(s.Named("w2").IsReference);
       Assert.Equal("Walls::Inner", s.Doc.Layers[s.Named("w1").Attributes.LayerIndex].FullPath);
+
+      // objects picked from two reference models leave both
+      var two = InFolder("point 0,0,0 name=mine", f => { File.WriteAllText(Path.Combine(f, "central.3dm"), Central); File.WriteAllText(Path.Combine(f, "other.3dm"), "point 5,5,5 name=o1 id=33333333-0000-0000-0000-000000000000\npoint 6,6,6 name=o2 id=44444444-0000-0000-0000-000000000000\n"); },
+        "-Worksession", "Attach", "central.3dm", "Attach", "other.3dm", "", "SyncCheckOut", "w1 o1", "");
+      Assert.Equal(new[] { "w2" }, Names(Path.Combine(two.Folder, "central.3dm")));
+      Assert.Equal(new[] { "o2" }, Names(Path.Combine(two.Folder, "other.3dm")));
+      Assert.Equal(new[] { "mine", "o1", "w1" }, Names(two.Doc.Path));
+
+      // the temp file can't be written (a folder stands in its place): the central file keeps its objects
+      var blocked = InFolder("point 0,0,0 name=mine", f => { File.WriteAllText(Path.Combine(f, "central.3dm"), Central); Directory.CreateDirectory(Path.Combine(f, @"C:\temp\clipboard.3dm")); },
+        "-Worksession", "Attach", "central.3dm", "", "SyncCheckOut", "w1", "");
+      Assert.Equal(new[] { "w1", "w2" }, Names(Path.Combine(blocked.Folder, "central.3dm")));
+      Assert.Contains("SyncCheckOut failed.", blocked.Output);
+
+      // the reference model's file is gone since it was attached
+      var gone = InFolder("point 0,0,0 name=mine", f => File.WriteAllText(Path.Combine(f, "central.3dm"), Central), "-Worksession", "Attach", "central.3dm", "");
+      File.Delete(Path.Combine(gone.Folder, "central.3dm"));
+      gone.Then("SyncCheckOut", "w1", "");
+      Assert.Contains("SyncCheckOut failed.", gone.Output);
+      Assert.DoesNotContain("Exception", gone.Output);
     }
 
     [Fact]
@@ -55,6 +75,10 @@ namespace Corgi.Tests
     {
       const string baseline = "line 0,0,0 1,0,0 name=a id=aaaaaaaa-0000-0000-0000-000000000000\n"
         + "point 1,1,1 name=b id=bbbbbbbb-0000-0000-0000-000000000000\npoint 2,2,2 name=c id=cccccccc-0000-0000-0000-000000000000\n";
+      var none = InFolder(baseline, f => { }, "SyncWithCentral");
+      Assert.Contains("SyncWithCentral failed.", none.Output);
+      Assert.DoesNotContain("Exception", none.Output);
+
       string central = null;
       var s = InFolder(baseline + "point 7,7,7 name=e", f =>
       {
@@ -80,6 +104,14 @@ namespace Corgi.Tests
       Assert.Equal(merged, File.ReadAllText(central));
       Assert.Equal(merged, File.ReadAllText(Path.Combine(s.Folder, @"C:\temp\model_Merge.3dm")));
       Assert.Equal(new[] { "a", "c", "d", "e" }, Names(central));
+
+      // c moved here and in central since the last sync: the local edit stays and goes to central
+      File.WriteAllText(central, File.ReadAllText(central).Replace("point 2,2,2", "point 2,2,9"));
+      Environment.CurrentDirectory = s.Folder;
+      try { s.Then("_Move", "c", "", "0,0,0", "0,0,1", "SyncWithCentral"); }
+      finally { Environment.CurrentDirectory = cwd; }
+      Assert.Equal(new Point3d(2, 2, 3), ((Point)s.Named("c").Geometry).Location);
+      Assert.Equal(new Point3d(2, 2, 3), ((Point)RhinoDoc.OpenHeadless(central).Objects.Single(o => o.Name == "c").Geometry).Location);
     }
 
     [Fact]
