@@ -169,14 +169,19 @@ brep 0,0,0 3,0,0 3,2,0 0,2,0 / 0,0,0 0,2,0 0,2,2 0,0,2 name=b1 layer=Plan user."
       var other = Path.Combine(s.Folder, "views.3dm");
       File.WriteAllText(other, "namedview \"North\"\nnamedview \"Plan 1\"\n");
       string[] labels = null;
+      int checkBoxes = 0;
       When("My Dialog", form =>
       {
         labels = All(form).OfType<swf.Label>().Select(l => l.Text).ToArray();
+        checkBoxes = All(form).OfType<swf.CheckBox>().Count();
         Find<swf.Button>(form, "OK").PerformClick();
       });
       s.Then("ImportNamedViewSelected", other);
       Assert.Equal(new[] { "North", "Plan 1" }, labels);
+      Assert.Equal(2, checkBoxes); // one for each named view
       Assert.Contains("named views imported", s.Output);
+      s.Then("ImportNamedViewSelected", Path.Combine(s.Folder, "missing.3dm")); // a file that can't be opened
+      Assert.Contains("ImportNamedViewSelected failed.", s.Output);
     }
   }
 }

@@ -63,7 +63,7 @@ namespace Corgi
         protected override Result RunCommand(RhinoDoc doc, RunMode mode)
         {
 
-            NamedViewTable namedViewDoc;
+            List<string> namedViewDoc = new List<string>();
 
 
             RhinoApp.WriteLine("select 3dm file");
@@ -78,18 +78,15 @@ namespace Corgi
             {
                 using (RhinoDoc doc2 = RhinoDoc.OpenHeadless(openFileDialog.FileName))
                 {
-                    namedViewDoc = doc2.NamedViews;
+                    if (doc2 == null)
+                        return Result.Failure;
+                    for (int i = 0; i < doc2.NamedViews.Count; i++)
+                        namedViewDoc.Add(doc2.NamedViews[i].Name);
                 };
             }
             else
                 return Result.Cancel;
 
-
-            CheckBox checkbox = new CheckBox();
-
-            checkbox.CheckedBinding.BindDataContext(
-                        (MyClass inst) => inst.CheckValue, // get
-                        (MyClass inst, bool? val) => inst.CheckValue = val.GetValueOrDefault());
 
             Dialog dlg = null;
             var cancelButton = new Button { Style = "cancel" };
@@ -111,11 +108,17 @@ namespace Corgi
             var tableRows = new List<TableRow>();
             for (int i = 0; i < namedViewDoc.Count; i++)
             {
+                CheckBox checkbox = new CheckBox();
+
+                checkbox.CheckedBinding.BindDataContext(
+                            (MyClass inst) => inst.CheckValue, // get
+                            (MyClass inst, bool? val) => inst.CheckValue = val.GetValueOrDefault());
+
                 TableCell[] row = {
                     checkbox,
                     new Label
                     {
-                        Text = namedViewDoc[i].Name,
+                        Text = namedViewDoc[i],
                         Style = "heading"
                     }
                 };

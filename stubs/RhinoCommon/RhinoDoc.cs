@@ -93,7 +93,8 @@ namespace Rhino
     }
     public static RhinoDoc FromRuntimeSerialNumber(uint serial) => open.FirstOrDefault(d => d.RuntimeSerialNumber == serial);
     public static IEnumerable<RhinoDoc> OpenDocuments() => open.ToArray();
-    public void Dispose() { open.Remove(this); headlessSeen.Remove(this); }
+    /// <summary>Closes the document; as in Rhino, its named view table reads nothing afterwards.</summary>
+    public void Dispose() { open.Remove(this); headlessSeen.Remove(this); namedViews?.All.Clear(); }
 
     /// <summary>Writes the document in the stand-in's text form.</summary>
     public bool WriteFile(string path, FileIO.FileWriteOptions options)
