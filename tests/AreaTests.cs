@@ -68,6 +68,13 @@ brep 0,0,0 3,0,0 3,2,0 0,2,0 / 0,0,0 0,2,0 0,2,2 0,0,2 name=b1 layer=Plan user."
       Assert.Contains("file saved at " + file + ".tsv", s.Output);
       Assert.Equal(new[] { "Program Category\tRoom Name\tArea (m)\tElevation\tBuilding\tPhase\tFilename\tLayer\tDate Updated", "\tLobby\t10\t0\t\t\tmodel\tPlan\t" + Today },
         File.ReadAllText(file + ".tsv").Split(new[] { "\r\n" }, StringSplitOptions.None));
+      // a document never saved has no folder or name to offer: the file goes where the person chooses
+      var unsaved = Rhino.RhinoDoc.Create(null);
+      unsaved.Import(s.Doc.Path);
+      unsaved.Objects.UnselectAll();
+      Rhino.CommandLine.Run(unsaved, new StringReader("ExportAreas\nb1\n" + file + "2\n"));
+      unsaved.Dispose();
+      Assert.Contains("\tLobby\t10\t0\t", File.ReadAllText(file + "2.tsv"));
     }
 
     [Fact]

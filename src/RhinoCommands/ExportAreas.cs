@@ -68,12 +68,17 @@ namespace Corgi
             }
 
             string fileName = "";
-            string path = doc.Path.Remove(doc.Path.Length - doc.Name.Length) + "tsv" + Path.DirectorySeparatorChar;
+            string path = doc.Path == null ? "" : doc.Path.Remove(doc.Path.Length - doc.Name.Length) + "tsv" + Path.DirectorySeparatorChar;
             
-            SaveFileDialog sfd = new SaveFileDialog { Filter = "*.tsv", InitialDirectory = path, FileName = doc.Name.Remove(doc.Name.Length-4) };
+            SaveFileDialog sfd = new SaveFileDialog { Filter = "*.tsv", InitialDirectory = path, FileName = doc.Name == null ? "" : doc.Name.Remove(doc.Name.Length-4) };
 
             if(mode == RunMode.Scripted)
             {
+                if (doc.Path == null)
+                {
+                    RhinoApp.WriteLine("the document is not saved: there is no folder to export to");
+                    return Result.Failure;
+                }
                 if (!Directory.Exists(path))
                 {
                     Directory.CreateDirectory(path);
