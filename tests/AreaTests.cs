@@ -83,6 +83,13 @@ brep 0,0,0 3,0,0 3,2,0 0,2,0 / 0,0,0 0,2,0 0,2,2 0,0,2 name=b1 layer=Plan user."
       var s = Session.Run(Plan, "-ExportHatches");
       var lines = File.ReadAllText(Path.Combine(s.Folder, "tsv", "model.tsv")).Split(new[] { "\r\n" }, StringSplitOptions.None);
       Assert.Equal(new[] { "Office\tR101\t50\t0\tA\t1\tmodel\tRooms\t" + Today, "\t\t15\t3\tB\t2\tmodel\tRooms\t" + Today, "\t\t4\t6\tA\t\tannex\tOffices\t" + Today }, lines.Skip(1));
+      // a document never saved: the picked hatch goes to the file the person chooses
+      var unsaved = Rhino.RhinoDoc.Create(null);
+      unsaved.Import(s.Doc.Path);
+      unsaved.Objects.UnselectAll();
+      Rhino.CommandLine.Run(unsaved, new StringReader("ExportHatches\nh1\n" + Path.Combine(s.Folder, "unsaved") + "\n"));
+      unsaved.Dispose();
+      Assert.Contains("Office\tR101\t50\t0\tA\t1\t", File.ReadAllText(Path.Combine(s.Folder, "unsaved.tsv")));
     }
 
     [Fact]

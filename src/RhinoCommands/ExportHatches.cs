@@ -74,19 +74,24 @@ namespace Corgi
             //load commons
            
             string FilePathName = "";
-            string FilePathDir = doc.Path.Remove(doc.Path.Length - doc.Name.Length) + "tsv" + Path.DirectorySeparatorChar;
+            string FilePathDir = doc.Path == null ? "" : doc.Path.Remove(doc.Path.Length - doc.Name.Length) + "tsv" + Path.DirectorySeparatorChar;
             
             
             SaveFileDialog safd = new SaveFileDialog()
             {
                 Filter = "*.tsv",
                 InitialDirectory = FilePathDir,
-                FileName = doc.Name.Remove(doc.Name.Length - 4)
+                FileName = doc.Name == null ? "" : doc.Name.Remove(doc.Name.Length - 4)
             };
 
 
             if (mode == RunMode.Scripted)
             {
+                if (doc.Path == null)
+                {
+                    RhinoApp.WriteLine("the document is not saved: there is no folder to export to");
+                    return Result.Failure;
+                }
 
                 //Check save folder path
                 if (!Directory.Exists(FilePathDir))
