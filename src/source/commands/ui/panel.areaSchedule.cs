@@ -617,7 +617,7 @@ namespace Corgi
             clipboardText = clipboardText + Environment.NewLine;
             for (int i = 0; i < collection.Count; i++)
             {
-                if (collection[i].area != Double.NaN)
+                if (!Double.IsNaN(collection[i].area))
                 {
                     clipboardText = clipboardText + collection[i].area.ToString();
                 }
