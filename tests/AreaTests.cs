@@ -68,6 +68,13 @@ brep 0,0,0 3,0,0 3,2,0 0,2,0 / 0,0,0 0,2,0 0,2,2 0,0,2 name=b1 layer=Plan user."
       Assert.Contains("file saved at " + file + ".tsv", s.Output);
       Assert.Equal(new[] { "Program Category\tRoom Name\tArea (m)\tElevation\tBuilding\tPhase\tFilename\tLayer\tDate Updated", "\tLobby\t10\t0\t\t\tmodel\tPlan\t" + Today },
         File.ReadAllText(file + ".tsv").Split(new[] { "\r\n" }, StringSplitOptions.None));
+      // a document never saved has no folder or name to offer: the file goes where the person chooses
+      var unsaved = Rhino.RhinoDoc.Create(null);
+      unsaved.Import(s.Doc.Path);
+      unsaved.Objects.UnselectAll();
+      Rhino.CommandLine.Run(unsaved, new StringReader("ExportAreas\nb1\n" + file + "2\n"));
+      unsaved.Dispose();
+      Assert.Contains("\tLobby\t10\t0\t", File.ReadAllText(file + "2.tsv"));
     }
 
     [Fact]
@@ -76,6 +83,13 @@ brep 0,0,0 3,0,0 3,2,0 0,2,0 / 0,0,0 0,2,0 0,2,2 0,0,2 name=b1 layer=Plan user."
       var s = Session.Run(Plan, "-ExportHatches");
       var lines = File.ReadAllText(Path.Combine(s.Folder, "tsv", "model.tsv")).Split(new[] { "\r\n" }, StringSplitOptions.None);
       Assert.Equal(new[] { "Office\tR101\t50\t0\tA\t1\tmodel\tRooms\t" + Today, "\t\t15\t3\tB\t2\tmodel\tRooms\t" + Today, "\t\t4\t6\tA\t\tannex\tOffices\t" + Today }, lines.Skip(1));
+      // a document never saved: the picked hatch goes to the file the person chooses
+      var unsaved = Rhino.RhinoDoc.Create(null);
+      unsaved.Import(s.Doc.Path);
+      unsaved.Objects.UnselectAll();
+      Rhino.CommandLine.Run(unsaved, new StringReader("ExportHatches\nh1\n" + Path.Combine(s.Folder, "unsaved") + "\n"));
+      unsaved.Dispose();
+      Assert.Contains("Office\tR101\t50\t0\tA\t1\t", File.ReadAllText(Path.Combine(s.Folder, "unsaved.tsv")));
     }
 
     [Fact]
@@ -169,14 +183,19 @@ brep 0,0,0 3,0,0 3,2,0 0,2,0 / 0,0,0 0,2,0 0,2,2 0,0,2 name=b1 layer=Plan user."
       var other = Path.Combine(s.Folder, "views.3dm");
       File.WriteAllText(other, "namedview \"North\"\nnamedview \"Plan 1\"\n");
       string[] labels = null;
+      int checkBoxes = 0;
       When("My Dialog", form =>
       {
         labels = All(form).OfType<swf.Label>().Select(l => l.Text).ToArray();
+        checkBoxes = All(form).OfType<swf.CheckBox>().Count();
         Find<swf.Button>(form, "OK").PerformClick();
       });
       s.Then("ImportNamedViewSelected", other);
       Assert.Equal(new[] { "North", "Plan 1" }, labels);
+      Assert.Equal(2, checkBoxes); // one for each named view
       Assert.Contains("named views imported", s.Output);
+      s.Then("ImportNamedViewSelected", Path.Combine(s.Folder, "missing.3dm")); // a file that can't be opened
+      Assert.Contains("ImportNamedViewSelected failed.", s.Output);
     }
   }
 }
