@@ -158,6 +158,11 @@ namespace Corgi.Tests
       var colors = ((Mesh)s.Named("ground").Geometry).VertexColors.Select(c => c.ToArgb()).ToArray();
       int blue = Color.FromArgb(0, 131, 197).ToArgb(), white = Color.FromArgb(255, 255, 255).ToArgb();
       Assert.Equal(new[] { blue, white, blue, blue }, colors);
+      // a surface to analyze, a mesh and a curve as opaque objects, a vertex hidden from both view points
+      var s2 = Session.Run("point 0,0,10 name=a\npoint 10,0,10 name=b\nbrep 0,0,0 10,0,0 10,1,0 0,1,0 name=floor\nmesh -1,-1,5 6,-1,5 6,2,5 -1,2,5 faces=0,1,2,3 name=m\nline 0,5,0 1,5,0 name=c",
+        "LineOfSight", "a b", "floor", "m c");
+      var floor = Assert.IsType<Mesh>(s2.Named("floor").Geometry);
+      Assert.Equal(floor.Vertices.ToPoint3dArray().Select(v => v.X == 0 ? white : Color.FromArgb(127, 193, 226).ToArgb()), floor.VertexColors.Select(c => c.ToArgb()));
     }
 
     [Fact]

@@ -71,6 +71,11 @@ namespace Corgi
             {
 
                 Mesh m = sceneSurfaces[i].Mesh();
+                if (m == null && sceneSurfaces[i].Brep() != null)
+                {
+                    m = new Mesh();
+                    foreach (Mesh bm in Mesh.CreateFromBrep(sceneSurfaces[i].Brep(), MeshingParameters.FastRenderMesh)) m.Append(bm);
+                }
                 if (m != null)
                 {
 
@@ -79,10 +84,10 @@ namespace Corgi
                 }
 
             }
-            //for opaque surface or polysurface
+            //for opaque surface, polysurface or mesh
             for (int i = 0; i < opaqueMesh.Length; i++)
             {
-                if (opaque[i].Geometry().ObjectType != ObjectType.Mesh)
+                if (opaque[i].Geometry().ObjectType != ObjectType.Mesh && opaque[i].Brep() != null)
                 {
                     Mesh[] tempMesh = Mesh.CreateFromBrep(opaque[i].Brep(), MeshingParameters.FastRenderMesh);
                     for (int ii = 0; ii < tempMesh.Length; ii++)
@@ -90,6 +95,10 @@ namespace Corgi
 
                         opaqueMeshes.Append(tempMesh[ii]);
                     }
+                }
+                else if (opaque[i].Mesh() != null)
+                {
+                    opaqueMeshes.Append(opaque[i].Mesh());
                 }
             }
 
@@ -135,7 +144,6 @@ namespace Corgi
                             if (fi.Length != 0)
                             {
                                 hits++;
-                                break;
                             }
                         }
                         catch
