@@ -34,11 +34,11 @@ namespace RhinoCommands
             go.SetCommandPrompt("select Poly surfaces");
             go.GeometryFilter = ObjectType.Brep;
             go.GroupSelect = true;
-            go.GetMultiple(1, 0);
             go.SubObjectSelect = false;
             go.EnableClearObjectsOnEntry(false);
             go.DeselectAllBeforePostSelect = false;
             go.AddOptionToggle("Delete Input Surfaces", ref toggleDelete);
+            go.GetMultiple(1, 0);
             go.SetCommandPrompt("Select Surfaces");
 
 

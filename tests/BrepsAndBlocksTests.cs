@@ -103,6 +103,7 @@ namespace Corgi.Tests
       var face = ((Brep)o.Geometry).Faces.Single();
       Assert.Equal(12, AreaMassProperties.Compute(face).Area, 9);
       Assert.Equal(("b1", "Roof", "v"), (o.Name, s.Doc.Layers[o.Attributes.LayerIndex].Name, o.Attributes.GetUserString("k")));
+      Assert.Equal(2, Session.Run("box 0,0,0 4,3,1 name=b1", command, "DeleteInputSurfaces=Keep", "b1").Doc.Objects.Count());
     }
 
     [Theory]

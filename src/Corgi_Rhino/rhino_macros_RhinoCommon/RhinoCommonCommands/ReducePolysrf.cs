@@ -39,11 +39,11 @@ namespace RhinoCommands
       go.SetCommandPrompt("reduce brep to single face");
       go.GeometryFilter = Rhino.DocObjects.ObjectType.Brep;
       go.GroupSelect = true;
-      go.GetMultiple(1, 0);
       go.SubObjectSelect = false;
       go.EnableClearObjectsOnEntry(false);
       go.DeselectAllBeforePostSelect = false;
       go.AddOptionToggle("Delete Input Surfaces", ref keepit);
+      go.GetMultiple(1, 0);
       go.SetCommandPrompt("Select Surfaces");
       
 
