@@ -116,6 +116,13 @@ namespace Corgi.Tests
       Assert.Equal(1, h.PatternIndex);
       Assert.Equal(12, AreaMassProperties.Compute(h).Area, 9);
       Assert.Equal(("s1", Color.FromArgb(0, 255, 0).ToArgb()), (s.Doc.Objects.Single().Name, s.Doc.Objects.Single().Attributes.ObjectColor.ToArgb()));
+      // the input kept when asked; each face of a polysurface hatched before it is deleted
+      var t = Session.Run("hatchpattern \"Solid\"\nbrep 0,0,5 4,0,5 4,4,5 0,4,5 name=s1\nbrep 0,0,0 4,0,0 4,4,0 0,4,0 / 4,0,0 8,0,0 8,4,0 4,4,0 name=two",
+        command, "DeleteInputSurfaces=Keep", "s1", command, "DeleteInputSurfaces=Delete", "two");
+      var hatches = t.Doc.Objects.GetObjectList(ObjectType.Hatch).ToArray();
+      Assert.Equal(new[] { "s1", "two", "two" }, hatches.Select(o => o.Name));
+      Assert.Equal(48, hatches.Sum(o => AreaMassProperties.Compute((Hatch)o.Geometry).Area), 9);
+      Assert.Equal("s1", t.Doc.Objects.GetObjectList(ObjectType.Brep).Single().Name);
     }
 
     [Fact]

@@ -35,15 +35,15 @@ namespace Corgi
             go.SetCommandPrompt("select planar surfaces to hatch");
             go.GeometryFilter = Rhino.DocObjects.ObjectType.Brep;
             go.GroupSelect = true;
-            go.GetMultiple(1, 0);
             go.SubObjectSelect = false;
             go.EnableClearObjectsOnEntry(false);
             go.DeselectAllBeforePostSelect = false;
 
             go.AddOptionToggle("Delete Input Surfaces", ref sw);
+            go.GetMultiple(1, 0);
 
             go.SetCommandPrompt("Select Surfaces");
-            Settings.SetBool("HatchFromSurfaceDeleteInput", delete);
+            Settings.SetBool("HatchFromSurfaceDeleteInput", sw.CurrentValue);
             if (go.CommandResult() != Rhino.Commands.Result.Success)
                 return go.CommandResult();
 
@@ -58,21 +58,24 @@ namespace Corgi
 
 
                     Brep s = ((Brep)curveObj.Geometry);
-                    BrepFace bf = s.Faces[0];
+                    for (int f = 0; f < s.Faces.Count; f++)
+                    {
+                        BrepFace bf = s.Faces[f];
                     
-                    System.Collections.Generic.List<Curve> crvs = new System.Collections.Generic.List<Curve>();
-                    for(int j=0; j < bf.Loops.Count; j++)
-                    {
-                        Curve loop = bf.Loops[j].To3dCurve();
-                        crvs.Add(loop);
-                    }
+                        System.Collections.Generic.List<Curve> crvs = new System.Collections.Generic.List<Curve>();
+                        for(int j=0; j < bf.Loops.Count; j++)
+                        {
+                            Curve loop = bf.Loops[j].To3dCurve();
+                            crvs.Add(loop);
+                        }
 
-                    int hatchPattern = doc.HatchPatterns.FindName("Solid").Index;
+                        int hatchPattern = doc.HatchPatterns.FindName("Solid").Index;
 
-                    var solidHatches = Rhino.Geometry.Hatch.Create(crvs, hatchPattern, 0, 1.0, Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
-                    for(int j=0;j<solidHatches.Length;j++) 
-                    {
-                        doc.Objects.AddHatch(solidHatches[j], att);
+                        var solidHatches = Rhino.Geometry.Hatch.Create(crvs, hatchPattern, 0, 1.0, Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
+                        for(int j=0;j<solidHatches.Length;j++) 
+                        {
+                            doc.Objects.AddHatch(solidHatches[j], att);
+                        }
                     }
 
                     Guid guid = go.Object(i).ObjectId;

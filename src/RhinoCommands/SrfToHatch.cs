@@ -24,13 +24,13 @@ namespace Corgi
             gs.SetCommandPrompt("select planar surfaces to hatch");
             gs.GeometryFilter = Rhino.DocObjects.ObjectType.Brep;
             gs.GroupSelect = true;
-            gs.GetMultiple(1, 0);
             gs.SubObjectSelect = false;
             gs.EnableClearObjectsOnEntry(false);
             gs.DeselectAllBeforePostSelect = false;
             gs.AddOptionToggle("Delete Input Surfaces", ref toggle);
+            gs.GetMultiple(1, 0);
             gs.SetCommandPrompt("Select Surfaces");
-            Settings.SetBool("SrfToHatchDeleteInput", deleteInputSurfaces);
+            Settings.SetBool("SrfToHatchDeleteInput", toggle.CurrentValue);
             if (gs.CommandResult() != Result.Success)
                 return gs.CommandResult();
 
@@ -42,19 +42,22 @@ namespace Corgi
                 Rhino.DocObjects.ObjectAttributes attributes = new Rhino.DocObjects.ObjectAttributes();
                 attributes = obj.Attributes;
                 Brep srfBrep = (Brep)obj.Geometry;
-                BrepFace srfFace = srfBrep.Faces[0];
+                for (int f = 0; f < srfBrep.Faces.Count; f++)
+                {
+                    BrepFace srfFace = srfBrep.Faces[f];
 
-                List<Curve> boundaryCurve = new List<Curve>();
-                for (int j = 0; j < srfFace.Loops.Count; j++)
-                {
-                    Curve loopCurve = srfFace.Loops[j].To3dCurve();
-                    boundaryCurve.Add(loopCurve);
-                }
-                int index_hatch = doc.HatchPatterns.FindName("Solid").Index;
-                var result = Hatch.Create(boundaryCurve, index_hatch, 0, 1, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
-                for (int j = 0; j < result.Length; j++)
-                {
-                    doc.Objects.AddHatch(result[j], attributes);
+                    List<Curve> boundaryCurve = new List<Curve>();
+                    for (int j = 0; j < srfFace.Loops.Count; j++)
+                    {
+                        Curve loopCurve = srfFace.Loops[j].To3dCurve();
+                        boundaryCurve.Add(loopCurve);
+                    }
+                    int index_hatch = doc.HatchPatterns.FindName("Solid").Index;
+                    var result = Hatch.Create(boundaryCurve, index_hatch, 0, 1, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
+                    for (int j = 0; j < result.Length; j++)
+                    {
+                        doc.Objects.AddHatch(result[j], attributes);
+                    }
                 }
                 Guid ObjectId = gs.Object(i).ObjectId;
 
