@@ -181,8 +181,8 @@ namespace Corgi.Tests
       var breps = s.Doc.Objects.GetObjectList(ObjectType.Brep).ToArray();
       Assert.Equal(new[] { 5.0, 5, 5, 5 }, ((Brep)breps[0].Geometry).Vertices.Select(v => v.Location.Z));
       Assert.Equal(4, s.Doc.Objects.GetObjectList(ObjectType.Point).Count());
-      Assert.Equal(new[] { "", "s1" }, breps.Skip(1).Select(o => o.Name));
-      var z = ((Brep)breps[2].Geometry).Vertices.Select(v => Math.Round(v.Location.Z, 9)).ToArray();
+      Assert.Equal(new[] { "s1" }, breps.Skip(1).Select(o => o.Name));
+      var z = ((Brep)breps[1].Geometry).Vertices.Select(v => Math.Round(v.Location.Z, 9)).ToArray();
       Assert.Equal(new[] { 0.2, 0.5, 0.8 }, z.Take(3));
       Assert.Equal(((Mesh)s.Named("terrain").Geometry).ClosestPoint(new Point3d(12, 4, 5)).Z, z[3], 9);
     }

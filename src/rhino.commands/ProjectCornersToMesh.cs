@@ -86,7 +86,6 @@ namespace Corgi
                     }
                 }
                 brepIn.SetVertices();
-                doc.Objects.Add(brepIn);
                 doc.Objects.AddBrep(brepIn, objSet[i].Object().Attributes);
             }
             doc.Views.RedrawEnabled = true;
