@@ -103,6 +103,7 @@ namespace Corgi.Tests
       var face = ((Brep)o.Geometry).Faces.Single();
       Assert.Equal(12, AreaMassProperties.Compute(face).Area, 9);
       Assert.Equal(("b1", "Roof", "v"), (o.Name, s.Doc.Layers[o.Attributes.LayerIndex].Name, o.Attributes.GetUserString("k")));
+      Assert.Equal(2, Session.Run("box 0,0,0 4,3,1 name=b1", command, "DeleteInputSurfaces=Keep", "b1").Doc.Objects.Count());
     }
 
     [Theory]
@@ -115,6 +116,13 @@ namespace Corgi.Tests
       Assert.Equal(1, h.PatternIndex);
       Assert.Equal(12, AreaMassProperties.Compute(h).Area, 9);
       Assert.Equal(("s1", Color.FromArgb(0, 255, 0).ToArgb()), (s.Doc.Objects.Single().Name, s.Doc.Objects.Single().Attributes.ObjectColor.ToArgb()));
+      // the input kept when asked; each face of a polysurface hatched before it is deleted
+      var t = Session.Run("hatchpattern \"Solid\"\nbrep 0,0,5 4,0,5 4,4,5 0,4,5 name=s1\nbrep 0,0,0 4,0,0 4,4,0 0,4,0 / 4,0,0 8,0,0 8,4,0 4,4,0 name=two",
+        command, "DeleteInputSurfaces=Keep", "s1", command, "DeleteInputSurfaces=Delete", "two");
+      var hatches = t.Doc.Objects.GetObjectList(ObjectType.Hatch).ToArray();
+      Assert.Equal(new[] { "s1", "two", "two" }, hatches.Select(o => o.Name));
+      Assert.Equal(48, hatches.Sum(o => AreaMassProperties.Compute((Hatch)o.Geometry).Area), 9);
+      Assert.Equal("s1", t.Doc.Objects.GetObjectList(ObjectType.Brep).Single().Name);
     }
 
     [Fact]
@@ -158,6 +166,11 @@ namespace Corgi.Tests
       var colors = ((Mesh)s.Named("ground").Geometry).VertexColors.Select(c => c.ToArgb()).ToArray();
       int blue = Color.FromArgb(0, 131, 197).ToArgb(), white = Color.FromArgb(255, 255, 255).ToArgb();
       Assert.Equal(new[] { blue, white, blue, blue }, colors);
+      // a surface to analyze, a mesh and a curve as opaque objects, a vertex hidden from both view points
+      var s2 = Session.Run("point 0,0,10 name=a\npoint 10,0,10 name=b\nbrep 0,0,0 10,0,0 10,1,0 0,1,0 name=floor\nmesh -1,-1,5 6,-1,5 6,2,5 -1,2,5 faces=0,1,2,3 name=m\nline 0,5,0 1,5,0 name=c",
+        "LineOfSight", "a b", "floor", "m c");
+      var floor = Assert.IsType<Mesh>(s2.Named("floor").Geometry);
+      Assert.Equal(floor.Vertices.ToPoint3dArray().Select(v => v.X == 0 ? white : Color.FromArgb(127, 193, 226).ToArgb()), floor.VertexColors.Select(c => c.ToArgb()));
     }
 
     [Fact]
@@ -168,8 +181,8 @@ namespace Corgi.Tests
       var breps = s.Doc.Objects.GetObjectList(ObjectType.Brep).ToArray();
       Assert.Equal(new[] { 5.0, 5, 5, 5 }, ((Brep)breps[0].Geometry).Vertices.Select(v => v.Location.Z));
       Assert.Equal(4, s.Doc.Objects.GetObjectList(ObjectType.Point).Count());
-      Assert.Equal(new[] { "", "s1" }, breps.Skip(1).Select(o => o.Name));
-      var z = ((Brep)breps[2].Geometry).Vertices.Select(v => Math.Round(v.Location.Z, 9)).ToArray();
+      Assert.Equal(new[] { "s1" }, breps.Skip(1).Select(o => o.Name));
+      var z = ((Brep)breps[1].Geometry).Vertices.Select(v => Math.Round(v.Location.Z, 9)).ToArray();
       Assert.Equal(new[] { 0.2, 0.5, 0.8 }, z.Take(3));
       Assert.Equal(((Mesh)s.Named("terrain").Geometry).ClosestPoint(new Point3d(12, 4, 5)).Z, z[3], 9);
     }
