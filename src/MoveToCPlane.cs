@@ -39,7 +39,9 @@ namespace Corgi
             var plane = view.MainViewport.ConstructionPlane();
 
             ObjRef[] refs;
-            RhinoGet.GetMultipleObjects("select geometry", false, ObjectType.AnyObject, out refs);
+            Result rc = RhinoGet.GetMultipleObjects("select geometry", false, ObjectType.AnyObject, out refs);
+            if (rc != Result.Success)
+                return rc;
 
 
             doc.Views.RedrawEnabled = false;

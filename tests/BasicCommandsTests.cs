@@ -154,6 +154,7 @@ namespace Corgi.Tests
       var s = Session.Run("view \"Perspective\" active=true cplane=0,0,2;1,0,0;0,1,0\nline 0,0,5 1,0,6 name=l\npoint 3,3,-1 name=p", "MoveToCPlane", "l p", "");
       Assert.Equal(2, s.Named("l").Geometry.GetBoundingBox(true).Min.Z, 9);
       Assert.Equal(new Point3d(3, 3, 2), ((Rhino.Geometry.Point)s.Named("p").Geometry).Location);
+      Assert.Contains("Command canceled.", s.Then("MoveToCPlane", "Cancel").Output);
     }
 
     [Fact]
