@@ -153,6 +153,8 @@ namespace Corgi.Tests
       Near(new Point3d(2, 2, 1), Box(s.Named("b")).Min);
       Near(new Point3d(5, 5, 3), Box(s.Named("p")).Min);
       Near(new Point3d(20, 20, 3), Box(s.Named("off")).Min);
+      Assert.Contains("Command canceled.", s.Then("Drop", "Cancel").Output);
+      Assert.True(s.Doc.Views.RedrawEnabled);
     }
 
     [Fact]

@@ -28,6 +28,11 @@ namespace Corgi
             ObjRef[] objs;
             var cmd = Rhino.Input.RhinoGet.GetMultipleObjects(
                 "select geometry", false, Rhino.DocObjects.ObjectType.AnyObject, out objs);
+            if (cmd != Result.Success)
+            {
+                doc.Views.RedrawEnabled = true;
+                return cmd;
+            }
 
             Rhino.DocObjects.ObjectEnumeratorSettings docObjs = new Rhino.DocObjects.ObjectEnumeratorSettings();
             docObjs.NormalObjects = true;
@@ -37,7 +42,7 @@ namespace Corgi
             List<GeometryBase> allGeometry = new List<GeometryBase>();
             for(int i=0; i < allObjects.Length; i++)
             {
-                if (allObjects[i].Geometry != null)
+                if (allObjects[i].Geometry != null && !System.Array.Exists(objs, o => o.ObjectId == allObjects[i].Id))
                 {
 
                     allGeometry.Add(allObjects[i].Geometry);
