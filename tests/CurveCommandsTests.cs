@@ -117,6 +117,9 @@ namespace Corgi.Tests
       var o = s.Added.Single();
       Assert.Equal(40, AreaMassProperties.Compute((Brep)o.Geometry).Area, 9);
       Near(new Point3d(0, -1, 0), Box(o).Min); Near(new Point3d(11, 10, 0), Box(o).Max);
+      Assert.Contains("Command canceled.", s.Then("RibbonMultiple", "Cancel").Output);
+      s.Then("RibbonMultiple", "c", "Cancel");
+      Assert.Single(s.Added);
     }
 
     [Fact]

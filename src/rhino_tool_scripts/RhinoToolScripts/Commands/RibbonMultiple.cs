@@ -21,9 +21,12 @@ namespace Corgi
     protected override Result RunCommand(RhinoDoc doc, RunMode mode)
     {
       ObjRef[] lineRefs;
-      RhinoGet.GetMultipleObjects("select curves", false, ObjectType.Curve, out lineRefs);
+      Result rc = RhinoGet.GetMultipleObjects("select curves", false, ObjectType.Curve, out lineRefs);
+      if (rc != Result.Success)
+        return rc;
       double dbWidth = Settings.GetDouble("RibbonMultipleTotalWidth", 1.0);
-      RhinoGet.GetNumber("Total Width", true, ref dbWidth, double.MinValue, double.MaxValue);
+      if (RhinoGet.GetNumber("Total Width", true, ref dbWidth, double.MinValue, double.MaxValue) == Result.Cancel)
+        return Result.Cancel;
       Settings.SetDouble("RibbonMultipleTotalWidth", dbWidth);
       doc.Views.RedrawEnabled = false;
 
