@@ -41,10 +41,13 @@ namespace Corgi
 
            
             ObjRef[] ref_selection;
-            RhinoGet.GetMultipleObjects("select curves", false, ObjectType.Curve, out ref_selection);
+            Result rc = RhinoGet.GetMultipleObjects("select curves", false, ObjectType.Curve, out ref_selection);
+            if (rc != Result.Success)
+                return rc;
 
             double depth = 6;
-            RhinoGet.GetNumber("depth", true, ref depth, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, double.MaxValue);
+            if (RhinoGet.GetNumber("depth", true, ref depth, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, double.MaxValue) == Result.Cancel)
+                return Result.Cancel;
 
             for (int i = 0; i<ref_selection.Length;i++)
             {
@@ -61,7 +64,7 @@ namespace Corgi
 
                 double[] d_len = crv.DivideByLength(depth * 0.25, true, out div_pts);
 
-                if (div_pts.Length < 1)
+                if (div_pts == null || div_pts.Length < 1)
                 {
                     return Result.Nothing;
                 }

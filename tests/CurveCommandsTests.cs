@@ -40,6 +40,12 @@ namespace Corgi.Tests
       Assert.Equal("Walls", s.Doc.Layers[o.Attributes.LayerIndex].Name);
       Assert.NotNull(o.Attributes.GetGroupList());
       Assert.Null(s.Doc.Objects.Single(x => x.Geometry is LineCurve).Attributes.GetGroupList());
+      Assert.Contains("Command canceled.", s.Then("Insulation", "Cancel").Output);
+      Assert.Contains("Command canceled.", s.Then("Insulation", "wall", "Cancel").Output);
+      Assert.Single(s.Doc.Objects, x => x.Geometry is NurbsCurve);
+      s = Session.Run("line 0,0,0 1,0,0 name=short", "Insulation", "short", "6");
+      Assert.DoesNotContain("Exception", s.Output);
+      Assert.Single(s.Doc.Objects);
     }
 
     [Fact]

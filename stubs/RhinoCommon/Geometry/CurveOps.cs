@@ -43,12 +43,12 @@ namespace Rhino.Geometry
 
     public double GetLength(Interval subdomain) => Math.Abs(LengthAt(subdomain.T1) - LengthAt(subdomain.T0));
     public Point3d PointAtNormalizedLength(double length) => PointAt(ParameterAtLength(length * GetLength()));
-    /// <summary>Parameters (and points) every segmentLength along the curve, from its start when includeEnds.</summary>
+    /// <summary>Parameters (and points) every segmentLength along the curve, from its start when includeEnds; null when the curve is shorter than one segment.</summary>
     public double[] DivideByLength(double segmentLength, bool includeEnds, out Point3d[] points)
     {
       points = null;
       double total = GetLength();
-      if (segmentLength <= 0) return null;
+      if (segmentLength <= 0 || segmentLength > total) return null;
       var t = new List<double>();
       for (int k = includeEnds ? 0 : 1; k * segmentLength <= total + 1e-9; k++) t.Add(ParameterAtLength(Math.Min(total, k * segmentLength)));
       points = t.Select(PointAt).ToArray();
