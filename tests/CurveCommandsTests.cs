@@ -66,6 +66,9 @@ namespace Corgi.Tests
       var ramp = (NurbsCurve)s.Doc.Objects.Single().Geometry;
       Near(new Point3d(10, 0, 0), ramp.PointAtStart); Near(new Point3d(0, 0, 2), ramp.PointAtEnd);
       Assert.Equal(0, ramp.TangentAtStart.Z, 4); Assert.Equal(0, ramp.TangentAtEnd.Z, 4);
+      Assert.Contains("Command canceled.", s.Then("RoadwayRamp", "Cancel").Output);
+      s = Session.Run("line 0,0,0 10,0,0 name=road", "RoadwayRamp", "road", "", "");
+      Assert.Equal(new Line(0, 0, 0, 10, 0, 0), ((LineCurve)s.Named("road").Geometry).Line);
     }
 
     [Fact]

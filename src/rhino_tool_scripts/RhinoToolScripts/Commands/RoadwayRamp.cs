@@ -31,18 +31,22 @@ namespace Corgi
       gc.EnableClearObjectsOnEntry(false);
       gc.DeselectAllBeforePostSelect = false;
       var oR = gc.Get();
+      if (oR != Rhino.Input.GetResult.Object)
+        return gc.CommandResult();
 
       var src = gc.Object(0).Object();
 
       var gpStart = new GetPoint();
       gpStart.SetCommandPrompt("click the start of the curve");
       gpStart.AcceptNothing(true);
-      gpStart.Get();
+      if (gpStart.Get() != Rhino.Input.GetResult.Point)
+        return gpStart.CommandResult();
 
       var gpEnd = new GetPoint();
       gpEnd.SetCommandPrompt("click anywhere to set the end elevation");
       gpEnd.AcceptNothing(true);
-      gpEnd.Get();
+      if (gpEnd.Get() != Rhino.Input.GetResult.Point)
+        return gpEnd.CommandResult();
 
       Arc ampStore = new Arc(Plane.WorldXY, 1, Math.PI);
       NurbsCurve ampCrv = ((Curve)src.Geometry).ToNurbsCurve();
