@@ -101,6 +101,8 @@ namespace Corgi.Tests
       var lines = s.Added.Select(o => ((LineCurve)o.Geometry).Line).OrderBy(l => l.From.X).ToArray();
       Assert.Equal(new Point3d(10, 0, 2.5), lines[1].To);
       Assert.Equal(2, lines.Length);
+      s.Then("ExtrudePt", "a1 a2", "", "Cancel");
+      Assert.Equal(2, s.Added.Length);
     }
 
     [Fact]

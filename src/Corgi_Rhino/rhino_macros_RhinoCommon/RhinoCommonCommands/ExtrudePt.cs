@@ -55,7 +55,8 @@ namespace RhinoCommands
         var gn = new GetNumber();
         gn.SetCommandPrompt("set length");
         gn.SetLowerLimit(doc.ModelAbsoluteTolerance, true);
-        gn.Get();
+        if (gn.Get() != Rhino.Input.GetResult.Number)
+            return gn.CommandResult();
         double length = gn.Number();
         extrudeUp.Unitize();
         extrudeUp *= length;
