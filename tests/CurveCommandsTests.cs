@@ -81,6 +81,8 @@ namespace Corgi.Tests
       Assert.Equal(new[] { new Point3d(0, 0, 0), new Point3d(10.5, 0, 0), new Point3d(10, 10, 0) }, joined);
       s = Session.Run("line 0,0,0 10,0,0 name=a\nline 10.5,0,0 10,10,0 name=b", "ForceJoin", "a b", "1", "no");
       Assert.Equal(new Point3d(10, 0, 0), ((LineCurve)s.Named("a").Geometry).Line.To);
+      s = Session.Run("line 0,0,0 10,0,0 name=a\nline 10.5,0,0 10,10,0 name=b", "ForceJoin", "a b", "Cancel");
+      Assert.Equal(new[] { "a", "b" }, s.Doc.Objects.Select(o => o.Name).OrderBy(n => n));
     }
 
     [Fact]

@@ -37,8 +37,10 @@ namespace Corgi
             ObjRef[] npEdges;
             if (RhinoGet.GetMultipleObjects("select curves", false, ObjectType.Curve, out npEdges) != Result.Success || npEdges == null)
                 return Result.Cancel;
-            RhinoGet.GetNumber("distance", true, ref dSnapDistance, 0.0, double.MaxValue);
-            RhinoGet.GetBool("delete input", true, "no", "yes", ref bDelInput);
+            if (RhinoGet.GetNumber("distance", true, ref dSnapDistance, 0.0, double.MaxValue) == Result.Cancel)
+                return Result.Cancel;
+            if (RhinoGet.GetBool("delete input", true, "no", "yes", ref bDelInput) == Result.Cancel)
+                return Result.Cancel;
 
             Settings.SetDouble("ForceJoinSnapDistance", dSnapDistance);
             Settings.SetBool("ForceJoinDeleteInput", bDelInput);
