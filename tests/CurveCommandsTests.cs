@@ -56,6 +56,10 @@ namespace Corgi.Tests
       var z = ((NurbsCurve)s.Named("crv").Geometry).GrevillePoints().Select(p => p.Z).ToArray();
       Assert.Equal(0, z[0], 9); Assert.Equal(3, z[3], 9);
       Assert.True(z[0] < z[1] && z[1] < z[2] && z[2] < z[3]);
+      s = Session.Run("polyline 0,0,0 4,0,0 4,4,2 name=crv", "SlopeCrv", "", "", "delete", "crv");
+      Assert.Contains("Crv updated, slope = 0.25", s.Output);
+      z = ((NurbsCurve)s.Named("crv").Geometry).GrevillePoints().Select(p => p.Z).ToArray();
+      Assert.Equal(8 / (4 + System.Math.Sqrt(20)), z[1], 9); Assert.Equal(2, z[2], 9);
     }
 
     [Fact]

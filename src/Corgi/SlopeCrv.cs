@@ -40,9 +40,12 @@ namespace Corgi
             bool keepStart = false;
             bool keepEnd = false;
             bool deleteIn = false;
-            RhinoGet.GetBool("Keep Tangent Start", true, "Off", "On", ref keepStart);
-            RhinoGet.GetBool("Keep Tangent End", true, "Constant Slope", "Keep End Tangent", ref keepEnd);
-            RhinoGet.GetBool("delete input", true, "keep", "delete", ref deleteIn);
+            if (RhinoGet.GetBool("Keep Tangent Start", true, "Off", "On", ref keepStart) == Result.Cancel)
+                return Result.Cancel;
+            if (RhinoGet.GetBool("Keep Tangent End", true, "Constant Slope", "Keep End Tangent", ref keepEnd) == Result.Cancel)
+                return Result.Cancel;
+            if (RhinoGet.GetBool("delete input", true, "keep", "delete", ref deleteIn) == Result.Cancel)
+                return Result.Cancel;
 
             GetResult res = go.Get();
             if (res != GetResult.Object)
@@ -50,7 +53,7 @@ namespace Corgi
                 return go.CommandResult();
             }
             RhinoObject o = go.Object(0).Object();
-            NurbsCurve crv = o.Geometry as NurbsCurve;
+            NurbsCurve crv = ((Curve)o.Geometry).ToNurbsCurve();
             if (crv == null)
             {
                 RhinoApp.WriteLine("failed to convert to nurbscurve");
