@@ -83,6 +83,8 @@ namespace Corgi.Tests
       var lines = s.Added.Select(o => ((LineCurve)o.Geometry).Line).ToArray();
       Assert.Equal(6, lines.Length);
       Assert.Single(s.Added.Select(o => o.Attributes.GetGroupList().Single()).Distinct());
+      s = Session.Run(Points.Replace("b1\n", "b1 group=G\n").Replace("b2\n", "b2 group=G\n"), "ConnectAll", "ConnectMethod=Nearest", "a1 a2", "b1");
+      Assert.Equal(new[] { (0.0, 1.0), (10.0, 9.0) }, s.Added.Select(o => ((LineCurve)o.Geometry).Line).Select(l => (l.From.X, l.To.X)).OrderBy(p => p.Item1));
     }
 
     [Fact]

@@ -24,14 +24,14 @@ namespace Corgi
         {
             RhinoApp.WriteLine("Select first group of points.");
 
-            OptionToggle toggle = new OptionToggle(true, "Connect All", "Nearest");
+            OptionToggle toggle = new OptionToggle(true, "Nearest", "Connect All");
 
             var gs = new GetObject();
             gs.SetCommandPrompt("Select first points");
             gs.GeometryFilter = ObjectType.Point;
-            gs.GetMultiple(1, 0);
             gs.GroupSelect = true;
             gs.AddOptionToggle("Connect Method", ref toggle);
+            gs.GetMultiple(1, 0);
             if (gs.CommandResult() != Result.Success)
               return gs.CommandResult();
 
@@ -45,8 +45,8 @@ namespace Corgi
             var gs2 = new GetObject();
             gs2.SetCommandPrompt("Select next points");
             gs2.GeometryFilter = ObjectType.Point;
-            gs2.GetMultiple(1, 0);
             gs2.GroupSelect = true;
+            gs2.GetMultiple(1, 0);
             if (gs2.CommandResult() != Result.Success)
               return gs2.CommandResult();
 
