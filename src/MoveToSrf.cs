@@ -44,8 +44,8 @@ namespace Corgi
             GetObject go = new GetObject();
             go.SetCommandPrompt("select geometry to move");
             go.GeometryFilter = ObjectType.AnyObject;
-            go.GetMultiple(1, 0);
             go.GroupSelect = true;
+            go.GetMultiple(1, 0);
 
             if (go.CommandResult() != Rhino.Commands.Result.Success)
                 return go.CommandResult();
@@ -57,8 +57,8 @@ namespace Corgi
             GetObject base_targets = new GetObject();
             base_targets.SetCommandPrompt("select base srf");
             base_targets.GeometryFilter = ObjectType.AnyObject;
-            base_targets.GetMultiple(1, 0);
             base_targets.GroupSelect = true;
+            base_targets.GetMultiple(1, 0);
 
             if (base_targets.CommandResult() != Rhino.Commands.Result.Success)
                     return base_targets.CommandResult();
@@ -72,8 +72,9 @@ namespace Corgi
             List<Rhino.Geometry.Brep> break_handles = new List<Brep>();
             for (int i = 0; i < base_refs.Length; i++)
             {
-                Brep bs = base_refs[i].Geometry() as Brep;
-                break_handles.Add(bs);
+                Brep bs = Brep.TryConvertBrep(base_refs[i].Geometry());
+                if (bs != null)
+                    break_handles.Add(bs);
             }
 
             for (int i = 0; i < refs.Length; i++)

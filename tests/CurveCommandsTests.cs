@@ -161,6 +161,9 @@ namespace Corgi.Tests
       Near(new Point3d(2, 2, 1), Box(s.Named("b")).Min);
       Near(new Point3d(5, 5, 1), Box(s.Named("p")).Min);
       Near(new Point3d(20, 20, 3), Box(s.Named("off")).Min);
+      s = Session.Run("extrusion 0,0,0 10,0,0 10,10,0 0,10,0 0,0,0 path=0,0,1 cap=true name=ext\npoint 5,5,3 name=p group=G\npoint 6,6,4 name=q group=G", "MoveToSrf", "p", "ext");
+      Near(new Point3d(5, 5, 1), Box(s.Named("p")).Min);
+      Near(new Point3d(6, 6, 1), Box(s.Named("q")).Min);
     }
 
     [Fact]

@@ -162,6 +162,8 @@ namespace Rhino.Geometry
     public override bool Transform(Transform xform) { foreach (var v in VertexList) v.Location = xform * v.Location; return true; }
     protected override GeometryBase DuplicateGeometry() => CreateFromFaces(FacePolygons());
     public Brep DuplicateBrep() => (Brep)Duplicate();
+    /// <summary>A Brep of a Brep or an extrusion; null for other geometry.</summary>
+    public static Brep TryConvertBrep(GeometryBase geometry) => geometry is Brep b ? b.DuplicateBrep() : geometry is Extrusion e ? e.ToBrep() : null;
     public void Append(Brep other) { foreach (var f in other.FacePolygons()) AddFace(f); }
 
     /// <summary>A closed box of six faces.</summary>
