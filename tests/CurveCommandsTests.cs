@@ -150,6 +150,10 @@ namespace Corgi.Tests
       Assert.True(sweep.IsSolid);
       Assert.Equal(10, VolumeMassProperties.Compute(sweep).Volume, 9);
       Assert.Equal(3, s.Doc.Groups.GroupMembers(s.Named("rail").Attributes.GetGroupList().Single()).Length);
+      File.WriteAllText(profiles, "polyline -0.5,0,0 0.5,0,0 0.5,1,0\n");
+      Session.AnswerDialog("Select Profile to Sweep", profiles);
+      s = Session.Run("line 0,0,0 10,0,0 name=rail").Then("SweepProfile", "rail");
+      Assert.Equal(20, AreaMassProperties.Compute(One<Brep>(s)).Area, 9);
     }
 
     const string Base = "box 0,0,0 10,10,1 name=base\nbox 2,2,5 3,3,6 name=b\npoint 5,5,3 name=p\npoint 20,20,3 name=off\n";

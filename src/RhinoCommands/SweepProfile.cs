@@ -105,7 +105,7 @@ namespace Corgi
                     {
                         for (int k = 0; k < breps.Length; k++)
                         {
-                            breps[k] = breps[k].CapPlanarHoles(doc.ModelAbsoluteTolerance);
+                            breps[k] = breps[k].CapPlanarHoles(doc.ModelAbsoluteTolerance) ?? breps[k];
                         }
                     }
                     for (int k = 0; k < breps.Length; k++)
