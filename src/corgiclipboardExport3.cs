@@ -85,7 +85,8 @@ namespace Corgi
                 attributes.SetUserString(key, value);
 
                 doc.Objects.AddPolyline(arrowHead, attributes);
-                doc.Objects.Replace(curveRefs[i].ObjectId, filletedCurve);
+                if (filletedCurve != null)
+                    doc.Objects.Replace(curveRefs[i].ObjectId, filletedCurve);
                 doc.Objects.ModifyAttributes(curveRefs[i].ObjectId, attributes, true);
                 doc.Groups.AddToGroup(groupIndex, curveRefs[i].ObjectId);
             }
