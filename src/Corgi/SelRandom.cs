@@ -29,10 +29,10 @@ namespace Corgi
             go.SetCommandPrompt("select objects");
             go.GeometryFilter = Rhino.DocObjects.ObjectType.AnyObject;
             go.GroupSelect = true;
-            go.GetMultiple(1, 0);
             go.SubObjectSelect = true;
             go.EnableClearObjectsOnEntry(false);
             go.DeselectAllBeforePostSelect = false;
+            go.GetMultiple(1, 0);
 
             if (go.CommandResult() != Result.Success)
             {

@@ -28,8 +28,8 @@ namespace Corgi
             var gs = new GetObject();
             gs.SetCommandPrompt("Select first points");
             gs.GeometryFilter = Rhino.DocObjects.ObjectType.Point;
-            gs.GetMultiple(1, 0);
             gs.GroupSelect = true;
+            gs.GetMultiple(1, 0);
             gs.AddOptionToggle("Connect Method", ref toggle);
             if (gs.CommandResult() != Result.Success)
               return gs.CommandResult();
@@ -44,8 +44,8 @@ namespace Corgi
             var gs2 = new GetObject();
             gs2.SetCommandPrompt("Select next points");
             gs2.GeometryFilter = Rhino.DocObjects.ObjectType.Point;
-            gs2.GetMultiple(1, 0);
             gs2.GroupSelect = true;
+            gs2.GetMultiple(1, 0);
             if (gs2.CommandResult() != Result.Success)
                 return gs2.CommandResult();
 
