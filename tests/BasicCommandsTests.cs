@@ -83,6 +83,8 @@ namespace Corgi.Tests
       var lines = s.Added.Select(o => ((LineCurve)o.Geometry).Line).ToArray();
       Assert.Equal(6, lines.Length);
       Assert.Single(s.Added.Select(o => o.Attributes.GetGroupList().Single()).Distinct());
+      s = Session.Run(Points.Replace("b1\n", "b1 group=G\n").Replace("b2\n", "b2 group=G\n"), "ConnectAll", "ConnectMethod=Nearest", "a1 a2", "b1");
+      Assert.Equal(new[] { (0.0, 1.0), (10.0, 9.0) }, s.Added.Select(o => ((LineCurve)o.Geometry).Line).Select(l => (l.From.X, l.To.X)).OrderBy(p => p.Item1));
     }
 
     [Fact]
@@ -101,6 +103,8 @@ namespace Corgi.Tests
       var lines = s.Added.Select(o => ((LineCurve)o.Geometry).Line).OrderBy(l => l.From.X).ToArray();
       Assert.Equal(new Point3d(10, 0, 2.5), lines[1].To);
       Assert.Equal(2, lines.Length);
+      s.Then("ExtrudePt", "a1 a2", "", "Cancel");
+      Assert.Equal(2, s.Added.Length);
     }
 
     [Fact]
@@ -154,6 +158,7 @@ namespace Corgi.Tests
       var s = Session.Run("view \"Perspective\" active=true cplane=0,0,2;1,0,0;0,1,0\nline 0,0,5 1,0,6 name=l\npoint 3,3,-1 name=p", "MoveToCPlane", "l p", "");
       Assert.Equal(2, s.Named("l").Geometry.GetBoundingBox(true).Min.Z, 9);
       Assert.Equal(new Point3d(3, 3, 2), ((Rhino.Geometry.Point)s.Named("p").Geometry).Location);
+      Assert.Contains("Command canceled.", s.Then("MoveToCPlane", "Cancel").Output);
     }
 
     [Fact]

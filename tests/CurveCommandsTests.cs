@@ -40,6 +40,12 @@ namespace Corgi.Tests
       Assert.Equal("Walls", s.Doc.Layers[o.Attributes.LayerIndex].Name);
       Assert.NotNull(o.Attributes.GetGroupList());
       Assert.Null(s.Doc.Objects.Single(x => x.Geometry is LineCurve).Attributes.GetGroupList());
+      Assert.Contains("Command canceled.", s.Then("Insulation", "Cancel").Output);
+      Assert.Contains("Command canceled.", s.Then("Insulation", "wall", "Cancel").Output);
+      Assert.Single(s.Doc.Objects, x => x.Geometry is NurbsCurve);
+      s = Session.Run("line 0,0,0 1,0,0 name=short", "Insulation", "short", "6");
+      Assert.DoesNotContain("Exception", s.Output);
+      Assert.Single(s.Doc.Objects);
     }
 
     [Fact]
@@ -50,6 +56,10 @@ namespace Corgi.Tests
       var z = ((NurbsCurve)s.Named("crv").Geometry).GrevillePoints().Select(p => p.Z).ToArray();
       Assert.Equal(0, z[0], 9); Assert.Equal(3, z[3], 9);
       Assert.True(z[0] < z[1] && z[1] < z[2] && z[2] < z[3]);
+      s = Session.Run("polyline 0,0,0 4,0,0 4,4,2 name=crv", "SlopeCrv", "", "", "delete", "crv");
+      Assert.Contains("Crv updated, slope = 0.25", s.Output);
+      z = ((NurbsCurve)s.Named("crv").Geometry).GrevillePoints().Select(p => p.Z).ToArray();
+      Assert.Equal(8 / (4 + System.Math.Sqrt(20)), z[1], 9); Assert.Equal(2, z[2], 9);
     }
 
     [Fact]
@@ -60,6 +70,9 @@ namespace Corgi.Tests
       var ramp = (NurbsCurve)s.Doc.Objects.Single().Geometry;
       Near(new Point3d(10, 0, 0), ramp.PointAtStart); Near(new Point3d(0, 0, 2), ramp.PointAtEnd);
       Assert.Equal(0, ramp.TangentAtStart.Z, 4); Assert.Equal(0, ramp.TangentAtEnd.Z, 4);
+      Assert.Contains("Command canceled.", s.Then("RoadwayRamp", "Cancel").Output);
+      s = Session.Run("line 0,0,0 10,0,0 name=road", "RoadwayRamp", "road", "", "");
+      Assert.Equal(new Line(0, 0, 0, 10, 0, 0), ((LineCurve)s.Named("road").Geometry).Line);
     }
 
     [Fact]
@@ -72,6 +85,8 @@ namespace Corgi.Tests
       Assert.Equal(new[] { new Point3d(0, 0, 0), new Point3d(10.5, 0, 0), new Point3d(10, 10, 0) }, joined);
       s = Session.Run("line 0,0,0 10,0,0 name=a\nline 10.5,0,0 10,10,0 name=b", "ForceJoin", "a b", "1", "no");
       Assert.Equal(new Point3d(10, 0, 0), ((LineCurve)s.Named("a").Geometry).Line.To);
+      s = Session.Run("line 0,0,0 10,0,0 name=a\nline 10.5,0,0 10,10,0 name=b", "ForceJoin", "a b", "Cancel");
+      Assert.Equal(new[] { "a", "b" }, s.Doc.Objects.Select(o => o.Name).OrderBy(n => n));
     }
 
     [Fact]
@@ -117,6 +132,9 @@ namespace Corgi.Tests
       var o = s.Added.Single();
       Assert.Equal(40, AreaMassProperties.Compute((Brep)o.Geometry).Area, 9);
       Near(new Point3d(0, -1, 0), Box(o).Min); Near(new Point3d(11, 10, 0), Box(o).Max);
+      Assert.Contains("Command canceled.", s.Then("RibbonMultiple", "Cancel").Output);
+      s.Then("RibbonMultiple", "c", "Cancel");
+      Assert.Single(s.Added);
     }
 
     [Fact]
@@ -132,6 +150,10 @@ namespace Corgi.Tests
       Assert.True(sweep.IsSolid);
       Assert.Equal(10, VolumeMassProperties.Compute(sweep).Volume, 9);
       Assert.Equal(3, s.Doc.Groups.GroupMembers(s.Named("rail").Attributes.GetGroupList().Single()).Length);
+      File.WriteAllText(profiles, "polyline -0.5,0,0 0.5,0,0 0.5,1,0\n");
+      Session.AnswerDialog("Select Profile to Sweep", profiles);
+      s = Session.Run("line 0,0,0 10,0,0 name=rail").Then("SweepProfile", "rail");
+      Assert.Equal(20, AreaMassProperties.Compute(One<Brep>(s)).Area, 9);
     }
 
     const string Base = "box 0,0,0 10,10,1 name=base\nbox 2,2,5 3,3,6 name=b\npoint 5,5,3 name=p\npoint 20,20,3 name=off\n";
@@ -143,6 +165,9 @@ namespace Corgi.Tests
       Near(new Point3d(2, 2, 1), Box(s.Named("b")).Min);
       Near(new Point3d(5, 5, 1), Box(s.Named("p")).Min);
       Near(new Point3d(20, 20, 3), Box(s.Named("off")).Min);
+      s = Session.Run("extrusion 0,0,0 10,0,0 10,10,0 0,10,0 0,0,0 path=0,0,1 cap=true name=ext\npoint 5,5,3 name=p group=G\npoint 6,6,4 name=q group=G", "MoveToSrf", "p", "ext");
+      Near(new Point3d(5, 5, 1), Box(s.Named("p")).Min);
+      Near(new Point3d(6, 6, 1), Box(s.Named("q")).Min);
     }
 
     [Fact]
@@ -153,6 +178,8 @@ namespace Corgi.Tests
       Near(new Point3d(2, 2, 1), Box(s.Named("b")).Min);
       Near(new Point3d(5, 5, 3), Box(s.Named("p")).Min);
       Near(new Point3d(20, 20, 3), Box(s.Named("off")).Min);
+      Assert.Contains("Command canceled.", s.Then("Drop", "Cancel").Output);
+      Assert.True(s.Doc.Views.RedrawEnabled);
     }
 
     [Fact]
