@@ -66,7 +66,7 @@ namespace Corgi.Tests
     public void RoadwayRampRunsFromThePickedEndWithLevelEnds()
     {
       var s = Session.Run("line 0,0,0 10,0,0 name=road", "RoadwayRamp", "road", "10,0,0", "0,0,2");
-      Assert.Contains("Ramp updated, slope = 0.2041241452", s.Output);
+      Assert.Contains("Ramp updated, slope = 0.199205956", s.Output);
       var ramp = (NurbsCurve)s.Doc.Objects.Single().Geometry;
       Near(new Point3d(10, 0, 0), ramp.PointAtStart); Near(new Point3d(0, 0, 2), ramp.PointAtEnd);
       Assert.Equal(0, ramp.TangentAtStart.Z, 4); Assert.Equal(0, ramp.TangentAtEnd.Z, 4);

@@ -113,7 +113,7 @@ namespace Corgi
       // Return the slope of the new ramp.
       double dRise = elevationChange;
 
-      double hypo = Math.Sqrt(Math.Pow(ampCrv.GetLength(),2) - Math.Pow(dRise,2));
+      double hypo = Math.Sqrt(Math.Pow(nurbsRamp.GetLength(),2) - Math.Pow(dRise,2));
       if (hypo == 0)
       {
         RhinoApp.WriteLine("zero length = error");
