@@ -26,10 +26,12 @@ namespace Corgi
       RhinoView view = doc.Views.ActiveView;
       Plane draftingPlane = view.MainViewport.ConstructionPlane();
       ObjRef[] rhObjects;
-      RhinoGet.GetMultipleObjects("select geometry", false, ObjectType.AnyObject, out rhObjects);
+      Result rc = RhinoGet.GetMultipleObjects("select geometry", false, ObjectType.AnyObject, out rhObjects);
+      if (rc != Result.Success)
+        return rc;
       doc.Views.RedrawEnabled = false;
 
-      double oneMM = 2.0 * RhinoMath.UnitScale(RhinoDoc.ActiveDoc.ModelUnitSystem, UnitSystem.Meters);
+      double oneMM = RhinoMath.UnitScale(UnitSystem.Millimeters, RhinoDoc.ActiveDoc.ModelUnitSystem);
       BoundingBox bbox = rhObjects[0].Geometry().GetBoundingBox(draftingPlane);
       for (int i = 1; i < rhObjects.Length; i++)
       {
