@@ -24,7 +24,7 @@ namespace Corgi
             string key = "Name";
             string value = "SectionBox";
             RhinoObject[] Objects = doc.Objects.FindByUserString(key, value, true);
-            ObjectType attribute = Rhino.DocObjects.ObjectType.ClippingPlane;
+            ObjectType attribute = Rhino.DocObjects.ObjectType.ClipPlane;
             foreach (RhinoObject rhObj in Objects)
             {
                 if (rhObj.ObjectType == attribute)

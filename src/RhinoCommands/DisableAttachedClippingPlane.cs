@@ -30,7 +30,7 @@ namespace Corgi
             var view = doc.Views.ActiveView;
 
             ObjRef[] clobjects;
-            Result ResultGetClippingPlane = RhinoGet.GetMultipleObjects("select geometry", false, ObjectType.ClippingPlane, out clobjects);
+            Result ResultGetClippingPlane = RhinoGet.GetMultipleObjects("select geometry", false, ObjectType.ClipPlane, out clobjects);
             if (ResultGetClippingPlane != Result.Success || clobjects == null)
             {
                 return ResultGetClippingPlane;
