@@ -33,7 +33,6 @@ namespace Corgi
             go.SetCommandPrompt("select Rectangles");
             go.GeometryFilter = ObjectType.Curve;
             go.GroupSelect = true;
-            go.GetMultiple(1, 0);
             go.SubObjectSelect = true;
             go.EnableClearObjectsOnEntry(false);
             go.DeselectAllBeforePostSelect = false;
@@ -47,7 +46,12 @@ namespace Corgi
 
             while (true)
             {
-                GetResult res = go.Get();
+                GetResult res = go.GetMultiple(1, 0);
+
+                if (res == GetResult.Option)
+                {
+                    continue;
+                }
 
                 if (go.CommandResult() != Result.Success)
                 {
