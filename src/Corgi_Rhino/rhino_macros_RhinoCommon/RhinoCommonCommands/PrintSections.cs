@@ -107,7 +107,7 @@ namespace RhinoCommands
 
             pdf.AddPage(vcs);
 
-            Guid layerGuid = doc.Layers.FindName("Section Far Clipping").Id;
+            Guid layerGuid = doc.Layers.FindName("Section Far Clipping")?.Id ?? Guid.Empty;
             Dictionary<Guid, List<Guid>> detailClipDictionary = new Dictionary<Guid, List<Guid>>();
 
             for (int j = 0; j < details.Length; j++)
