@@ -75,19 +75,22 @@ namespace Corgi
                     writeOptions.SuppressDialogBoxes = true;
                     bool ok = rhdoc.Write3dmFile(strRef, writeOptions);
                     rhdoc.Dispose();
-
-                    bool abort = false;
-                    RhinoDoc.Open(doc.Path, out abort);
-
-                    worksession = doc.Worksession;
-                    string strSub = string.Format("_-Worksession R Enter Enter");
-                    Rhino.RhinoApp.RunScript(strSub, false);
                 }
                 else
                 {
                     ((ClippingPlaneObject)clobjects[i].Object()).RemoveClipViewport(view.ActiveViewport, true);
                 }
                 
+            }
+
+            if (worksession != null)
+            {
+                bool abort = false;
+                RhinoDoc.Open(doc.Path, out abort);
+
+                worksession = doc.Worksession;
+                string strSub = string.Format("_-Worksession R Enter Enter");
+                Rhino.RhinoApp.RunScript(strSub, false);
             }
 
             doc.Views.RedrawEnabled = true;
