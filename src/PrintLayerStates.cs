@@ -132,6 +132,7 @@ namespace RhinoCommands
                     if (bitmap != null)
                     {
                         bitmap.Save(Path.Combine(path, $"view {pageview.PageName} - layerState {layerState}.png"), ImageFormat.Png);
+                        bitmap.Dispose();
                     }
 
                     indicator++;

@@ -132,6 +132,7 @@ namespace RhinoCommands
                     if (bitmap != null)
                     {
                         bitmap.Save(Path.Combine(directory, layerStateFileMod), System.Drawing.Imaging.ImageFormat.Png);
+                        bitmap.Dispose();
                     }
                     count += 1;
                     StatusBar.UpdateProgressMeter(count, true);
