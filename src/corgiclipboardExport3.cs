@@ -425,7 +425,10 @@ namespace Corgi
             getCurves.EnableClearObjectsOnEntry(false);
             getCurves.DeselectAllBeforePostSelect = false;
             if (getCurves.CommandResult() != Rhino.Commands.Result.Success)
+            {
+                doc.EndUndoRecord(undo);
                 return getCurves.CommandResult();
+            }
 
             double scale = 1200.0;
             RhinoGet.GetNumber("Scale 1:x", true, ref scale);
