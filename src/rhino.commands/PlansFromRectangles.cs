@@ -237,7 +237,7 @@ namespace Corgi
             DetailViewObject detailView = layout.AddDetailView(name, corner1, corner2, DefinedViewportProjection.Top);
             // Make sure a valid viewport got created
             if (detailView is null){
-              return Result.Success;
+              return Result.Failure;
             }
             // enters the plan view
             layout.SetActiveDetail(detailView.Id);
