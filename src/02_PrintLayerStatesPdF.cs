@@ -99,6 +99,10 @@ namespace RhinoCommands
             //here we loop thorugh layerStates
             foreach (string layerStateName in layerStateTable.Names)
             {
+                if (escapeKey)
+                {
+                    break;
+                }
 
                 layerStateTable.Restore(layerStateName, restoreProps);
                 doc.Views.Redraw();
@@ -138,7 +142,7 @@ namespace RhinoCommands
 
             RhinoApp.EscapeKeyPressed -= new EventHandler(RhinoApp_EscapeKeyPressed);
 
-            return Result.Success;
+            return escapeKey ? Result.Cancel : Result.Success;
 
         }
     }

@@ -147,7 +147,7 @@ namespace RhinoCommands
             var settings = doc.Views.ActiveView;
 
             RhinoApp.EscapeKeyPressed -= RhinoApp_EscapeKeyPressed;
-            return Result.Success;
+            return escapeKey ? Result.Cancel : Result.Success;
         }
     }
 }

@@ -107,6 +107,10 @@ namespace RhinoCommands
             RestoreLayerProperties restoreLayerActions = RestoreLayerProperties.All;
             foreach(string layerStateName in layerStateTable.Names)
             {
+                if (escapeKey)
+                {
+                    break;
+                }
                 layerStateTable.Restore(layerStateName, restoreLayerActions);
                 foreach(var view in pageViews)
                 {
@@ -143,7 +147,7 @@ namespace RhinoCommands
             StatusBar.HideProgressMeter();
             RhinoApp.WriteLine("file saved as " + Path.Combine(directory, fileDialog.FileName));
             RhinoApp.EscapeKeyPressed -= RhinoApp_EscapeKeyPressed;
-            return Result.Success;
+            return escapeKey ? Result.Cancel : Result.Success;
         }
 
     }
