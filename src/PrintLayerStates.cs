@@ -132,6 +132,7 @@ namespace RhinoCommands
                     if (bitmap != null)
                     {
                         bitmap.Save(Path.Combine(path, $"view {pageview.PageName} - layerState {layerState}.png"), ImageFormat.Png);
+                        bitmap.Dispose();
                     }
 
                     indicator++;
@@ -146,7 +147,7 @@ namespace RhinoCommands
             var settings = doc.Views.ActiveView;
 
             RhinoApp.EscapeKeyPressed -= RhinoApp_EscapeKeyPressed;
-            return Result.Success;
+            return escapeKey ? Result.Cancel : Result.Success;
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Corgi
             var view = doc.Views.ActiveView;
 
             ObjRef[] clobjects;
-            Result ResultGetClippingPlane = RhinoGet.GetMultipleObjects("select geometry", false, ObjectType.ClippingPlane, out clobjects);
+            Result ResultGetClippingPlane = RhinoGet.GetMultipleObjects("select geometry", false, ObjectType.ClipPlane, out clobjects);
             if (ResultGetClippingPlane != Result.Success || clobjects == null)
             {
                 return ResultGetClippingPlane;
@@ -75,19 +75,22 @@ namespace Corgi
                     writeOptions.SuppressDialogBoxes = true;
                     bool ok = rhdoc.Write3dmFile(strRef, writeOptions);
                     rhdoc.Dispose();
-
-                    bool abort = false;
-                    RhinoDoc.Open(doc.Path, out abort);
-
-                    worksession = doc.Worksession;
-                    string strSub = string.Format("_-Worksession R Enter Enter");
-                    Rhino.RhinoApp.RunScript(strSub, false);
                 }
                 else
                 {
                     ((ClippingPlaneObject)clobjects[i].Object()).RemoveClipViewport(view.ActiveViewport, true);
                 }
                 
+            }
+
+            if (worksession != null)
+            {
+                bool abort = false;
+                RhinoDoc.Open(doc.Path, out abort);
+
+                worksession = doc.Worksession;
+                string strSub = string.Format("_-Worksession R Enter Enter");
+                Rhino.RhinoApp.RunScript(strSub, false);
             }
 
             doc.Views.RedrawEnabled = true;

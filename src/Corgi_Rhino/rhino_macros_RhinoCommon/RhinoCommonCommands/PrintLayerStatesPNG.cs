@@ -107,6 +107,10 @@ namespace RhinoCommands
             RestoreLayerProperties restoreLayerActions = RestoreLayerProperties.All;
             foreach(string layerStateName in layerStateTable.Names)
             {
+                if (escapeKey)
+                {
+                    break;
+                }
                 layerStateTable.Restore(layerStateName, restoreLayerActions);
                 foreach(var view in pageViews)
                 {
@@ -132,6 +136,7 @@ namespace RhinoCommands
                     if (bitmap != null)
                     {
                         bitmap.Save(Path.Combine(directory, layerStateFileMod), System.Drawing.Imaging.ImageFormat.Png);
+                        bitmap.Dispose();
                     }
                     count += 1;
                     StatusBar.UpdateProgressMeter(count, true);
@@ -142,7 +147,7 @@ namespace RhinoCommands
             StatusBar.HideProgressMeter();
             RhinoApp.WriteLine("file saved as " + Path.Combine(directory, fileDialog.FileName));
             RhinoApp.EscapeKeyPressed -= RhinoApp_EscapeKeyPressed;
-            return Result.Success;
+            return escapeKey ? Result.Cancel : Result.Success;
         }
 
     }
