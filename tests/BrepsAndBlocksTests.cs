@@ -32,12 +32,18 @@ namespace Corgi.Tests
     [Fact]
     public void ExtrusionsFromBoxReplacesBoxesWithBoxExtrusions()
     {
-      var s = Session.Run($"layer \"Walls\"\n{Prism(3, Diamond(1, 1, 1))} name=b1 layer=Walls", "ExtrusionsFromBox", "b1");
+      var s = Session.Run($"layer \"Walls\"\n{Prism(3, Diamond(1, 1, 1))} name=b1 layer=Walls\nline 0,5,0 1,5,0 name=l1", "ExtrusionsFromBox", "b1");
       var e = Assert.IsType<Extrusion>(s.Named("b1").Geometry);
       Assert.True(e.IsCappedAtTop);
       Assert.Equal(6, Volume(e), 9);
       Assert.True(Box(s.Named("b1")).Max.DistanceTo(new Point3d(2, 2, 3)) < 1e-9);
       Assert.Equal("Walls", s.Doc.Layers[s.Named("b1").Attributes.LayerIndex].Name);
+      // a cancelled selection, or a curve picked, leaves the document and its redraw as they were
+      s.Then("ExtrusionsFromBox", "Cancel");
+      Assert.True(s.Doc.Views.RedrawEnabled);
+      s.Then("ExtrusionsFromBox", "l1");
+      Assert.True(s.Doc.Views.RedrawEnabled);
+      Assert.IsType<LineCurve>(s.Named("l1").Geometry);
     }
 
     [Fact]

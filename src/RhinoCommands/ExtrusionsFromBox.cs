@@ -29,13 +29,17 @@ namespace Corgi
             //get input
 
             ObjRef[] objs;
-            RhinoGet.GetMultipleObjects("select boxes", false, Rhino.DocObjects.ObjectType.AnyObject, out objs);
+            var rc = RhinoGet.GetMultipleObjects("select boxes", false, Rhino.DocObjects.ObjectType.AnyObject, out objs);
+            if (rc != Rhino.Commands.Result.Success)
+                return rc;
             doc.Views.RedrawEnabled = false;
 
             System.Collections.Generic.List<System.Guid> markDelete = new System.Collections.Generic.List<System.Guid>();
             for(int i=0; i<objs.Length; i++)
             {
                 Brep b = objs[i].Brep();
+                if (b == null)
+                    continue;
                 Plane p;
                 b.Faces[0].TryGetPlane(out p);
                 Rhino.Geometry.Box box;
