@@ -96,6 +96,12 @@ namespace Corgi.Tests
       Assert.Equal(Math.PI * 5, Volume(e), 1);
       Assert.Equal((0.0, 5.0), (Math.Round(Box(s.Named("pipe")).Min.Z, 9), Math.Round(Box(s.Named("pipe")).Max.Z, 9)));
       Assert.IsType<Brep>(s.Named("L").Geometry);
+      // an elliptic pipe has no circle to extrude: it stays; a cancelled selection leaves redraw on
+      Func<Point3d, Point3d> stretch = p => new Point3d(2 * p.X, p.Y, p.Z);
+      s = Session.Run($"brep {string.Join(" ", side.Select(stretch))} / {string.Join(" ", Enumerable.Reverse(b).Select(stretch))} / {string.Join(" ", t.Select(stretch))} name=ell",
+        "ExtrusionsFromPipe", "ell", "ExtrusionsFromPipe", "Cancel");
+      Assert.IsType<Brep>(s.Named("ell").Geometry);
+      Assert.True(s.Doc.Views.RedrawEnabled);
     }
 
     [Theory]

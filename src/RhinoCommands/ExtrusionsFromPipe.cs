@@ -29,7 +29,9 @@ namespace Corgi
             //get input
 
             ObjRef[] objs;
-            RhinoGet.GetMultipleObjects("select pipes",false, ObjectType.Brep,out objs);
+            var rc = RhinoGet.GetMultipleObjects("select pipes",false, ObjectType.Brep,out objs);
+            if (rc != Result.Success)
+                return rc;
 
             doc.Views.RedrawEnabled = false;
 
@@ -42,7 +44,8 @@ namespace Corgi
                     Curve tc = b.Faces[1].OuterLoop.To3dCurve();
                     Circle circ;
 
-                    tc.TryGetCircle(out circ);
+                    if (!tc.TryGetCircle(out circ))
+                        continue;
                     double h = b.Vertices[0].Location.DistanceTo(b.Vertices[1].Location);
 
                     Cylinder cyl = new Cylinder(circ,-h);
