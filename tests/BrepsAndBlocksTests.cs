@@ -75,13 +75,16 @@ namespace Corgi.Tests
     public void ExtrusionsFromBrepNestedSplitsBrepsIntoSolids_AndReachesIntoBlocks()
     {
       var two = Prism(1, Diamond(2, 2, 2), Diamond(2, 2, 1).Reverse().ToArray()) + " / " + Prism(2, Square(5, 0, 1)).Substring(5);
-      var s = Session.Run($"block \"B\"\n{Prism(1, L)} block=B\ninstance B at=0,5,0 name=i\n{two} name=two", "ExtrusionsFromBrepNested", "No", "two i");
+      var s = Session.Run($"block \"B\"\n{Prism(1, L)} block=B\ninstance B at=0,5,0 name=i\n{two} name=two\nblock \"N\"\ninstance B at=5,0,0 block=N\ninstance B at=8,0,0 block=N\ninstance N at=0,10,0 name=n", "ExtrusionsFromBrepNested", "No", "two i");
       Assert.Contains("converting", s.Output);
       var parts = s.Doc.Objects.Where(o => o.Name == "two").ToArray();
       Assert.All(parts, o => Assert.IsType<Extrusion>(o.Geometry));
       Assert.Equal(new[] { 2.0, 6.0 }, parts.Select(o => Volume(o.Geometry)).OrderBy(v => v).Select(v => Math.Round(v, 9)));
       Assert.DoesNotContain(parts, o => ((Extrusion)o.Geometry).ToBrep().IsPointInside(new Point3d(2, 2, 0.5), 1e-9, false));
       Assert.IsType<Extrusion>(s.Doc.InstanceDefinitions.Find("B").GetObjects().Single().Geometry);
+      // a block's nested instances stay where they are, the one block converted once
+      s.Then("ExtrusionsFromBrepNested", "No", "n");
+      Assert.Equal(new[] { 5.0, 8.0 }, s.Doc.InstanceDefinitions.Find("N").GetObjects().Select(o => ((InstanceReferenceGeometry)o.Geometry).Xform.M03));
     }
 
     [Fact]

@@ -130,14 +130,9 @@ namespace Corgi
                     var geoms = new List<GeometryBase>();
                     var attrs = new List<ObjectAttributes>();
                     extrusionFromBlock(doc, block[i], out geoms, out attrs);
-                    for (int j = 0; j < geoms.Count; j++)
-                    {
-                        geometries.Add(geoms[j]);
-                    }
-                    for (int j = 0; j < attrs.Count; j++)
-                    {
-                        attributes.Add(attrs[j]);
-                    }
+                    // the nested definition is converted in place: keep the instance that places it
+                    geometries.Add(block[i].Geometry);
+                    attributes.Add(block[i].Attributes);
                 }
                 else if (block[i].ObjectType == ObjectType.Brep)
                 {
