@@ -222,6 +222,8 @@ namespace Corgi
                 }
 
                 Extrusion extr = Extrusion.Create(crv, height * sign, true);
+                if (extr == null)
+                    return null;
                 Point3d centerA = AreaMassProperties.Compute(brep).Centroid;
                 Point3d centerE = AreaMassProperties.Compute(extr).Centroid;
                 plane.RemapToPlaneSpace(centerA, out centerA);

@@ -290,6 +290,12 @@ namespace Corgi
 
                     // now we have parallel faces and none skewed, create the extrusion
                     Extrusion extrusion = Extrusion.Create(outerLoop, height*(double)dir, true);
+                    if (extrusion == null)
+                    {
+                        geometries.Add(brep);
+                        attributes.Add(obj.Attributes);
+                        return false;
+                    }
 
                     // check whether this is in the right direction as the original, flip if necessary
                     Point3d originalCenter = AreaMassProperties.Compute(brep).Centroid;
