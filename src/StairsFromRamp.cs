@@ -28,7 +28,7 @@ namespace Corgi
             RhinoGet.GetMultipleObjects("select geometry", false, ObjectType.Brep, out ObjRef[] refs);
               if (refs == null) return Rhino.Commands.Result.Nothing;
             // INPUT
-            RhinoGet.GetNumber("Height of Step", true, ref dHeight, doc.ModelAbsoluteTolerance, double.MaxValue);
+            if (RhinoGet.GetNumber("Height of Step", true, ref dHeight, doc.ModelAbsoluteTolerance, double.MaxValue) == Rhino.Commands.Result.Cancel) return Rhino.Commands.Result.Cancel;
             doc.Views.RedrawEnabled = false;
 
             List<Extrusion> treads = new List<Extrusion>();
@@ -50,6 +50,7 @@ namespace Corgi
                 PolylineCurve crv = new PolylineCurve(pts);
                 
                 int iSubD = (int)((box.Max.Z - box.Min.Z) / dHeight);
+                if (iSubD < 1) continue; // lower than one step
                 double dStep = (box.Max.Z - box.Min.Z) / iSubD;
                 var param = crv.DivideByCount(iSubD, true);
 
@@ -66,6 +67,7 @@ namespace Corgi
                     ln.Reverse();
 
                     Brep ex = brep.Faces[i].CreateExtrusion(ln, true);
+                    if (ex == null) continue; // a vertical face
                     
                     for (int j = 0; j < stepPlanes.Length; j++)
                     {
@@ -80,7 +82,7 @@ namespace Corgi
                             if (plane.PointAt(0, 0, 1).Z < plane.OriginZ) { c[k].Reverse(); }
                             // treads
                             Extrusion ext = Extrusion.Create(c[k], dStep, true);
-                            treads.Add(ext);
+                            if (ext != null) treads.Add(ext);
                         }
                     }
                 }

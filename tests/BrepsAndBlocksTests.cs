@@ -149,7 +149,8 @@ namespace Corgi.Tests
     [InlineData("StairsFromRamp")]
     public void RampsAreSlicedIntoGroupedTreadsAtTheStepHeight(string command)
     {
-      var s = Session.Run("units Meters\nbrep 0,0,0 8,0,1 8,2,1 0,2,0 name=r1\nbrep 0,5,0 8,5,1.5 8,7,1.5 0,7,0 name=r2", command, "r1 r2", "0.3");
+      var s = Session.Run("units Meters\nbrep 0,0,0 8,0,1 8,2,1 0,2,0 name=r1\nbrep 0,5,0 8,5,1.5 8,7,1.5 0,7,0 name=r2\nbrep 0,10,0 8,10,0.1 8,12,0.1 0,12,0 name=low\n"
+        + "brep 0,15,0 8,15,1 8,17,1 0,17,0 / 8,15,1 8,15,0 8,17,0 8,17,1 name=rk", command, "r1 r2", "0.3");
       // a group per ramp, each evening out the typed step on its own: 1 m in 3 treads, then 1.5 m in 5 of 0.3
       var ramps = s.Added.GroupBy(o => o.Attributes.GetGroupList().Single()).OrderBy(g => Box(g.First()).Min.Y).ToArray();
       Assert.Equal(new[] { 3, 5 }, ramps.Select(g => g.Count()));
@@ -163,6 +164,12 @@ namespace Corgi.Tests
           Assert.Equal((Math.Round(8 * k / n, 9), 8.0, Math.Round(rise * k / n, 9), Math.Round(rise * (k + 1) / n, 9)), (Math.Round(b.Min.X, 9), b.Max.X, Math.Round(b.Min.Z, 9), Math.Round(b.Max.Z, 9)));
         }
       }
+      // a ramp lower than one step gets no tread, nor does a cancelled height; a ramp's vertical face is no tread
+      int count = s.Doc.Objects.Count();
+      s.Then(command, "low", "0.3");
+      Assert.True(s.Doc.Views.RedrawEnabled);
+      s.Then(command, "r1", "Cancel", command, "rk", "0.3");
+      Assert.Equal(count + 3, s.Doc.Objects.Count());
     }
 
     [Fact]

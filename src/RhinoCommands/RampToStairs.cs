@@ -32,7 +32,7 @@ namespace Corgi
 
             //Get Step Height
             double zStep = Settings.GetDouble("RampToStairsZ", 0.178 * UniteToMMScale);
-            RhinoGet.GetNumber("Height of Step", true, ref zStep, doc.ModelAbsoluteTolerance, double.MaxValue);
+            if (RhinoGet.GetNumber("Height of Step", true, ref zStep, doc.ModelAbsoluteTolerance, double.MaxValue) == Result.Cancel) { return Result.Cancel; }
             Settings.SetDouble("RampToStairsZ", zStep);
 
             doc.Views.RedrawEnabled = false;
@@ -52,6 +52,7 @@ namespace Corgi
                 ptsForInterSection.Add(minZ);
                 PolylineCurve IntersectionCrv = new PolylineCurve(ptsForInterSection);
                 int Divisions = (int)((bbox.Max.Z - bbox.Min.Z) / zStep);
+                if (Divisions < 1) { continue; } //lower than one step
                 double rampStep = (bbox.Max.Z - bbox.Min.Z) / Divisions;
 
                 //Create Plane Divisions
@@ -67,6 +68,7 @@ namespace Corgi
                     PolylineCurve sketchCurve = new PolylineCurve(IntersectionCrv);
                     sketchCurve.Reverse();
                     Brep extrusion = box.Faces[f].CreateExtrusion(sketchCurve, true);
+                    if (extrusion == null) { continue; } //a vertical face
 
 
                     for (int p = 0; p < planes.Length; p++)
@@ -88,7 +90,7 @@ namespace Corgi
                                 joinedCurves[c].Reverse();
                             }
                             Extrusion extrCurves = Extrusion.Create(joinedCurves[c], rampStep, true);
-                            extrusions.Add(extrCurves);
+                            if (extrCurves != null) { extrusions.Add(extrCurves); }
 
                         }
                     }

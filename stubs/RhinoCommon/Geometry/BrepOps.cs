@@ -139,7 +139,7 @@ namespace Rhino.Geometry.Intersect
     {
       var segments = new List<Curve>();
       intersectionPoints = new Point3d[0];
-      foreach (var f in brep?.FaceList ?? new List<BrepFace>())
+      foreach (var f in brep.FaceList)
       {
         var along = Vector3d.CrossProduct(f.Normal, plane.ZAxis);
         if (along.IsTiny(1e-12)) continue;
@@ -156,7 +156,7 @@ namespace Rhino.Geometry.Intersect
           if (hits[i].DistanceTo(hits[i + 1]) > tolerance) segments.Add(new LineCurve(hits[i], hits[i + 1]));
       }
       intersectionCurves = segments.ToArray();
-      return brep != null;
+      return true;
     }
   }
 }
