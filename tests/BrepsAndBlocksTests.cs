@@ -229,6 +229,7 @@ namespace Corgi.Tests
     }
 
     const string Chair = "Enscape AssetDefinition - Office Chair::Enscape AssetDefinition", Person = "Enscape AssetDefinition - Standing Persn::Enscape AssetDefinition";
+    const string Plant = "Enscape AssetDefinition - Potted Plant::Enscape AssetDefinition", Chair2 = "Enscape AssetDefinition - Office Chair 2::Enscape AssetDefinition";
 
     [Theory]
     [InlineData("EnscapeBlocksFromRevit", "Office Chair")]
@@ -237,7 +238,9 @@ namespace Corgi.Tests
     public void EnscapeBlocksBecomeOneMeshWithTheAssetsUserStrings(string command, string assets)
     {
       var s = Session.Run($"block \"{Chair}\"\nbox 0,0,0 1,1,1 block=\"{Chair}\"\nbox 0,0,2 1,1,3 block=\"{Chair}\"\nblock \"Plant Potted Plant\"\n"
-        + $"mesh 0,0,0 1,0,0 0,1,0 faces=0,1,2 block=\"Plant Potted Plant\"\nblock \"{Person}\"\nmesh 0,0,0 1,0,0 0,1,0 faces=0,1,2 block=\"{Person}\"", command);
+        + $"mesh 0,0,0 1,0,0 0,1,0 faces=0,1,2 block=\"Plant Potted Plant\"\nblock \"{Person}\"\nmesh 0,0,0 1,0,0 0,1,0 faces=0,1,2 block=\"{Person}\"\n"
+        + $"block \"{Plant}\"\nextrusion 0,0,0 1,0,0 1,1,0 0,1,0 path=0,0,1 block=\"{Plant}\"\nblock \"{Chair2}\"\nbox 0,0,0 1,1,1 block=\"{Chair2}\"\nline 0,0,0 1,0,0 block=\"{Chair2}\"", command);
+      Assert.DoesNotContain("Exception", s.Output);
       var ids = new Dictionary<string, string> { { "Office Chair", "5c3e2d1a-7b7e-4f0e-9a53-0d6a4b8f2c11" }, { "Potted Plant", "9a1f4b20-3c6d-4e8a-b5f7-2e9d0c4a7b36" }, { "Standing Person", "e7b2c9d4-5f1a-4c3e-8d6b-1a0f9e2c5d48" } };
       var path = Path.Combine(s.Folder, "out.3dm");
       s.Then("_SaveAs", path);
@@ -245,6 +248,9 @@ namespace Corgi.Tests
       Assert.Equal(assets.Split(',').Select(a => ids[a]), written.Select(l => l.Split(new[] { "Id=\"" }, 0)[1].Substring(0, 36)));
       Assert.All(written, l => Assert.Contains("geo.Enscape.Asset.Source=\"REMOTE\" geo.Enscape.Asset.UnitScale=\"1000\"", l));
       Assert.Equal(24, ((Mesh)s.Doc.InstanceDefinitions.Find(Chair).GetObjects().Single().Geometry).Faces.Count);
+      // a block of extrusions, or of a brep and a curve, is no mesh asset: it keeps its objects
+      Assert.IsType<Extrusion>(s.Doc.InstanceDefinitions.Find(Plant).GetObjects().Single().Geometry);
+      Assert.Equal(2, s.Doc.InstanceDefinitions.Find(Chair2).GetObjects().Length);
     }
   }
 }

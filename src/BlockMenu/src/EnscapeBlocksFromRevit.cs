@@ -52,7 +52,7 @@ namespace RhinoCommands
                 if (instName.Contains("Enscape AssetDefinition"))
                 {
                     RhinoObject[] meshObjs = instDef[i].GetObjects();
-                    if (meshObjs == null || meshObjs.Length == 0)
+                    if (meshObjs == null || meshObjs.Length == 0 || Array.Exists(meshObjs, o => o.Geometry.ObjectType != meshObjs[0].Geometry.ObjectType))
                         continue;
 
 
@@ -67,6 +67,8 @@ namespace RhinoCommands
                         {
                             Brep breps = meshObjs[c].Geometry as Brep;
                             Mesh[] meshes = Mesh.CreateFromBrep(breps, mp);
+                            if (meshes == null)
+                                continue;
                             foreach (Mesh m in meshes)
                                 meshBlock.Append(m);
                         }
@@ -81,6 +83,9 @@ namespace RhinoCommands
                             meshBlock.Append(newMesh);
                         }
                     }
+                    //neither breps nor meshes: leave the block
+                    if (meshBlock.Faces.Count == 0)
+                        continue;
 
                     //compare name with import map
                     for (int n = 0; n < importMap.Length / 3; n++)

@@ -60,7 +60,7 @@ namespace RhinoCommands
 
                         var objs = bTable[i].GetObjects();
 
-                        if (objs.Length == 0)
+                        if (objs.Length == 0 || objs.Any(o => o.Geometry.ObjectType != objs[0].Geometry.ObjectType))
                             continue;
 
                         //Extract UserData for blocks
@@ -77,6 +77,8 @@ namespace RhinoCommands
                             {                                                                                                             
                                 Brep brep = objs[na].Geometry as Brep;
                                 Mesh[] meshes = Mesh.CreateFromBrep(brep, mp);
+                                if (meshes == null)
+                                    continue;
 
                                 foreach (var mesh in meshes)
                                     jointMesh.Append(mesh);
@@ -92,6 +94,9 @@ namespace RhinoCommands
                                 jointMesh.Append(mesh);
                             }
                         }
+
+                        if (jointMesh.Faces.Count == 0)
+                            continue;
 
                         jointMesh.SetUserString("Enscape.Asset.Id", Id);
                         jointMesh.SetUserString("Enscape.Asset.Source", Source);

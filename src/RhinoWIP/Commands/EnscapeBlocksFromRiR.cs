@@ -48,7 +48,7 @@ namespace RhinoCommands
                     string source = "REMOTE";
                     string unitScale = scaleFactor.ToString();
                     RhinoObject[] iDefGeom = idefTable[i].GetObjects();
-                    if (iDefGeom.Length == 0)
+                    if (iDefGeom.Length == 0 || iDefGeom.Any(o => o.Geometry.ObjectType != iDefGeom[0].Geometry.ObjectType))
                         continue;
 
                     MeshingParameters mp = MeshingParameters.FastRenderMesh;
@@ -59,6 +59,8 @@ namespace RhinoCommands
                         {
                             Brep brep = iDefGeom[k].Geometry as Brep;
                             Mesh[] brepMesh = Mesh.CreateFromBrep(brep, mp);
+                            if (brepMesh == null)
+                                continue;
                             foreach (Mesh brepMeshSingle in brepMesh)
                                 meshes.Append(brepMeshSingle);
                         }
@@ -71,6 +73,8 @@ namespace RhinoCommands
                             meshes.Append(singleMesh);
                         }
                     }
+                    if (meshes.Faces.Count == 0)
+                        continue;
 
                     meshes.SetUserString("Enscape.Asset.Id", id);
                     meshes.SetUserString("Enscape.Asset.Source", source);
