@@ -38,7 +38,7 @@ namespace RhinoCommands
                 string iDefName = idefTable[i].Name;
                 if (iDefName.Contains("Enscape AssetDefinition - "))
                 {
-                    string iDefNameTrimmed = iDefName.Substring(iDefName.IndexOf("Enscape AssetDefinition - "));
+                    string iDefNameTrimmed = iDefName.Substring(iDefName.IndexOf("Enscape AssetDefinition - ") + "Enscape AssetDefinition - ".Length);
                     iDefNameTrimmed = iDefNameTrimmed.Remove(iDefNameTrimmed.IndexOf("::Enscape AssetDefinition"));
 
                     var matchResult = Process.ExtractOne(iDefNameTrimmed, assetNames);
