@@ -32,12 +32,18 @@ namespace Corgi.Tests
     [Fact]
     public void ExtrusionsFromBoxReplacesBoxesWithBoxExtrusions()
     {
-      var s = Session.Run($"layer \"Walls\"\n{Prism(3, Diamond(1, 1, 1))} name=b1 layer=Walls", "ExtrusionsFromBox", "b1");
+      var s = Session.Run($"layer \"Walls\"\n{Prism(3, Diamond(1, 1, 1))} name=b1 layer=Walls\nline 0,5,0 1,5,0 name=l1", "ExtrusionsFromBox", "b1");
       var e = Assert.IsType<Extrusion>(s.Named("b1").Geometry);
       Assert.True(e.IsCappedAtTop);
       Assert.Equal(6, Volume(e), 9);
       Assert.True(Box(s.Named("b1")).Max.DistanceTo(new Point3d(2, 2, 3)) < 1e-9);
       Assert.Equal("Walls", s.Doc.Layers[s.Named("b1").Attributes.LayerIndex].Name);
+      // a cancelled selection, or a curve picked, leaves the document and its redraw as they were
+      s.Then("ExtrusionsFromBox", "Cancel");
+      Assert.True(s.Doc.Views.RedrawEnabled);
+      s.Then("ExtrusionsFromBox", "l1");
+      Assert.True(s.Doc.Views.RedrawEnabled);
+      Assert.IsType<LineCurve>(s.Named("l1").Geometry);
     }
 
     [Fact]
@@ -69,13 +75,16 @@ namespace Corgi.Tests
     public void ExtrusionsFromBrepNestedSplitsBrepsIntoSolids_AndReachesIntoBlocks()
     {
       var two = Prism(1, Diamond(2, 2, 2), Diamond(2, 2, 1).Reverse().ToArray()) + " / " + Prism(2, Square(5, 0, 1)).Substring(5);
-      var s = Session.Run($"block \"B\"\n{Prism(1, L)} block=B\ninstance B at=0,5,0 name=i\n{two} name=two", "ExtrusionsFromBrepNested", "No", "two i");
+      var s = Session.Run($"block \"B\"\n{Prism(1, L)} block=B\ninstance B at=0,5,0 name=i\n{two} name=two\nblock \"N\"\ninstance B at=5,0,0 block=N\ninstance B at=8,0,0 block=N\ninstance N at=0,10,0 name=n", "ExtrusionsFromBrepNested", "No", "two i");
       Assert.Contains("converting", s.Output);
       var parts = s.Doc.Objects.Where(o => o.Name == "two").ToArray();
       Assert.All(parts, o => Assert.IsType<Extrusion>(o.Geometry));
       Assert.Equal(new[] { 2.0, 6.0 }, parts.Select(o => Volume(o.Geometry)).OrderBy(v => v).Select(v => Math.Round(v, 9)));
       Assert.DoesNotContain(parts, o => ((Extrusion)o.Geometry).ToBrep().IsPointInside(new Point3d(2, 2, 0.5), 1e-9, false));
       Assert.IsType<Extrusion>(s.Doc.InstanceDefinitions.Find("B").GetObjects().Single().Geometry);
+      // a block's nested instances stay where they are, the one block converted once
+      s.Then("ExtrusionsFromBrepNested", "No", "n");
+      Assert.Equal(new[] { 5.0, 8.0 }, s.Doc.InstanceDefinitions.Find("N").GetObjects().Select(o => ((InstanceReferenceGeometry)o.Geometry).Xform.M03));
     }
 
     [Fact]
@@ -90,6 +99,12 @@ namespace Corgi.Tests
       Assert.Equal(Math.PI * 5, Volume(e), 1);
       Assert.Equal((0.0, 5.0), (Math.Round(Box(s.Named("pipe")).Min.Z, 9), Math.Round(Box(s.Named("pipe")).Max.Z, 9)));
       Assert.IsType<Brep>(s.Named("L").Geometry);
+      // an elliptic pipe has no circle to extrude: it stays; a cancelled selection leaves redraw on
+      Func<Point3d, Point3d> stretch = p => new Point3d(2 * p.X, p.Y, p.Z);
+      s = Session.Run($"brep {string.Join(" ", side.Select(stretch))} / {string.Join(" ", Enumerable.Reverse(b).Select(stretch))} / {string.Join(" ", t.Select(stretch))} name=ell",
+        "ExtrusionsFromPipe", "ell", "ExtrusionsFromPipe", "Cancel");
+      Assert.IsType<Brep>(s.Named("ell").Geometry);
+      Assert.True(s.Doc.Views.RedrawEnabled);
     }
 
     [Theory]
@@ -142,7 +157,8 @@ namespace Corgi.Tests
     [InlineData("StairsFromRamp")]
     public void RampsAreSlicedIntoGroupedTreadsAtTheStepHeight(string command)
     {
-      var s = Session.Run("units Meters\nbrep 0,0,0 8,0,1 8,2,1 0,2,0 name=r1\nbrep 0,5,0 8,5,1.5 8,7,1.5 0,7,0 name=r2", command, "r1 r2", "0.3");
+      var s = Session.Run("units Meters\nbrep 0,0,0 8,0,1 8,2,1 0,2,0 name=r1\nbrep 0,5,0 8,5,1.5 8,7,1.5 0,7,0 name=r2\nbrep 0,10,0 8,10,0.1 8,12,0.1 0,12,0 name=low\n"
+        + "brep 0,15,0 8,15,1 8,17,1 0,17,0 / 8,15,1 8,15,0 8,17,0 8,17,1 name=rk", command, "r1 r2", "0.3");
       // a group per ramp, each evening out the typed step on its own: 1 m in 3 treads, then 1.5 m in 5 of 0.3
       var ramps = s.Added.GroupBy(o => o.Attributes.GetGroupList().Single()).OrderBy(g => Box(g.First()).Min.Y).ToArray();
       Assert.Equal(new[] { 3, 5 }, ramps.Select(g => g.Count()));
@@ -156,6 +172,12 @@ namespace Corgi.Tests
           Assert.Equal((Math.Round(8 * k / n, 9), 8.0, Math.Round(rise * k / n, 9), Math.Round(rise * (k + 1) / n, 9)), (Math.Round(b.Min.X, 9), b.Max.X, Math.Round(b.Min.Z, 9), Math.Round(b.Max.Z, 9)));
         }
       }
+      // a ramp lower than one step gets no tread, nor does a cancelled height; a ramp's vertical face is no tread
+      int count = s.Doc.Objects.Count();
+      s.Then(command, "low", "0.3");
+      Assert.True(s.Doc.Views.RedrawEnabled);
+      s.Then(command, "r1", "Cancel", command, "rk", "0.3");
+      Assert.Equal(count + 3, s.Doc.Objects.Count());
     }
 
     [Fact]
@@ -220,6 +242,7 @@ namespace Corgi.Tests
     }
 
     const string Chair = "Enscape AssetDefinition - Office Chair::Enscape AssetDefinition", Person = "Enscape AssetDefinition - Standing Persn::Enscape AssetDefinition";
+    const string Plant = "Enscape AssetDefinition - Potted Plant::Enscape AssetDefinition", Chair2 = "Enscape AssetDefinition - Office Chair 2::Enscape AssetDefinition";
 
     [Theory]
     [InlineData("EnscapeBlocksFromRevit", "Office Chair")]
@@ -228,7 +251,9 @@ namespace Corgi.Tests
     public void EnscapeBlocksBecomeOneMeshWithTheAssetsUserStrings(string command, string assets)
     {
       var s = Session.Run($"block \"{Chair}\"\nbox 0,0,0 1,1,1 block=\"{Chair}\"\nbox 0,0,2 1,1,3 block=\"{Chair}\"\nblock \"Plant Potted Plant\"\n"
-        + $"mesh 0,0,0 1,0,0 0,1,0 faces=0,1,2 block=\"Plant Potted Plant\"\nblock \"{Person}\"\nmesh 0,0,0 1,0,0 0,1,0 faces=0,1,2 block=\"{Person}\"", command);
+        + $"mesh 0,0,0 1,0,0 0,1,0 faces=0,1,2 block=\"Plant Potted Plant\"\nblock \"{Person}\"\nmesh 0,0,0 1,0,0 0,1,0 faces=0,1,2 block=\"{Person}\"\n"
+        + $"block \"{Plant}\"\nextrusion 0,0,0 1,0,0 1,1,0 0,1,0 path=0,0,1 block=\"{Plant}\"\nblock \"{Chair2}\"\nbox 0,0,0 1,1,1 block=\"{Chair2}\"\nline 0,0,0 1,0,0 block=\"{Chair2}\"", command);
+      Assert.DoesNotContain("Exception", s.Output);
       var ids = new Dictionary<string, string> { { "Office Chair", "5c3e2d1a-7b7e-4f0e-9a53-0d6a4b8f2c11" }, { "Potted Plant", "9a1f4b20-3c6d-4e8a-b5f7-2e9d0c4a7b36" }, { "Standing Person", "e7b2c9d4-5f1a-4c3e-8d6b-1a0f9e2c5d48" } };
       var path = Path.Combine(s.Folder, "out.3dm");
       s.Then("_SaveAs", path);
@@ -236,6 +261,9 @@ namespace Corgi.Tests
       Assert.Equal(assets.Split(',').Select(a => ids[a]), written.Select(l => l.Split(new[] { "Id=\"" }, 0)[1].Substring(0, 36)));
       Assert.All(written, l => Assert.Contains("geo.Enscape.Asset.Source=\"REMOTE\" geo.Enscape.Asset.UnitScale=\"1000\"", l));
       Assert.Equal(24, ((Mesh)s.Doc.InstanceDefinitions.Find(Chair).GetObjects().Single().Geometry).Faces.Count);
+      // a block of extrusions, or of a brep and a curve, is no mesh asset: it keeps its objects
+      Assert.IsType<Extrusion>(s.Doc.InstanceDefinitions.Find(Plant).GetObjects().Single().Geometry);
+      Assert.Equal(2, s.Doc.InstanceDefinitions.Find(Chair2).GetObjects().Length);
     }
   }
 }
