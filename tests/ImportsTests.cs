@@ -163,7 +163,11 @@ namespace Corgi.Tests
         b.Save(image);
       }
       var s = new Session($"material \"photo\" texture=\"{image}\"\nbrep 0,0,0 4,0,0 4,2,0 0,2,0 name=img material=0 materialsource=MaterialFromObject\n"
+        + "material \"plain\" color=7,7,7\nbrep 0,0,1 4,0,1 4,2,1 0,2,1 name=untextured material=1 materialsource=MaterialFromObject\n"
         + "pointcloud 1,1.5,5 3,1.5,-2 1,0.5,0 3,0.5,0 9,9,0 name=pc\n").Then("PointCloudColor", "pc", "img");
+      Assert.Equal(new[] { Color.Red, Color.Lime, Color.Blue, Color.White, Color.Black }.Select(c => c.ToArgb()), Cloud(s, "pc").GetColors().Select(c => c.ToArgb()));
+      // an image surface whose material has no texture is passed over
+      Assert.DoesNotContain("Exception", s.Then("PointCloudColor", "pc", "untextured").Output);
       Assert.Equal(new[] { Color.Red, Color.Lime, Color.Blue, Color.White, Color.Black }.Select(c => c.ToArgb()), Cloud(s, "pc").GetColors().Select(c => c.ToArgb()));
     }
 
@@ -174,6 +178,10 @@ namespace Corgi.Tests
       Assert.Equal(new[] { new Point3d(15, 5, 5), new Point3d(5, 5, 10) }, Cloud(s, "pc").GetPoints());
       Assert.Equal(new[] { Color.Lime.ToArgb(), Color.Blue.ToArgb() }, Cloud(s, "pc").GetColors().Select(c => c.ToArgb()));
       Assert.Contains("clipped 1 points", s.Output);
+      // cancelling either prompt leaves the cloud as it is
+      Assert.Contains("Command canceled.", s.Then("pointCloudDeleteInside", "Cancel").Output);
+      Assert.Contains("Command canceled.", s.Then("pointCloudDeleteInside", "pc", "Cancel").Output);
+      Assert.Equal(2, Cloud(s, "pc").Count);
     }
 
     [Fact]
@@ -186,6 +194,10 @@ namespace Corgi.Tests
       Assert.Equal(new[] { new Point3d(2, 2, 2), new Point3d(8, 2, 2) }, Cloud(s, "pc").GetPoints());
       Assert.Equal(new[] { Color.Red.ToArgb(), Color.Blue.ToArgb() }, Cloud(s, "pc").GetColors().Select(c => c.ToArgb()));
       Assert.Contains("clipped 2 points", s.Output);
+      // cancelling either prompt leaves the cloud as it is
+      Assert.Contains("Command canceled.", s.Then("pointCloudDeleteOutside", "Cancel").Output);
+      Assert.Contains("Command canceled.", s.Then("pointCloudDeleteOutside", "pc", "Cancel").Output);
+      Assert.Equal(2, Cloud(s, "pc").Count);
     }
   }
 }

@@ -67,6 +67,11 @@ namespace Corgi
           }
           var slotName = basicMat.TextureChildSlotName(RenderMaterial.StandardChildSlots.Diffuse);
           var rTexture = basicMat.FindChild(slotName) as RenderTexture;
+          if (rTexture == null)
+          {
+            RhinoApp.WriteLine("no diffuse texture");
+            continue;
+          }
           using (var evaluator = rTexture.CreateEvaluator(RenderTexture.TextureEvaluatorFlags.Normal))
           {
             evaluator.Initialize();

@@ -34,6 +34,8 @@ namespace Corgi
       go1.EnableClearObjectsOnEntry(false);
       go1.DeselectAllBeforePostSelect = true;
       var or1 = go1.Get();
+      if (go1.CommandResult() != Result.Success)
+        return go1.CommandResult();
 
       var src = go1.Object(0).Object();
       var srcGuid = go1.Object(0).ObjectId;
@@ -46,6 +48,8 @@ namespace Corgi
       go2.SubObjectSelect = false;
       go2.DeselectAllBeforePostSelect = false;
       var or2 = go2.Get();
+      if (go2.CommandResult() != Result.Success)
+        return go2.CommandResult();
 
       var polysrc = go2.Object(0).Object();
       var polyBrep = (Brep)polysrc.Geometry;
