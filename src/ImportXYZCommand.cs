@@ -1,6 +1,7 @@
 namespace Corgi
 {
     using System;
+    using System.Globalization;
     using System.Windows.Forms;
     using Rhino;
     using Rhino.Commands;
@@ -52,6 +53,7 @@ namespace Corgi
 
             Point3d[] verts;
             System.Drawing.Color[] colors;
+            int count = 0;
 
             PointCloud ptCloud = new PointCloud();
             PointCloud newPtCloud;
@@ -69,28 +71,28 @@ namespace Corgi
                 {
                     System.Drawing.Color color = System.Drawing.Color.FromArgb(127, 127, 127);
 
-                    var xyz_rgb = points_with_rgb[j].Split(' ');
+                    var xyz_rgb = points_with_rgb[j].Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
 
-                    if (xyz_rgb.Length < 3)
+                    double x, y, z;
+                    if (xyz_rgb.Length < 3
+                        || !double.TryParse(xyz_rgb[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+                        || !double.TryParse(xyz_rgb[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y)
+                        || !double.TryParse(xyz_rgb[2], NumberStyles.Float, CultureInfo.InvariantCulture, out z))
                         continue;
 
-                    double x = double.Parse(xyz_rgb[0]);
-                    double y = double.Parse(xyz_rgb[1]);
-                    double z = double.Parse(xyz_rgb[2]);
-
-                    verts[j] = new Point3d(x, y, z);
+                    verts[count] = new Point3d(x, y, z);
 
                     if (xyz_rgb.Length == 3)
                     {
                         color = System.Drawing.Color.FromArgb(127, 127, 127);
-                        colors[j] = color;
+                        colors[count] = color;
                     }
                     else if (xyz_rgb.Length == 4)
                     {
                         //grayscale if only intensity is reported
                         int intens = int.Parse(xyz_rgb[3]);
                         color = System.Drawing.Color.FromArgb(intens, intens, intens);
-                        colors[j] = color;
+                        colors[count] = color;
                     }
                     else if (xyz_rgb.Length >= 6)
                     {
@@ -98,12 +100,15 @@ namespace Corgi
                         int g = int.Parse(xyz_rgb[4]);
                         int b = int.Parse(xyz_rgb[5]);
                         color = System.Drawing.Color.FromArgb(r, g, b);
-                        colors[j] = color;
+                        colors[count] = color;
                     }
 
-                    
+                    count++;
                 }
 
+                //drop the slots of skipped lines
+                Array.Resize(ref verts, count);
+                Array.Resize(ref colors, count);
             }
             else if (result == DialogResult.Cancel)
             {

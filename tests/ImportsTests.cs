@@ -1,10 +1,12 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Rhino.Geometry;
 using Xunit;
 
@@ -33,6 +35,19 @@ namespace Corgi.Tests
       Assert.Equal(new[] { new Point3d(0, 0, 0), new Point3d(1, 0, 0), new Point3d(2, 0, 0) }, pc.GetPoints());
       Assert.Equal(new[] { Color.FromArgb(127, 127, 127), Color.FromArgb(200, 200, 200), Color.FromArgb(255, 0, 0) }.Select(c => c.ToArgb()), pc.GetColors().Select(c => c.ToArgb()));
       Assert.Contains("pointCount = 3", s.Output);
+      // a header, tabs, runs of spaces and a blank last line, read with a comma-decimal culture
+      InCulture("de-DE", () => Pick(s, Write(s, "scan2.xyz", "X Y Z R G B\n0.5\t1.5\t2\t0\t0\t255\n3  4   5.25\n\n"), "ImportXYZ"));
+      pc = (PointCloud)s.Added.Last().Geometry;
+      Assert.Equal(new[] { new Point3d(0.5, 1.5, 2), new Point3d(3, 4, 5.25) }, pc.GetPoints());
+      Assert.Equal(new[] { Color.Blue.ToArgb(), Color.FromArgb(127, 127, 127).ToArgb() }, pc.GetColors().Select(c => c.ToArgb()));
+    }
+
+    static void InCulture(string name, Action action)
+    {
+      var old = Thread.CurrentThread.CurrentCulture;
+      Thread.CurrentThread.CurrentCulture = new CultureInfo(name);
+      try { action(); }
+      finally { Thread.CurrentThread.CurrentCulture = old; }
     }
 
     [Fact]
