@@ -86,8 +86,10 @@ namespace Corgi
             RhinoGet.GetNumber("latitude", true, ref 緯度latitude);
             RhinoGet.GetNumber("longitude", true, ref 経度longitude);
 
-            doc.EarthAnchorPoint.EarthBasepointLatitude = 緯度latitude;
-            doc.EarthAnchorPoint.EarthBasepointLongitude = 経度longitude;
+            EarthAnchorPoint anchorPoint = doc.EarthAnchorPoint;
+            anchorPoint.EarthBasepointLatitude = 緯度latitude;
+            anchorPoint.EarthBasepointLongitude = 経度longitude;
+            doc.EarthAnchorPoint = anchorPoint;
 
 
             RhinoApp.WriteLine(" ");

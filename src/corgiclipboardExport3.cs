@@ -154,8 +154,10 @@ namespace Corgi
             }
             RhinoGet.GetNumber("latitude", true, ref latitude);
             RhinoGet.GetNumber("longitude", true, ref longitude);
-            doc.EarthAnchorPoint.EarthBasepointLatitude = latitude;
-            doc.EarthAnchorPoint.EarthBasepointLongitude = longitude;
+            EarthAnchorPoint anchorPoint = doc.EarthAnchorPoint;
+            anchorPoint.EarthBasepointLatitude = latitude;
+            anchorPoint.EarthBasepointLongitude = longitude;
+            doc.EarthAnchorPoint = anchorPoint;
 
             Transform modelToEarth = Rhino.RhinoDoc.ActiveDoc.EarthAnchorPoint.GetModelToEarthTransform(doc.ModelUnitSystem);
             Transform earthToModel;

@@ -48,8 +48,10 @@ namespace Corgi{
                 RhinoApp.Write("set EarthAnchorPoint ");
                 RhinoGet.GetNumber("latitude", true, ref lat);
                 RhinoGet.GetNumber("longitude", true, ref lon);
-                doc.EarthAnchorPoint.EarthBasepointLatitude = lat;
-                doc.EarthAnchorPoint.EarthBasepointLongitude = lon;
+                EarthAnchorPoint anchorPoint = doc.EarthAnchorPoint;
+                anchorPoint.EarthBasepointLatitude = lat;
+                anchorPoint.EarthBasepointLongitude = lon;
+                doc.EarthAnchorPoint = anchorPoint;
             }
 
             //use model and earth location to convert model points to eg coord
