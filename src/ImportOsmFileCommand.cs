@@ -2,6 +2,7 @@ namespace Corgi
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.Linq;
 
     using System.Windows.Forms;
@@ -116,9 +117,9 @@ namespace Corgi
                 string node_id = osm_nodes[n].Attributes["id"].Value;
                 List<double> point = new List<double>();
                 double latitude = 0;
-                double.TryParse(osm_nodes[n].Attributes["lat"].Value, out latitude);
+                double.TryParse(osm_nodes[n].Attributes["lat"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out latitude);
                 double longitude = 0;
-                double.TryParse(osm_nodes[n].Attributes["lon"].Value, out longitude);
+                double.TryParse(osm_nodes[n].Attributes["lon"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out longitude);
 
                 point.Add(latitude);
                 point.Add(longitude);

@@ -103,7 +103,7 @@ namespace Corgi.Tests
     public void ImportOsmFilePlacesWaysByTheAnchorOnTheirLayers()
     {
       var s = new Session("units Meters\n");
-      Pick(s, Write(s, "map.osm", Osm), "ImportOsmFile", "35", "139");
+      InCulture("de-DE", () => Pick(s, Write(s, "map.osm", Osm), "ImportOsmFile", "35", "139"));
       AssertWays(s, "5-light", 4, "1-heavy", "0-x-heavy");
     }
 
