@@ -155,7 +155,8 @@ namespace Corgi
                 }
 
                 Curve roadCrv = new PolylineCurve(initialRoadList).ToNurbsCurve();
-                buildingList.Add(roadCrv);
+                if (roadCrv != null)
+                    buildingList.Add(roadCrv);
 
                 //-------------------------------
                 //building
@@ -195,7 +196,8 @@ namespace Corgi
                         }
 
                         Curve buildingCrv = new PolylineCurve(initial_buildingList).ToNurbsCurve();
-                        courtyardList.Add(buildingCrv);
+                        if (buildingCrv != null)
+                            courtyardList.Add(buildingCrv);
                     }
                 }
 
@@ -238,7 +240,8 @@ namespace Corgi
                         }
 
                         Curve terminalCrv = new PolylineCurve(initial_terminalList).ToNurbsCurve();
-                        roadList.Add(terminalCrv);
+                        if (terminalCrv != null)
+                            roadList.Add(terminalCrv);
                     }
                 }
 

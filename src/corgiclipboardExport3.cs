@@ -222,7 +222,8 @@ namespace Corgi
                     }
                 }
                 Curve wayCurve = new PolylineCurve(wayPoints).ToNurbsCurve();
-                allCurves.Add(wayCurve);
+                if (wayCurve != null)
+                    allCurves.Add(wayCurve);
 
                 bool[] isBuilding = new bool[ways.Count];
                 foreach (XmlNode child in ways[i].ChildNodes)
@@ -253,7 +254,8 @@ namespace Corgi
                             }
                         }
                         Curve buildingCurve = new PolylineCurve(buildingPoints).ToNurbsCurve();
-                        buildingCurves.Add(buildingCurve);
+                        if (buildingCurve != null)
+                            buildingCurves.Add(buildingCurve);
                     }
                 }
 
@@ -286,7 +288,8 @@ namespace Corgi
                             }
                         }
                         Curve terminalCurve = new PolylineCurve(terminalPoints).ToNurbsCurve();
-                        terminalCurves.Add(terminalCurve);
+                        if (terminalCurve != null)
+                            terminalCurves.Add(terminalCurve);
                     }
                 }
             }

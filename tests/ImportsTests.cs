@@ -88,6 +88,9 @@ namespace Corgi.Tests
       + "<way id=\"12\"><nd ref=\"5\"/><nd ref=\"6\"/><nd ref=\"3\"/><nd ref=\"5\"/><tag k=\"aeroway\" v=\"terminal\"/></way>\n"
       + "<way id=\"13\"><nd ref=\"7\"/><nd ref=\"8\"/><tag k=\"highway\" v=\"primary\"/></way>\n</osm>\n";
 
+    /// <summary>The map with a building way whose second node is missing from the file (one point: no curve).</summary>
+    static readonly string OsmWithBrokenWay = Osm.Replace("</osm>", "<way id=\"14\"><nd ref=\"4\"/><nd ref=\"99\"/><tag k=\"building\" v=\"yes\"/></way>\n</osm>");
+
     /// <summary>Ways per layer; the building's far corner, 0.001 degrees north-east of the anchor at latitude 35, in meters (model units per meter given).</summary>
     static void AssertWays(Session s, string all, int allCount, string buildings, string terminals, double perMeter = 1)
     {
@@ -103,7 +106,7 @@ namespace Corgi.Tests
     public void ImportOsmFilePlacesWaysByTheAnchorOnTheirLayers()
     {
       var s = new Session("units Meters\n");
-      InCulture("de-DE", () => Pick(s, Write(s, "map.osm", Osm), "ImportOsmFile", "35", "139"));
+      InCulture("de-DE", () => Pick(s, Write(s, "map.osm", OsmWithBrokenWay), "ImportOsmFile", "35", "139"));
       AssertWays(s, "5-light", 4, "1-heavy", "0-x-heavy");
     }
 
@@ -115,7 +118,7 @@ namespace Corgi.Tests
       free.Start();
       int port = ((IPEndPoint)free.LocalEndpoint).Port;
       free.Stop();
-      var server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Overpass.exe")}\" \"{Write(s, "map.osm", Osm)}\" http://127.0.0.1:{port}/")
+      var server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Overpass.exe")}\" \"{Write(s, "map.osm", OsmWithBrokenWay)}\" http://127.0.0.1:{port}/")
         { UseShellExecute = false, RedirectStandardOutput = true });
       try
       {

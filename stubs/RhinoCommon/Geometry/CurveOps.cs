@@ -67,7 +67,8 @@ namespace Rhino.Geometry
     }
     public bool PerpendicularFrameAt(double t, out Plane plane) { plane = new Plane(PointAt(t), TangentAt(t)); return true; }
 
-    public NurbsCurve ToNurbsCurve() => this is NurbsCurve n ? (NurbsCurve)n.Duplicate() : new NurbsCurve(1, PolylinePoints());
+    /// <summary>Null for a curve of fewer than two points, as in Rhino.</summary>
+    public NurbsCurve ToNurbsCurve() => this is NurbsCurve n ? (NurbsCurve)n.Duplicate() : PolylinePoints().Length < 2 ? null : new NurbsCurve(1, PolylinePoints());
 
     /// <summary>A curve through the points: a NURBS curve whose Greville points they are.</summary>
     public static Curve CreateInterpolatedCurve(IEnumerable<Point3d> points, int degree) => CreateInterpolatedCurve(points, degree, CurveKnotStyle.Uniform);
