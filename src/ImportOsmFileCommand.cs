@@ -2,6 +2,7 @@ namespace Corgi
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.Linq;
 
     using System.Windows.Forms;
@@ -86,8 +87,10 @@ namespace Corgi
             RhinoGet.GetNumber("latitude", true, ref 緯度latitude);
             RhinoGet.GetNumber("longitude", true, ref 経度longitude);
 
-            doc.EarthAnchorPoint.EarthBasepointLatitude = 緯度latitude;
-            doc.EarthAnchorPoint.EarthBasepointLongitude = 経度longitude;
+            EarthAnchorPoint anchorPoint = doc.EarthAnchorPoint;
+            anchorPoint.EarthBasepointLatitude = 緯度latitude;
+            anchorPoint.EarthBasepointLongitude = 経度longitude;
+            doc.EarthAnchorPoint = anchorPoint;
 
 
             RhinoApp.WriteLine(" ");
@@ -114,9 +117,9 @@ namespace Corgi
                 string node_id = osm_nodes[n].Attributes["id"].Value;
                 List<double> point = new List<double>();
                 double latitude = 0;
-                double.TryParse(osm_nodes[n].Attributes["lat"].Value, out latitude);
+                double.TryParse(osm_nodes[n].Attributes["lat"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out latitude);
                 double longitude = 0;
-                double.TryParse(osm_nodes[n].Attributes["lon"].Value, out longitude);
+                double.TryParse(osm_nodes[n].Attributes["lon"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out longitude);
 
                 point.Add(latitude);
                 point.Add(longitude);
@@ -152,7 +155,8 @@ namespace Corgi
                 }
 
                 Curve roadCrv = new PolylineCurve(initialRoadList).ToNurbsCurve();
-                buildingList.Add(roadCrv);
+                if (roadCrv != null)
+                    buildingList.Add(roadCrv);
 
                 //-------------------------------
                 //building
@@ -192,7 +196,8 @@ namespace Corgi
                         }
 
                         Curve buildingCrv = new PolylineCurve(initial_buildingList).ToNurbsCurve();
-                        courtyardList.Add(buildingCrv);
+                        if (buildingCrv != null)
+                            courtyardList.Add(buildingCrv);
                     }
                 }
 
@@ -235,7 +240,8 @@ namespace Corgi
                         }
 
                         Curve terminalCrv = new PolylineCurve(initial_terminalList).ToNurbsCurve();
-                        roadList.Add(terminalCrv);
+                        if (terminalCrv != null)
+                            roadList.Add(terminalCrv);
                     }
                 }
 

@@ -155,8 +155,10 @@ namespace Corgi
             }
             RhinoGet.GetNumber("latitude", true, ref latitude);
             RhinoGet.GetNumber("longitude", true, ref longitude);
-            doc.EarthAnchorPoint.EarthBasepointLatitude = latitude;
-            doc.EarthAnchorPoint.EarthBasepointLongitude = longitude;
+            EarthAnchorPoint anchorPoint = doc.EarthAnchorPoint;
+            anchorPoint.EarthBasepointLatitude = latitude;
+            anchorPoint.EarthBasepointLongitude = longitude;
+            doc.EarthAnchorPoint = anchorPoint;
 
             Transform modelToEarth = Rhino.RhinoDoc.ActiveDoc.EarthAnchorPoint.GetModelToEarthTransform(doc.ModelUnitSystem);
             Transform earthToModel;
@@ -221,7 +223,8 @@ namespace Corgi
                     }
                 }
                 Curve wayCurve = new PolylineCurve(wayPoints).ToNurbsCurve();
-                allCurves.Add(wayCurve);
+                if (wayCurve != null)
+                    allCurves.Add(wayCurve);
 
                 bool[] isBuilding = new bool[ways.Count];
                 foreach (XmlNode child in ways[i].ChildNodes)
@@ -252,7 +255,8 @@ namespace Corgi
                             }
                         }
                         Curve buildingCurve = new PolylineCurve(buildingPoints).ToNurbsCurve();
-                        buildingCurves.Add(buildingCurve);
+                        if (buildingCurve != null)
+                            buildingCurves.Add(buildingCurve);
                     }
                 }
 
@@ -285,7 +289,8 @@ namespace Corgi
                             }
                         }
                         Curve terminalCurve = new PolylineCurve(terminalPoints).ToNurbsCurve();
-                        terminalCurves.Add(terminalCurve);
+                        if (terminalCurve != null)
+                            terminalCurves.Add(terminalCurve);
                     }
                 }
             }

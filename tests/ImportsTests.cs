@@ -1,10 +1,12 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Rhino.Geometry;
 using Xunit;
 
@@ -33,6 +35,19 @@ namespace Corgi.Tests
       Assert.Equal(new[] { new Point3d(0, 0, 0), new Point3d(1, 0, 0), new Point3d(2, 0, 0) }, pc.GetPoints());
       Assert.Equal(new[] { Color.FromArgb(127, 127, 127), Color.FromArgb(200, 200, 200), Color.FromArgb(255, 0, 0) }.Select(c => c.ToArgb()), pc.GetColors().Select(c => c.ToArgb()));
       Assert.Contains("pointCount = 3", s.Output);
+      // a header, tabs, runs of spaces and a blank last line, read with a comma-decimal culture
+      InCulture("de-DE", () => Pick(s, Write(s, "scan2.xyz", "X Y Z R G B\n0.5\t1.5\t2\t0\t0\t255\n3  4   5.25\n\n"), "ImportXYZ"));
+      pc = (PointCloud)s.Added.Last().Geometry;
+      Assert.Equal(new[] { new Point3d(0.5, 1.5, 2), new Point3d(3, 4, 5.25) }, pc.GetPoints());
+      Assert.Equal(new[] { Color.Blue.ToArgb(), Color.FromArgb(127, 127, 127).ToArgb() }, pc.GetColors().Select(c => c.ToArgb()));
+    }
+
+    static void InCulture(string name, Action action)
+    {
+      var old = Thread.CurrentThread.CurrentCulture;
+      Thread.CurrentThread.CurrentCulture = new CultureInfo(name);
+      try { action(); }
+      finally { Thread.CurrentThread.CurrentCulture = old; }
     }
 
     [Fact]
@@ -73,6 +88,9 @@ namespace Corgi.Tests
       + "<way id=\"12\"><nd ref=\"5\"/><nd ref=\"6\"/><nd ref=\"3\"/><nd ref=\"5\"/><tag k=\"aeroway\" v=\"terminal\"/></way>\n"
       + "<way id=\"13\"><nd ref=\"7\"/><nd ref=\"8\"/><tag k=\"highway\" v=\"primary\"/></way>\n</osm>\n";
 
+    /// <summary>The map with a building way whose second node is missing from the file (one point: no curve).</summary>
+    static readonly string OsmWithBrokenWay = Osm.Replace("</osm>", "<way id=\"14\"><nd ref=\"4\"/><nd ref=\"99\"/><tag k=\"building\" v=\"yes\"/></way>\n</osm>");
+
     /// <summary>Ways per layer; the building's far corner, 0.001 degrees north-east of the anchor at latitude 35, in meters (model units per meter given).</summary>
     static void AssertWays(Session s, string all, int allCount, string buildings, string terminals, double perMeter = 1)
     {
@@ -88,7 +106,7 @@ namespace Corgi.Tests
     public void ImportOsmFilePlacesWaysByTheAnchorOnTheirLayers()
     {
       var s = new Session("units Meters\n");
-      Pick(s, Write(s, "map.osm", Osm), "ImportOsmFile", "35", "139");
+      InCulture("de-DE", () => Pick(s, Write(s, "map.osm", OsmWithBrokenWay), "ImportOsmFile", "35", "139"));
       AssertWays(s, "5-light", 4, "1-heavy", "0-x-heavy");
     }
 
@@ -100,7 +118,7 @@ namespace Corgi.Tests
       free.Start();
       int port = ((IPEndPoint)free.LocalEndpoint).Port;
       free.Stop();
-      var server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Overpass.exe")}\" \"{Write(s, "map.osm", Osm)}\" http://127.0.0.1:{port}/")
+      var server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Overpass.exe")}\" \"{Write(s, "map.osm", OsmWithBrokenWay)}\" http://127.0.0.1:{port}/")
         { UseShellExecute = false, RedirectStandardOutput = true });
       try
       {
@@ -163,7 +181,11 @@ namespace Corgi.Tests
         b.Save(image);
       }
       var s = new Session($"material \"photo\" texture=\"{image}\"\nbrep 0,0,0 4,0,0 4,2,0 0,2,0 name=img material=0 materialsource=MaterialFromObject\n"
+        + "material \"plain\" color=7,7,7\nbrep 0,0,1 4,0,1 4,2,1 0,2,1 name=untextured material=1 materialsource=MaterialFromObject\n"
         + "pointcloud 1,1.5,5 3,1.5,-2 1,0.5,0 3,0.5,0 9,9,0 name=pc\n").Then("PointCloudColor", "pc", "img");
+      Assert.Equal(new[] { Color.Red, Color.Lime, Color.Blue, Color.White, Color.Black }.Select(c => c.ToArgb()), Cloud(s, "pc").GetColors().Select(c => c.ToArgb()));
+      // an image surface whose material has no texture is passed over
+      Assert.DoesNotContain("Exception", s.Then("PointCloudColor", "pc", "untextured").Output);
       Assert.Equal(new[] { Color.Red, Color.Lime, Color.Blue, Color.White, Color.Black }.Select(c => c.ToArgb()), Cloud(s, "pc").GetColors().Select(c => c.ToArgb()));
     }
 
@@ -174,6 +196,10 @@ namespace Corgi.Tests
       Assert.Equal(new[] { new Point3d(15, 5, 5), new Point3d(5, 5, 10) }, Cloud(s, "pc").GetPoints());
       Assert.Equal(new[] { Color.Lime.ToArgb(), Color.Blue.ToArgb() }, Cloud(s, "pc").GetColors().Select(c => c.ToArgb()));
       Assert.Contains("clipped 1 points", s.Output);
+      // cancelling either prompt leaves the cloud as it is
+      Assert.Contains("Command canceled.", s.Then("pointCloudDeleteInside", "Cancel").Output);
+      Assert.Contains("Command canceled.", s.Then("pointCloudDeleteInside", "pc", "Cancel").Output);
+      Assert.Equal(2, Cloud(s, "pc").Count);
     }
 
     [Fact]
@@ -186,6 +212,10 @@ namespace Corgi.Tests
       Assert.Equal(new[] { new Point3d(2, 2, 2), new Point3d(8, 2, 2) }, Cloud(s, "pc").GetPoints());
       Assert.Equal(new[] { Color.Red.ToArgb(), Color.Blue.ToArgb() }, Cloud(s, "pc").GetColors().Select(c => c.ToArgb()));
       Assert.Contains("clipped 2 points", s.Output);
+      // cancelling either prompt leaves the cloud as it is
+      Assert.Contains("Command canceled.", s.Then("pointCloudDeleteOutside", "Cancel").Output);
+      Assert.Contains("Command canceled.", s.Then("pointCloudDeleteOutside", "pc", "Cancel").Output);
+      Assert.Equal(2, Cloud(s, "pc").Count);
     }
   }
 }
