@@ -1,7 +1,6 @@
 // Stand-in of RhinoCommon for Corgi: the document's earth anchor point (a model base point tied to
 // a latitude, longitude and elevation) and its model-to-earth transform: X longitude and Y latitude
 // in degrees, Z elevation in meters, on a sphere of WGS84's equatorial radius, model east along X.
-// As in Rhino, the document hands out a copy of its anchor point: a change reaches it only by setting it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -17,7 +16,6 @@ namespace Rhino.DocObjects
     public double EarthBasepointElevation { get; set; }
     public Point3d ModelBasePoint { get; set; } = Point3d.Origin;
     public string Name { get; set; } = "";
-    internal EarthAnchorPoint Copy() => (EarthAnchorPoint)MemberwiseClone();
     public bool EarthLocationIsSet() => RhinoMath.IsValidDouble(EarthBasepointLatitude) && RhinoMath.IsValidDouble(EarthBasepointLongitude);
 
     public Transform GetModelToEarthTransform(UnitSystem modelUnitSystem)
@@ -40,7 +38,7 @@ namespace Rhino
   public partial class RhinoDoc
   {
     EarthAnchorPoint earthAnchorPoint;
-    public EarthAnchorPoint EarthAnchorPoint { get => (earthAnchorPoint ?? new EarthAnchorPoint()).Copy(); set => earthAnchorPoint = value.Copy(); }
+    public EarthAnchorPoint EarthAnchorPoint { get => earthAnchorPoint ?? (earthAnchorPoint = new EarthAnchorPoint()); set => earthAnchorPoint = value; }
   }
 
   internal static partial class TextForm
