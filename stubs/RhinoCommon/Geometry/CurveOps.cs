@@ -68,7 +68,12 @@ namespace Rhino.Geometry
     public bool PerpendicularFrameAt(double t, out Plane plane) { plane = new Plane(PointAt(t), TangentAt(t)); return true; }
 
     /// <summary>Null for a curve of fewer than two points, as in Rhino.</summary>
-    public NurbsCurve ToNurbsCurve() => this is NurbsCurve n ? (NurbsCurve)n.Duplicate() : PolylinePoints().Length < 2 ? null : new NurbsCurve(1, PolylinePoints());
+    public NurbsCurve ToNurbsCurve()
+    {
+      if (this is NurbsCurve n) return (NurbsCurve)n.Duplicate();
+      var points = PolylinePoints();
+      return points.Length < 2 ? null : new NurbsCurve(1, points);
+    }
 
     /// <summary>A curve through the points: a NURBS curve whose Greville points they are.</summary>
     public static Curve CreateInterpolatedCurve(IEnumerable<Point3d> points, int degree) => CreateInterpolatedCurve(points, degree, CurveKnotStyle.Uniform);
