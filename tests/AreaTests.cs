@@ -32,6 +32,16 @@ brep 0,0,0 3,0,0 3,2,0 0,2,0 / 0,0,0 0,2,0 0,2,2 0,0,2 name=b1 layer=Plan user."
     }
     static readonly string Today = DateTime.Now.ToString("yyyyMMdd");
 
+    /// <summary>Runs the lines in a document never saved that holds the session's objects.</summary>
+    static void InUnsaved(Session s, string lines)
+    {
+      var unsaved = Rhino.RhinoDoc.Create(null);
+      unsaved.Import(s.Doc.Path);
+      unsaved.Objects.UnselectAll();
+      Rhino.CommandLine.Run(unsaved, new StringReader(lines));
+      unsaved.Dispose();
+    }
+
     static IEnumerable<swf.Control> All(swf.Control c) => c.Controls.Cast<swf.Control>().SelectMany(x => new[] { x }.Concat(All(x)));
     static swf.Form Window(string title) => swf.Application.OpenForms.Cast<swf.Form>().Single(f => f.Text == title);
     static T Find<T>(swf.Form f, string text = null) where T : swf.Control => All(f).OfType<T>().First(c => text == null || c.Text == text);
@@ -69,11 +79,7 @@ brep 0,0,0 3,0,0 3,2,0 0,2,0 / 0,0,0 0,2,0 0,2,2 0,0,2 name=b1 layer=Plan user."
       Assert.Equal(new[] { "Program Category\tRoom Name\tArea (m)\tElevation\tBuilding\tPhase\tFilename\tLayer\tDate Updated", "\tLobby\t10\t0\t\t\tmodel\tPlan\t" + Today },
         File.ReadAllText(file + ".tsv").Split(new[] { "\r\n" }, StringSplitOptions.None));
       // a document never saved has no folder or name to offer: the file goes where the person chooses
-      var unsaved = Rhino.RhinoDoc.Create(null);
-      unsaved.Import(s.Doc.Path);
-      unsaved.Objects.UnselectAll();
-      Rhino.CommandLine.Run(unsaved, new StringReader("ExportAreas\nb1\n" + file + "2\n"));
-      unsaved.Dispose();
+      InUnsaved(s, "ExportAreas\nb1\n" + file + "2\n");
       Assert.Contains("\tLobby\t10\t0\t", File.ReadAllText(file + "2.tsv"));
     }
 
@@ -84,11 +90,7 @@ brep 0,0,0 3,0,0 3,2,0 0,2,0 / 0,0,0 0,2,0 0,2,2 0,0,2 name=b1 layer=Plan user."
       var lines = File.ReadAllText(Path.Combine(s.Folder, "tsv", "model.tsv")).Split(new[] { "\r\n" }, StringSplitOptions.None);
       Assert.Equal(new[] { "Office\tR101\t50\t0\tA\t1\tmodel\tRooms\t" + Today, "\t\t15\t3\tB\t2\tmodel\tRooms\t" + Today, "\t\t4\t6\tA\t\tannex\tOffices\t" + Today }, lines.Skip(1));
       // a document never saved: the picked hatch goes to the file the person chooses
-      var unsaved = Rhino.RhinoDoc.Create(null);
-      unsaved.Import(s.Doc.Path);
-      unsaved.Objects.UnselectAll();
-      Rhino.CommandLine.Run(unsaved, new StringReader("ExportHatches\nh1\n" + Path.Combine(s.Folder, "unsaved") + "\n"));
-      unsaved.Dispose();
+      InUnsaved(s, "ExportHatches\nh1\n" + Path.Combine(s.Folder, "unsaved") + "\n");
       Assert.Contains("Office\tR101\t50\t0\tA\t1\t", File.ReadAllText(Path.Combine(s.Folder, "unsaved.tsv")));
     }
 
