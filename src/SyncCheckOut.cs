@@ -27,14 +27,14 @@ namespace Corgi
             List<Guid> refIds = new List<Guid>();
             List<String> refPaths = new List<String>();
 
-            uint num = 0;
+            uint serialNumber = 0;
             Rhino.Commands.Result result = Rhino.Commands.Result.Success;
             for (int i = 0; i < refs.Length; i++)
             {
                 if (refs[i].Object().IsReference)
                 {
-                    num = refs[i].Object().ReferenceModelSerialNumber;
-                    String refPath = doc.Worksession.ModelPathFromSerialNumber(num);
+                    serialNumber = refs[i].Object().ReferenceModelSerialNumber;
+                    String refPath = doc.Worksession.ModelPathFromSerialNumber(serialNumber);
                     if (!string.IsNullOrEmpty(refPath) && !refPaths.Contains(refPath)) refPaths.Add(refPath);
                     Guid refId = refs[i].Object().Id;
                     refIds.Add(refId);
@@ -46,7 +46,7 @@ namespace Corgi
             {
                 RhinoDoc refDoc = RhinoDoc.OpenHeadless(refPath);
                 if (refDoc == null) { result = Rhino.Commands.Result.Failure; continue; }
-                int objCount = refDoc.Objects.Select(refIds);
+                refDoc.Objects.Select(refIds);
                 
                 string slPath = @"C:\temp\clipboard.3dm";
                 bool exported = refDoc.ExportSelected(slPath);

@@ -25,7 +25,7 @@ namespace Corgi
 
         private string setCentral(RhinoDoc doc)
         {
-            string fpScript = "";
+            string centralPath = "";
             OpenFileDialog dlg = new OpenFileDialog
             {
                 Title = "Select Central File",
@@ -34,11 +34,11 @@ namespace Corgi
 
             if (dlg.ShowOpenDialog())
             {
-                fpScript = dlg.FileName;
-                doc.Strings.SetString(".central", fpScript);
+                centralPath = dlg.FileName;
+                doc.Strings.SetString(".central", centralPath);
             }
 
-            return fpScript;
+            return centralPath;
         }
 
         protected override Rhino.Commands.Result RunCommand(RhinoDoc doc, RunMode mode)
@@ -65,7 +65,6 @@ namespace Corgi
                 return Rhino.Commands.Result.Failure;
             } else
             {
-                Worksession work = doc.Worksession;
                 RhinoDoc refDoc = RhinoDoc.OpenHeadless(fp);
                 if (!Directory.Exists(@"C:\temp\"))
                 {

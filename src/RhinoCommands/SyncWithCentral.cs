@@ -47,7 +47,7 @@ namespace RhinoCommands
 
             var filePath = filePathLines[0];
 
-            var direc = System.IO.Path.GetDirectoryName(@filePath);
+            var direc = System.IO.Path.GetDirectoryName(filePath);
 
 
             var centralServerName = System.IO.Path.GetFileName(filePath);
@@ -100,13 +100,13 @@ namespace RhinoCommands
                 centralGuidList.Add(file3DmCentral.Id);
 
             }
-            var newList = new List<Guid>();
+            var localInOrigin = new List<Guid>();
 
             foreach (var localG in localGuidList)
             {
                 if (originGuidList.Contains(localG))
                 {
-                    newList.Add(localG);
+                    localInOrigin.Add(localG);
                 }
                 else
                 {
@@ -117,7 +117,7 @@ namespace RhinoCommands
 
             foreach (var originG in originGuidList)
             {
-                if (newList.Contains(originG))
+                if (localInOrigin.Contains(originG))
                 {
                     newOrginGuid.Add(originG);
                 }
@@ -128,14 +128,14 @@ namespace RhinoCommands
             }
 
 
-            var NewList2 = new List<Guid>();
+            var centralInOrigin = new List<Guid>();
 
 
             foreach (var centralG in centralGuidList)
             {
                 if (originGuidList.Contains(centralG))
                 {
-                    NewList2.Add(centralG);
+                    centralInOrigin.Add(centralG);
                 }
                 else
                 {
@@ -146,7 +146,7 @@ namespace RhinoCommands
 
             foreach (var originG in originGuidList)
             {
-                if (NewList2.Contains(originG))
+                if (centralInOrigin.Contains(originG))
                 {
                     newOrginGuidC.Add(originG);
                 }
@@ -160,15 +160,13 @@ namespace RhinoCommands
             foreach (var id in newOrginGuid)
             {
                 var localObject = doc.Objects.FindId(id);
-                var centralObject = originFileComparable.Objects.FindId(id);
+                var originObject = originFileComparable.Objects.FindId(id);
                 var localGeometry = localObject.Geometry;
-                var centralGeometry = centralObject.Geometry;
-                var localAttr = localObject.Attributes;
-                var centralAttr = centralObject.Attributes;
+                var originGeometry = originObject.Geometry;
 
 
 
-                if (!GeometryBase.GeometryEquals(localGeometry, centralGeometry))
+                if (!GeometryBase.GeometryEquals(localGeometry, originGeometry))
                 {
                     changedLocalGuid.Add(id);
 
@@ -176,16 +174,14 @@ namespace RhinoCommands
             }
             foreach (var id in newOrginGuidC)
             {
-                var localObject = centralFile.Objects.FindId(id);
-                var centralObject = originFileComparable.Objects.FindId(id);
-                var localGeometry = localObject.Geometry;
+                var centralObject = centralFile.Objects.FindId(id);
+                var originObject = originFileComparable.Objects.FindId(id);
                 var centralGeometry = centralObject.Geometry;
-                var localAttr = localObject.Attributes;
-                var centralAttr = centralObject.Attributes;
+                var originGeometry = originObject.Geometry;
 
 
 
-                if (!GeometryBase.GeometryEquals(localGeometry, centralGeometry))
+                if (!GeometryBase.GeometryEquals(centralGeometry, originGeometry))
                 {
                     changedCentralGuid.Add(id);
 
