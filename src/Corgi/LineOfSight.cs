@@ -111,7 +111,7 @@ namespace Corgi
 
             int start = 10;
             double total = 100.0;
-            double count = total / (double)Meshes.Length;
+            double count = total / Meshes.Length;
 
             for (int i = 0; i < Meshes.Length; i++)
             {
@@ -124,7 +124,7 @@ namespace Corgi
                 for (int v = 0; v < vertices.Length; v++)
                 {
                     total -= subCount;
-                    if (((total / 10.0) < (double)start))
+                    if (((total / 10.0) < start))
                     {
                         start -= 1;
                         string end = ""; for (int e = 0; e < start; e++) { end += "."; }

@@ -28,11 +28,11 @@ namespace Corgi
         {
             //select hatches
 
-            ObjRef[] cHatches = null;
-            RhinoObject[] cHatchess = null;
+            ObjRef[] hatchRefs = null;
+            RhinoObject[] hatchObjects = null;
             if (mode == RunMode.Interactive)
             {
-                Result resultHatches = RhinoGet.GetMultipleObjects("select hatches", true, ObjectType.Hatch, out cHatches);
+                Result resultHatches = RhinoGet.GetMultipleObjects("select hatches", true, ObjectType.Hatch, out hatchRefs);
                 if (resultHatches == Result.Cancel)
                 {
                     return Result.Cancel;
@@ -44,7 +44,7 @@ namespace Corgi
 
             }
 
-            if (cHatches == null)
+            if (hatchRefs == null)
             {
                 LayerTable lt = doc.Layers;
 
@@ -55,25 +55,25 @@ namespace Corgi
                 get.VisibleFilter = false;
                 get.LockedObjects = true;
 
-                cHatchess = doc.Objects.FindByFilter(get);
+                hatchObjects = doc.Objects.FindByFilter(get);
             }
             else
             {
-                cHatchess = new RhinoObject[cHatches.Length];
-                for (int i = 0; i < cHatches.Length; ++i)
+                hatchObjects = new RhinoObject[hatchRefs.Length];
+                for (int i = 0; i < hatchRefs.Length; ++i)
                 {
-                    cHatchess[i] = cHatches[i].Object();
+                    hatchObjects[i] = hatchRefs[i].Object();
                 }
             }
 
-            for (int i = 0; i < cHatchess.Length; ++i)
+            for (int i = 0; i < hatchObjects.Length; ++i)
             {
-                Hatch hatch = cHatchess[i].Geometry as Hatch;
+                Hatch hatch = hatchObjects[i].Geometry as Hatch;
 
                 GeometryBase[] hh = hatch.Explode();
                 Rhino.Geometry.Curve[] curves = hatch.Get3dCurves(true);
 
-                ObjectAttributes attr = cHatchess[i].Attributes;
+                ObjectAttributes attr = hatchObjects[i].Attributes;
 
                 for (int j = 0; j < curves.Length; ++j)
                 {

@@ -52,12 +52,12 @@ namespace Corgi
             
                 for (int i = 0; i < go.ObjectCount; i++)
                 {
-                    RhinoObject curveObj = go.Object(i).Object();
+                    RhinoObject surfaceObj = go.Object(i).Object();
                     ObjectAttributes att = new ObjectAttributes();
-                    att = curveObj.Attributes;
+                    att = surfaceObj.Attributes;
 
 
-                    Brep s = ((Brep)curveObj.Geometry);
+                    Brep s = ((Brep)surfaceObj.Geometry);
                     for (int f = 0; f < s.Faces.Count; f++)
                     {
                         BrepFace bf = s.Faces[f];
@@ -81,7 +81,7 @@ namespace Corgi
                     Guid guid = go.Object(i).ObjectId;
 
                     if (sw.CurrentValue)
-                        doc.Objects.Delete(curveObj, true);
+                        doc.Objects.Delete(surfaceObj, true);
                 }
             
 

@@ -34,7 +34,7 @@ namespace RhinoCommands
 
     protected override Result RunCommand(RhinoDoc doc, RunMode mode)
     {
-      OptionToggle keepit = new OptionToggle(true, "Keep", "Delete");
+      OptionToggle toggleDelete = new OptionToggle(true, "Keep", "Delete");
       var go = new GetObject();
       go.SetCommandPrompt("reduce brep to single face");
       go.GeometryFilter = Rhino.DocObjects.ObjectType.Brep;
@@ -42,7 +42,7 @@ namespace RhinoCommands
       go.SubObjectSelect = false;
       go.EnableClearObjectsOnEntry(false);
       go.DeselectAllBeforePostSelect = false;
-      go.AddOptionToggle("Delete Input Surfaces", ref keepit);
+      go.AddOptionToggle("Delete Input Surfaces", ref toggleDelete);
       go.GetMultiple(1, 0);
       go.SetCommandPrompt("Select Surfaces");
       
@@ -82,7 +82,7 @@ namespace RhinoCommands
           doc.Objects.AddBrep(b2, attr);
 
 
-          if (keepit.CurrentValue)
+          if (toggleDelete.CurrentValue)
           {
             doc.Objects.Delete(obj, true);
           }
