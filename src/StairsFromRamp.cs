@@ -43,7 +43,7 @@ namespace Corgi
 
                 var pts = new List<Point3d>();
                 Point3d max = box.Min;
-                max.Z = (double)box.Max.Z;
+                max.Z = box.Max.Z;
                 pts.Add(box.Min);
                 pts.Add(max);
 

@@ -210,9 +210,9 @@ namespace Corgi
                     Vector3d normal = brep.Faces[i].NormalAt(u, v2);
                     normal.Unitize();
                     double dp = normal * v;
-                    bool isParallelParallel = Math.Abs(dp) > 0.999;
-                    bool isParallelPerp = Math.Abs(dp) < 0.001;
-                    if (!isParallelParallel && !isParallelPerp)
+                    bool isParallel = Math.Abs(dp) > 0.999;
+                    bool isPerpendicular = Math.Abs(dp) < 0.001;
+                    if (!isParallel && !isPerpendicular)
                         return null;
 
 

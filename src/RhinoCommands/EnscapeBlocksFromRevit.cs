@@ -65,8 +65,8 @@ namespace RhinoCommands
                     {
                         for (int c = 0; c < meshObjs.Length; c++)
                         {
-                            Brep breps = meshObjs[c].Geometry as Brep;
-                            Mesh[] meshes = Mesh.CreateFromBrep(breps, mp);
+                            Brep brep = meshObjs[c].Geometry as Brep;
+                            Mesh[] meshes = Mesh.CreateFromBrep(brep, mp);
                             if (meshes == null)
                                 continue;
                             foreach (Mesh m in meshes)

@@ -52,7 +52,7 @@ namespace RhinoCommands
                         continue;
 
                     MeshingParameters mp = MeshingParameters.FastRenderMesh;
-                    Mesh meshes = new Rhino.Geometry.Mesh();
+                    Mesh joinedMesh = new Rhino.Geometry.Mesh();
                     if (iDefGeom[0].Geometry.ObjectType == ObjectType.Brep)
                     {
                         for (int k = 0; k < iDefGeom.Length; k++)
@@ -62,7 +62,7 @@ namespace RhinoCommands
                             if (brepMesh == null)
                                 continue;
                             foreach (Mesh brepMeshSingle in brepMesh)
-                                meshes.Append(brepMeshSingle);
+                                joinedMesh.Append(brepMeshSingle);
                         }
                     }
                     if (iDefGeom[0].Geometry.ObjectType == ObjectType.Mesh)
@@ -70,19 +70,19 @@ namespace RhinoCommands
                         for (int k = 0; k < iDefGeom.Length; k++)
                         {
                             Mesh singleMesh = iDefGeom[k].Geometry as Mesh;
-                            meshes.Append(singleMesh);
+                            joinedMesh.Append(singleMesh);
                         }
                     }
-                    if (meshes.Faces.Count == 0)
+                    if (joinedMesh.Faces.Count == 0)
                         continue;
 
-                    meshes.SetUserString("Enscape.Asset.Id", id);
-                    meshes.SetUserString("Enscape.Asset.Source", source);
-                    meshes.SetUserString("Enscape.Asset.UnitScale", unitScale);
+                    joinedMesh.SetUserString("Enscape.Asset.Id", id);
+                    joinedMesh.SetUserString("Enscape.Asset.Source", source);
+                    joinedMesh.SetUserString("Enscape.Asset.UnitScale", unitScale);
 
                     List<GeometryBase> geos = new List<GeometryBase>();
                     List<ObjectAttributes> attributes = new List<ObjectAttributes>();
-                    geos.Add(meshes);
+                    geos.Add(joinedMesh);
                     attributes.Add(iDefGeom[0].Attributes);
                     idefTable.ModifyGeometry(idefTable[i].Index, geos, attributes);
 

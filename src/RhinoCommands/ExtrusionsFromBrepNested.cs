@@ -47,7 +47,7 @@ namespace Corgi
             Rhino.Input.RhinoGet.GetBool("display", true, "No", "Yes", ref dispOutput);
             base.Settings.SetBool("ExtrusionsFromBrepNestedDisplay", dispOutput);
 
-            // 1. Prompt user to select blocks or breps
+            // Prompt user to select blocks or breps
             var go = new GetObject();
             go.SetCommandPrompt("Select objects");
             go.ReferenceObjectSelect = true;
@@ -60,41 +60,41 @@ namespace Corgi
             if (go.CommandResult() != Rhino.Commands.Result.Success)
                 return go.CommandResult();
 
-            var ObjRef = go.Objects();
+            var objRefs = go.Objects();
 
-            StatusBar.ShowProgressMeter(0, ObjRef.Length, "converting", true, true);
+            StatusBar.ShowProgressMeter(0, objRefs.Length, "converting", true, true);
             int n = 0;
 
 
             this.checkedBlocks = new HashSet<Guid>();
-            foreach (var obj in ObjRef)
+            foreach (var objRef in objRefs)
             {
-                RhinoObject objrn = obj.Object();
+                RhinoObject rhinoObject = objRef.Object();
                 if (dispOutput == true)
                 {
                     doc.Objects.UnselectAll();
-                    doc.Objects.Select(objrn.Id);
+                    doc.Objects.Select(rhinoObject.Id);
                     doc.Views.Redraw();
                 }
 
 
-                if (objrn.ObjectType == ObjectType.InstanceReference)
+                if (rhinoObject.ObjectType == ObjectType.InstanceReference)
                 {
                     var geometries = new List<GeometryBase>();
                     var attributes = new List<ObjectAttributes>();
-                    extrusionFromBlock(doc, objrn, out geometries, out attributes);
+                    extrusionFromBlock(doc, rhinoObject, out geometries, out attributes);
                 }
-                else if (objrn.ObjectType == ObjectType.Brep)
+                else if (rhinoObject.ObjectType == ObjectType.Brep)
                 {
                     var geometries = new List<GeometryBase>();
                     var attributes = new List<ObjectAttributes>();
-                    extrusionFromBrep(doc, objrn, out geometries, out attributes);
+                    extrusionFromBrep(doc, rhinoObject, out geometries, out attributes);
                     for (int k = 0; k < geometries.Count; k++)
                     {
                         doc.Objects.Add(geometries[k], attributes[k]);
                     }
 
-                    doc.Objects.Delete(objrn);
+                    doc.Objects.Delete(rhinoObject);
                 }
 
                 n += 1;
@@ -271,9 +271,9 @@ namespace Corgi
                         {
                             continue;
                         }
-                        double uv = faces[j].Domain(0).Mid;
-                        double vu = faces[j].Domain(1).Mid;
-                        Vector3d normal = faces[j].NormalAt(uv, vu); normal.Unitize();
+                        double u = faces[j].Domain(0).Mid;
+                        double v = faces[j].Domain(1).Mid;
+                        Vector3d normal = faces[j].NormalAt(u, v); normal.Unitize();
                         double dot = normal * planeNormal;
                         var isParallel = Math.Abs(dot) > 1.0 - 1e-3;
                         var isPerpendicular = Math.Abs(dot) < 1e-3;
@@ -289,7 +289,7 @@ namespace Corgi
                     }
 
                     // now we have parallel faces and none skewed, create the extrusion
-                    Extrusion extrusion = Extrusion.Create(outerLoop, height*(double)dir, true);
+                    Extrusion extrusion = Extrusion.Create(outerLoop, height*dir, true);
                     if (extrusion == null)
                     {
                         geometries.Add(brep);
@@ -305,7 +305,7 @@ namespace Corgi
                     if (originalCenter.Z * newCenter.Z < 0) // mutliplying by zero is still zero, so no flip needed then
                     {
                         outerLoop.Reverse();
-                        extrusion = Extrusion.Create(outerLoop, height * (double)dir, true);
+                        extrusion = Extrusion.Create(outerLoop, height * dir, true);
                     }
 
 

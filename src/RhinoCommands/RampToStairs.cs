@@ -22,7 +22,7 @@ namespace Corgi
 
         protected override Result RunCommand(RhinoDoc doc, RunMode mode)
         {
-            double UniteToMMScale = RhinoMath.UnitScale(Rhino.UnitSystem.Meters, doc.ModelUnitSystem);
+            double metersScale = RhinoMath.UnitScale(Rhino.UnitSystem.Meters, doc.ModelUnitSystem);
 
             //Select Breps to covert
             ObjRef[] boxes;
@@ -31,7 +31,7 @@ namespace Corgi
             if (boxes == null) { return Result.Nothing; }
 
             //Get Step Height
-            double zStep = Settings.GetDouble("RampToStairsZ", 0.178 * UniteToMMScale);
+            double zStep = Settings.GetDouble("RampToStairsZ", 0.178 * metersScale);
             if (RhinoGet.GetNumber("Height of Step", true, ref zStep, doc.ModelAbsoluteTolerance, double.MaxValue) == Result.Cancel) { return Result.Cancel; }
             Settings.SetDouble("RampToStairsZ", zStep);
 
@@ -46,10 +46,10 @@ namespace Corgi
                 BoundingBox bbox = box.GetBoundingBox(true);
                 Plane plane = new Plane(bbox.Min, Vector3d.ZAxis);
                 List<Point3d> ptsForInterSection = new List<Point3d>();
-                Point3d minZ = bbox.Min;
-                minZ.Z = bbox.Max.Z;
+                Point3d maxZ = bbox.Min;
+                maxZ.Z = bbox.Max.Z;
                 ptsForInterSection.Add(bbox.Min);
-                ptsForInterSection.Add(minZ);
+                ptsForInterSection.Add(maxZ);
                 PolylineCurve IntersectionCrv = new PolylineCurve(ptsForInterSection);
                 int Divisions = (int)((bbox.Max.Z - bbox.Min.Z) / zStep);
                 if (Divisions < 1) { continue; } //lower than one step
