@@ -48,49 +48,48 @@ namespace Corgi
       if (gpEnd.Get() != Rhino.Input.GetResult.Point)
         return gpEnd.CommandResult();
 
-      Arc ampStore = new Arc(Plane.WorldXY, 1, Math.PI);
-      NurbsCurve ampCrv = ((Curve)src.Geometry).ToNurbsCurve();
-      if (ampCrv.Degree <= 2)
+      NurbsCurve srcCrv = ((Curve)src.Geometry).ToNurbsCurve();
+      if (srcCrv.Degree <= 2)
       {
-        ampCrv.IncreaseDegree(3);
+        srcCrv.IncreaseDegree(3);
       }
 
       Point3d selP0 = gpStart.Point();
       Point3d selP1 = gpEnd.Point();
-      double distance0 = selP0.DistanceTo(ampCrv.PointAtStart);
-      double distance1 = selP0.DistanceTo(ampCrv.PointAtEnd);
+      double distance0 = selP0.DistanceTo(srcCrv.PointAtStart);
+      double distance1 = selP0.DistanceTo(srcCrv.PointAtEnd);
       if (distance1 < distance0)
       {
-        ampCrv.Reverse();
+        srcCrv.Reverse();
       }
 
-      Point3d pointStart = new Point3d(ampCrv.PointAtStart); pointStart.Z = selP0.Z;
-      Point3d pointEnd = new Point3d(ampCrv.PointAtEnd); pointEnd.Z = selP1.Z;
-      Vector3d tangentStart = ampCrv.TangentAtStart;
-      Vector3d tangentEnd = ampCrv.TangentAtEnd;
+      Point3d pointStart = new Point3d(srcCrv.PointAtStart); pointStart.Z = selP0.Z;
+      Point3d pointEnd = new Point3d(srcCrv.PointAtEnd); pointEnd.Z = selP1.Z;
+      Vector3d tangentStart = srcCrv.TangentAtStart;
+      Vector3d tangentEnd = srcCrv.TangentAtEnd;
 
       // Arc length computation.
-      double srcLength = ampCrv.GetLength();
+      double srcLength = srcCrv.GetLength();
       if (srcLength == 0.0) // Cannot divide by zero.
       {
         return Result.Failure;
       }
 
       double elevationChange = selP1.Z - selP0.Z;
-      Point3d[] controlPts = ampCrv.GrevillePoints().ToArray();
+      Point3d[] controlPts = srcCrv.GrevillePoints().ToArray();
       for (int i = 0; i < controlPts.Length; i++)
       {
         // Arc length from the first Greville point up to this one.
-        Interval greControlDomain = new Interval(ampCrv.GrevilleParameter(0), ampCrv.GrevilleParameter(i));
+        Interval greControlDomain = new Interval(srcCrv.GrevilleParameter(0), srcCrv.GrevilleParameter(i));
         // Perhaps if the ramp does not require a monotonic curve, it could be stretched with a multiplier ratio here.
 
-        double arcLength2ampPT = ampCrv.GetLength(greControlDomain);
-        double arcLen2inv = arcLength2ampPT / srcLength;
-        double tangentElevation = elevationChange * arcLen2inv;
-        controlPts[i].Z = selP0.Z + tangentElevation;
+        double arcLengthToPt = srcCrv.GetLength(greControlDomain);
+        double lengthRatio = arcLengthToPt / srcLength;
+        double riseToPt = elevationChange * lengthRatio;
+        controlPts[i].Z = selP0.Z + riseToPt;
       }
 
-      NurbsCurve nurbsRamp = ampCrv.DuplicateCurve().ToNurbsCurve();
+      NurbsCurve nurbsRamp = srcCrv.DuplicateCurve().ToNurbsCurve();
       if(controlPts.Length == nurbsRamp.Points.Count)
       {
         nurbsRamp.SetGrevillePoints(controlPts);
@@ -113,14 +112,14 @@ namespace Corgi
       // Return the slope of the new ramp.
       double dRise = elevationChange;
 
-      double hypo = Math.Sqrt(Math.Pow(nurbsRamp.GetLength(),2) - Math.Pow(dRise,2));
-      if (hypo == 0)
+      double flatLength = Math.Sqrt(Math.Pow(nurbsRamp.GetLength(),2) - Math.Pow(dRise,2));
+      if (flatLength == 0)
       {
         RhinoApp.WriteLine("zero length = error");
         return Result.Nothing;
       }
 
-      double slope = dRise / hypo;
+      double slope = dRise / flatLength;
       RhinoApp.WriteLine("Ramp updated, slope = " + slope.ToString());
 
       return Result.Success;
