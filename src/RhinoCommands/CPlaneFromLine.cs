@@ -40,15 +40,15 @@ namespace Corgi
             Vector3d dirVec = line.PointAtEnd - line.PointAtStart;
             dirVec.Unitize();
 
-            bool notZ = true;
+            bool alongZ = true;
 
             if (Math.Abs(dirVec * Vector3d.ZAxis) < 1)
-            { notZ = false; }
+            { alongZ = false; }
 
             Vector3d zCross;
             Plane cPlane;
 
-            if (notZ)
+            if (alongZ)
             {
                 zCross = Vector3d.XAxis;
                 cPlane = new Plane(line.PointAtStart, zCross, dirVec);
