@@ -69,12 +69,12 @@ namespace Corgi
 
             doc.Views.RedrawEnabled = false;
 
-            List<Rhino.Geometry.Brep> break_handles = new List<Brep>();
+            List<Rhino.Geometry.Brep> base_breps = new List<Brep>();
             for (int i = 0; i < base_refs.Length; i++)
             {
                 Brep bs = Brep.TryConvertBrep(base_refs[i].Geometry());
                 if (bs != null)
-                    break_handles.Add(bs);
+                    base_breps.Add(bs);
             }
 
             for (int i = 0; i < refs.Length; i++)
@@ -84,7 +84,7 @@ namespace Corgi
                 center.Z = bb.Min.Z;
                 List<Point3d> pt_list = new List<Point3d>();
                 pt_list.Add(center);
-                Point3d[] pr_pt = Rhino.Geometry.Intersect.Intersection.ProjectPointsToBreps(break_handles, pt_list, Vector3d.ZAxis, 0.001);
+                Point3d[] pr_pt = Rhino.Geometry.Intersect.Intersection.ProjectPointsToBreps(base_breps, pt_list, Vector3d.ZAxis, 0.001);
 
                 if (pr_pt.Length > 0 ) {
                     Transform xform = Transform.Translation(pr_pt[0] - center);
