@@ -30,40 +30,38 @@ namespace Corgi
         protected override Result RunCommand(Rhino.RhinoDoc doc, RunMode mode)
         {
             //select breps
-            ObjRef[] crvs = null;
-            RhinoObject[] ocrvs = null;
+            ObjRef[] brepRefs = null;
+            RhinoObject[] brepObjects = null;
             if (mode == RunMode.Interactive)
             {
-                Result resultCrvs = RhinoGet.GetMultipleObjects("select surfaces for area export", true, ObjectType.Brep, out crvs);
-                if (resultCrvs == Result.Cancel)
+                Result result = RhinoGet.GetMultipleObjects("select surfaces for area export", true, ObjectType.Brep, out brepRefs);
+                if (result == Result.Cancel)
                 {
                     return Result.Cancel;
                 }
-                else if (resultCrvs == Result.Nothing)
+                else if (result == Result.Nothing)
                 {
                     return Result.Nothing;
                 }
             }
 
-            if (crvs == null)
+            if (brepRefs == null)
             {
-                LayerTable lt = doc.Layers;
+                ObjectEnumeratorSettings settings = new ObjectEnumeratorSettings();
+                settings.ObjectTypeFilter = ObjectType.Brep;
+                settings.ReferenceObjects = true;
+                settings.HiddenObjects = true;
+                settings.VisibleFilter = false;
+                settings.LockedObjects = true;
 
-                ObjectEnumeratorSettings get = new ObjectEnumeratorSettings();
-                get.ObjectTypeFilter = ObjectType.Brep;
-                get.ReferenceObjects = true;
-                get.HiddenObjects = true;
-                get.VisibleFilter = false;
-                get.LockedObjects = true;
-
-                ocrvs = doc.Objects.FindByFilter(get);
+                brepObjects = doc.Objects.FindByFilter(settings);
             }
             else
             {
-                ocrvs = new RhinoObject[crvs.Length];
-                for(int i = 0; i < crvs.Length; ++i)
+                brepObjects = new RhinoObject[brepRefs.Length];
+                for(int i = 0; i < brepRefs.Length; ++i)
                 {
-                    ocrvs[i] = crvs[i].Object();
+                    brepObjects[i] = brepRefs[i].Object();
                 }
             }
 
@@ -99,7 +97,7 @@ namespace Corgi
                 {
                     fileName += ".tsv";
                 }
-                string excel = exportAreas(doc, ocrvs);
+                string excel = exportAreas(doc, brepObjects);
 
                 File.WriteAllText(fileName, excel);
 
@@ -116,36 +114,36 @@ namespace Corgi
             
             List<double> areas = new List<double>();
 
-            List<string> levelname = new List<string>();
+            List<string> columnNames = new List<string>();
             List<string> elevations = new List<string>();
             List<string> buildings = new List<string>();
             List<string> phasenames = new List<string>();
             List<string> layernames = new List<string>();
             List<string> filenames = new List<string>();
 
-            levelname.Clear();
+            columnNames.Clear();
             progcats.Clear();
             elevations.Clear();
 
             string unitSystemName = doc.GetUnitSystemName(true, true, true, true);
 
-            levelname.Add("Program Category");
-            levelname.Add("Room Name");
-            levelname.Add("Area (" + unitSystemName + ")");
-            levelname.Add("Elevation");
-            levelname.Add("Building");
-            levelname.Add("Phase");
-            levelname.Add("Filename");
-            levelname.Add("Layer");
-            levelname.Add("Date Updated");
+            columnNames.Add("Program Category");
+            columnNames.Add("Room Name");
+            columnNames.Add("Area (" + unitSystemName + ")");
+            columnNames.Add("Elevation");
+            columnNames.Add("Building");
+            columnNames.Add("Phase");
+            columnNames.Add("Filename");
+            columnNames.Add("Layer");
+            columnNames.Add("Date Updated");
             
 
             string excel = "";
            
-            for (int i = 0; i < levelname.Count; ++i)
+            for (int i = 0; i < columnNames.Count; ++i)
             {
-                excel += levelname[i];
-                if (i < levelname.Count - 1)
+                excel += columnNames[i];
+                if (i < columnNames.Count - 1)
                 {
                     excel += "\t";
                 }
@@ -166,17 +164,15 @@ namespace Corgi
 
                 if (aspace != ActiveSpace.ModelSpace) continue;
 
-                Layer ly = doc.Layers.FindIndex(rhobjs[i].Attributes.LayerIndex);
+                Layer layer = doc.Layers.FindIndex(rhobjs[i].Attributes.LayerIndex);
 
-                Layer parentLayer = ly;
-                
                 #region get layer origin file
                 
-                if (parentLayer.IsReference)
+                if (layer.IsReference)
                 {
-                    string nnn = Path.GetFileName(doc.Worksession.ModelPathFromSerialNumber(((ModelComponent)ly).ReferenceModelSerialNumber));
-                    nnn = nnn.Remove(nnn.Length - 4);
-                    filenames.Add(nnn);
+                    string referenceFileName = Path.GetFileName(doc.Worksession.ModelPathFromSerialNumber(layer.ReferenceModelSerialNumber));
+                    referenceFileName = referenceFileName.Remove(referenceFileName.Length - 4);
+                    filenames.Add(referenceFileName);
                 }
                 else
                 {
@@ -184,16 +180,16 @@ namespace Corgi
                 }
                 #endregion
                 
-                string fy = ((ModelComponent)ly).Name;
+                string layerName = layer.Name;
 
                 double z = 0;
-                double area2 = 0;
+                double area = 0;
                 if(rhobjs[i].ObjectType == ObjectType.Brep)
                 {
                     Brep br = rhobjs[i].Geometry as Brep;
                     AreaMassProperties amass = AreaMassProperties.Compute(br);
                     z = amass.Centroid.Z;
-                    area2 = amass.Area;
+                    area = amass.Area;
                 }
                 else if(rhobjs[i].ObjectType == ObjectType.Hatch)
                 {
@@ -201,34 +197,33 @@ namespace Corgi
                     Hatch hatch = (Hatch)rhobjs[i].Geometry;
                     AreaMassProperties aass;
 
-                    Brep br = rhobjs[i].Geometry as Brep;
                     aass = AreaMassProperties.Compute(hatch);
 
                     z = aass.Centroid.Z;
-                    area2 = aass.Area;
+                    area = aass.Area;
                 } 
                 
                 string name = " ";
-                if (((ModelComponent)rhobjs[i]).Name != null)
+                if (rhobjs[i].Name != null)
                 {
-                    name = ((ModelComponent)rhobjs[i]).Name;
+                    name = rhobjs[i].Name;
                 }
                 
                 string progcat = rhobjs[i].Attributes.GetUserString("Program Category");
                 string roomname = rhobjs[i].Attributes.GetUserString("Room Name");
-                string eevv = string.Format("{0:0}", z);
+                string elevation = string.Format("{0:0}", z);
 
-                string bloog = rhobjs[i].Attributes.GetUserString("Building");
-                string phased = rhobjs[i].Attributes.GetUserString("Phase");
+                string building = rhobjs[i].Attributes.GetUserString("Building");
+                string phase = rhobjs[i].Attributes.GetUserString("Phase");
 
                 progcats.Add(progcat);
                 roomnames.Add(roomname);
-                areas.Add(area2);
-                elevations.Add(eevv);
-                buildings.Add(bloog);
+                areas.Add(area);
+                elevations.Add(elevation);
+                buildings.Add(building);
 
-                phasenames.Add(phased);
-                layernames.Add(fy);
+                phasenames.Add(phase);
+                layernames.Add(layerName);
             }
 
             for (int i = 0; i < progcats.Count; ++i)

@@ -50,8 +50,6 @@ namespace Corgi
             {
                 // Make a list of all hatches in the document
 
-                LayerTable layers = doc.Layers;
-
                 ObjectEnumeratorSettings enumSettings = new ObjectEnumeratorSettings();
                 enumSettings.ObjectTypeFilter = Rhino.DocObjects.ObjectType.Hatch;
                 enumSettings.ReferenceObjects = true;
@@ -136,7 +134,7 @@ namespace Corgi
 
         private string exportAreas(RhinoDoc doc, RhinoObject[] rhobjs)
         {
-            List<string> LayerName = new List<string>();
+            List<string> ColumnNames = new List<string>();
             List<string> FilesToAdd = new List<string>();
             List<string> ProgramCatToAdd = new List<string>();
             List<double> TotalAreaToAdd = new List<double>();
@@ -153,23 +151,23 @@ namespace Corgi
             TotalAreaToAdd.Clear();
 
             string lengthUnit = doc.GetUnitSystemName(true, true, true, true);
-            LayerName.Add("Program Category");
-            LayerName.Add("Room Name");
-            LayerName.Add("Area (" + lengthUnit + ")");
-            LayerName.Add("Elevation");
-            LayerName.Add("Building");
-            LayerName.Add("Phase");
-            LayerName.Add("Filename");
-            LayerName.Add("Layer");
-            LayerName.Add("Date Updated");
+            ColumnNames.Add("Program Category");
+            ColumnNames.Add("Room Name");
+            ColumnNames.Add("Area (" + lengthUnit + ")");
+            ColumnNames.Add("Elevation");
+            ColumnNames.Add("Building");
+            ColumnNames.Add("Phase");
+            ColumnNames.Add("Filename");
+            ColumnNames.Add("Layer");
+            ColumnNames.Add("Date Updated");
 
             //第一行
             string rst = "";
-            for (int i = 0; i < LayerName.Count; i++)
+            for (int i = 0; i < ColumnNames.Count; i++)
             {
-                rst += LayerName[i];
+                rst += ColumnNames[i];
 
-                if (i < LayerName.Count - 1)
+                if (i < ColumnNames.Count - 1)
                 {
                     rst += "\t";
                 }
@@ -224,7 +222,6 @@ namespace Corgi
                 {
                     Rhino.Geometry.Hatch h = (Hatch)rhobjs[i].Geometry;
                     Rhino.Geometry.AreaMassProperties areaProp;
-                    Brep b = rhobjs[i].Geometry as Brep;
                     areaProp = AreaMassProperties.Compute(h);
 
                     centroidZ = areaProp.Centroid.Z;
@@ -240,13 +237,13 @@ namespace Corgi
 
 
                 //Getを所定のキー名で実行
-                string PROGRAM = rhobjs[i].Attributes.GetUserString("Program Category");
+                string programCategory = rhobjs[i].Attributes.GetUserString("Program Category");
                 string room_name = rhobjs[i].Attributes.GetUserString("Room Name");
                 string elevation = string.Format("{0:0}", centroidZ);
                 string building = rhobjs[i].Attributes.GetUserString("Building");
                 string phase = rhobjs[i].Attributes.GetUserString("Phase");
 
-                ProgramCatToAdd.Add(PROGRAM);
+                ProgramCatToAdd.Add(programCategory);
 
                 RoomNameToAdd.Add(room_name);
 
