@@ -161,11 +161,11 @@ namespace Corgi
 
                 if (lay.IsReference)
                 {
-                    var mm = doc.Worksession.ModelPathFromSerialNumber(lay.ReferenceModelSerialNumber);
+                    var referencePath = doc.Worksession.ModelPathFromSerialNumber(lay.ReferenceModelSerialNumber);
 
-                    string filename2 = Path.GetFileName(mm);
-                    filename2 = filename2.Remove(filename2.Length - 4);
-                    files_.Add(filename2);
+                    string referenceFileName = Path.GetFileName(referencePath);
+                    referenceFileName = referenceFileName.Remove(referenceFileName.Length - 4);
+                    files_.Add(referenceFileName);
                 }
                 else
                 {
@@ -209,11 +209,11 @@ namespace Corgi
                 }
                 else if (rhobjs[i].ObjectType == ObjectType.Hatch)
                 {
-                    Hatch hatObj = (Hatch)rhobjs[i].Geometry;
+                    Hatch hatch = (Hatch)rhobjs[i].Geometry;
 
                     AreaMassProperties amp;
 
-                    amp = AreaMassProperties.Compute(hatObj);
+                    amp = AreaMassProperties.Compute(hatch);
 
                     // get elevation at center
                     outelev = amp.Centroid.Z * scale;
@@ -225,7 +225,7 @@ namespace Corgi
 
                 string cat = rhobjs[i].Attributes.GetUserString("Program Category");
                 string name_ = rhobjs[i].Attributes.GetUserString("Room Name");
-                string elevInInchager = string.Format("{0:0}", outelev); // Elevation
+                string elevation = string.Format("{0:0}", outelev); // Elevation
                 string bld = rhobjs[i].Attributes.GetUserString("Building");
                 string phase = rhobjs[i].Attributes.GetUserString("Phase");
 
@@ -233,7 +233,7 @@ namespace Corgi
                 cats_.Add(cat);
                 names_.Add(name_);
                 areas_.Add(outArea);
-                elevs_.Add(elevInInchager);
+                elevs_.Add(elevation);
                 blds_.Add(bld);
                 phases_.Add(phase);
                 layers_.Add(layName);

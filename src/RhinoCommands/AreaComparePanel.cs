@@ -28,8 +28,8 @@ namespace Corgi
         }
         private void generateLayout()
         {
-            var refeshBtn = new Eto.Forms.Button { Text = "Refresh" };
-            refeshBtn.Click += (sender, e) => OnRefreshButton();
+            var refreshButton = new Eto.Forms.Button { Text = "Refresh" };
+            refreshButton.Click += (sender, e) => OnRefreshButton();
 
             GridView rhinoGrid = null;
             collection = calculateHatchAreas();
@@ -75,7 +75,7 @@ namespace Corgi
             };
 
             dynamicLayout.BeginVertical();
-            dynamicLayout.AddRow(refeshBtn);
+            dynamicLayout.AddRow(refreshButton);
             dynamicLayout.EndVertical();
 
             dynamicLayout.BeginVertical();
@@ -179,10 +179,10 @@ namespace Corgi
                 if (objArray.Length > 0)
                 {
                     int iHatch = 0;
-                    string layerPath = " ";
+                    string hatchName = " ";
                     if (objArray[iHatch].Name != null)
                     {
-                        layerPath = objArray[iHatch].Name;
+                        hatchName = objArray[iHatch].Name;
                     }
                     Rhino.Geometry.Hatch h = (Rhino.Geometry.Hatch)objArray[iHatch].Geometry;
                     AreaMassProperties props = AreaMassProperties.Compute(h);
