@@ -42,8 +42,7 @@ namespace ZBuffer
       var viewport = doc.Views.ActiveView.ActiveViewport;
       ZBufferCapture zCapture = new ZBufferCapture(viewport);
       ViewCapture capture = new ViewCapture();
-      System.Drawing.Bitmap om = RhinoDoc.ActiveDoc.Views.ActiveView.CaptureToBitmap();
-      originalBitmap = om.ToEto();
+      originalBitmap = RhinoDoc.ActiveDoc.Views.ActiveView.CaptureToBitmap().ToEto();
       editedBitmap = originalBitmap;
       height = viewport.Bounds.Height * Width / viewport.Bounds.Width;
       minText = new TextBox() { Text = "0" };
@@ -150,20 +149,20 @@ namespace ZBuffer
       minText.Text = min.ToString(CultureInfo.InvariantCulture);
       maxText.Text = max.ToString(CultureInfo.InvariantCulture);
 
-      using (var lock1 = originalBitmap.Lock())
+      using (var originalData = originalBitmap.Lock())
       {
         editedBitmap = originalBitmap.Clone();
-        using (var lock2 = editedBitmap.Lock())
+        using (var editedData = editedBitmap.Lock())
         {
-          for (int x = 0; x < lock1.Image.Width; x++)
+          for (int x = 0; x < originalData.Image.Width; x++)
           {
-            for (int y = 0; y < lock1.Image.Height; y++)
+            for (int y = 0; y < originalData.Image.Height; y++)
             {
-              var color = lock1.GetPixel(x, y);
+              var color = originalData.GetPixel(x, y);
               var value = color.ToHSB().B;
-              color = value < min ? Eto.Drawing.Color.FromGrayscale((float)0) : (value > max ? Eto.Drawing.Color.FromGrayscale((float)1) : color);
+              color = value < min ? Eto.Drawing.Color.FromGrayscale(0) : (value > max ? Eto.Drawing.Color.FromGrayscale(1) : color);
               if (invertCb.Checked.GetValueOrDefault()) color.Invert();
-              lock2.SetPixel(x, y, color);
+              editedData.SetPixel(x, y, color);
             }
           }
         }
