@@ -15,7 +15,7 @@ namespace Corgi
     public class ImportNamedViewSelected : Command
     {
 
-        public class MyClass
+        public class NamedViewChoice
         {
             string myProperty;
             public string MyProperty
@@ -63,7 +63,7 @@ namespace Corgi
         protected override Result RunCommand(RhinoDoc doc, RunMode mode)
         {
 
-            List<string> namedViewDoc = new List<string>();
+            List<string> namedViewNames = new List<string>();
 
 
             RhinoApp.WriteLine("select 3dm file");
@@ -76,12 +76,12 @@ namespace Corgi
 
             if (openFileDialog.ShowOpenDialog())
             {
-                using (RhinoDoc doc2 = RhinoDoc.OpenHeadless(openFileDialog.FileName))
+                using (RhinoDoc sourceDoc = RhinoDoc.OpenHeadless(openFileDialog.FileName))
                 {
-                    if (doc2 == null)
+                    if (sourceDoc == null)
                         return Result.Failure;
-                    for (int i = 0; i < doc2.NamedViews.Count; i++)
-                        namedViewDoc.Add(doc2.NamedViews[i].Name);
+                    for (int i = 0; i < sourceDoc.NamedViews.Count; i++)
+                        namedViewNames.Add(sourceDoc.NamedViews[i].Name);
                 };
             }
             else
@@ -106,19 +106,19 @@ namespace Corgi
 
 
             var tableRows = new List<TableRow>();
-            for (int i = 0; i < namedViewDoc.Count; i++)
+            for (int i = 0; i < namedViewNames.Count; i++)
             {
                 CheckBox checkbox = new CheckBox();
 
                 checkbox.CheckedBinding.BindDataContext(
-                            (MyClass inst) => inst.CheckValue, // get
-                            (MyClass inst, bool? val) => inst.CheckValue = val.GetValueOrDefault());
+                            (NamedViewChoice inst) => inst.CheckValue, // get
+                            (NamedViewChoice inst, bool? val) => inst.CheckValue = val.GetValueOrDefault());
 
                 TableCell[] row = {
                     checkbox,
                     new Label
                     {
-                        Text = namedViewDoc[i],
+                        Text = namedViewNames[i],
                         Style = "heading"
                     }
                 };
