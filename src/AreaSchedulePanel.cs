@@ -146,7 +146,6 @@ namespace Corgi
 
             var doc = RhinoDoc.ActiveDoc;
             
-            var ltab = doc.Layers;
             ObjectEnumeratorSettings oes = new ObjectEnumeratorSettings();
             oes.ObjectTypeFilter = Rhino.DocObjects.ObjectType.Hatch;
             oes.ReferenceObjects = true;

@@ -146,7 +146,6 @@ namespace Corgi
             DateTime now = DateTime.Now;
             string currentDate = now.Year.ToString("0000") + now.Month.ToString("00") + now.Day.ToString("00");
             RhinoDoc doc = RhinoDoc.ActiveDoc;
-            LayerTable layerTable = doc.Layers;
             ObjectEnumeratorSettings settings = new ObjectEnumeratorSettings();
             settings.ObjectTypeFilter = ObjectType.Hatch;
             settings.ReferenceObjects = true;
