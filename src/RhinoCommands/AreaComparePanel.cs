@@ -28,8 +28,8 @@ namespace Corgi
         }
         private void generateLayout()
         {
-            var refeshBtn = new Eto.Forms.Button { Text = "Refresh" };
-            refeshBtn.Click += (sender, e) => OnRefreshButton();
+            var refreshButton = new Eto.Forms.Button { Text = "Refresh" };
+            refreshButton.Click += (sender, e) => OnRefreshButton();
 
             GridView rhinoGrid = null;
             collection = calculateHatchAreas();
@@ -75,7 +75,7 @@ namespace Corgi
             };
 
             dynamicLayout.BeginVertical();
-            dynamicLayout.AddRow(refeshBtn);
+            dynamicLayout.AddRow(refreshButton);
             dynamicLayout.EndVertical();
 
             dynamicLayout.BeginVertical();
@@ -146,7 +146,6 @@ namespace Corgi
             DateTime now = DateTime.Now;
             string currentDate = now.Year.ToString("0000") + now.Month.ToString("00") + now.Day.ToString("00");
             RhinoDoc doc = RhinoDoc.ActiveDoc;
-            LayerTable layerTable = doc.Layers;
             ObjectEnumeratorSettings settings = new ObjectEnumeratorSettings();
             settings.ObjectTypeFilter = ObjectType.Hatch;
             settings.ReferenceObjects = true;
@@ -179,10 +178,10 @@ namespace Corgi
                 if (objArray.Length > 0)
                 {
                     int iHatch = 0;
-                    string layerPath = " ";
+                    string hatchName = " ";
                     if (objArray[iHatch].Name != null)
                     {
-                        layerPath = objArray[iHatch].Name;
+                        hatchName = objArray[iHatch].Name;
                     }
                     Rhino.Geometry.Hatch h = (Rhino.Geometry.Hatch)objArray[iHatch].Geometry;
                     AreaMassProperties props = AreaMassProperties.Compute(h);
