@@ -168,7 +168,7 @@ namespace Corgi
               case UnitSystem.Centimeters: metric = true; break;
               case UnitSystem.Decimeters: metric = true; break;
               case UnitSystem.Meters: metric = true; break;
-              case UnitSystem.Decameters: metric = true; break;
+              case UnitSystem.Dekameters: metric = true; break;
               case UnitSystem.Hectometers: metric = true; break;
               case UnitSystem.Kilometers: metric = true; break;
               case UnitSystem.Megameters: metric = true; break;
