@@ -144,7 +144,6 @@ namespace RhinoCommands
             StatusBar.HideProgressMeter();
 
             RhinoApp.WriteLine($"file saved as {Path.Combine(path, "view.png")}");
-            var settings = doc.Views.ActiveView;
 
             RhinoApp.EscapeKeyPressed -= RhinoApp_EscapeKeyPressed;
             return escapeKey ? Result.Cancel : Result.Success;

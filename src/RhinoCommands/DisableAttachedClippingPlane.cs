@@ -54,20 +54,17 @@ namespace Corgi
 
                     var rhView = rhdoc.Views.Find(view.MainViewport.Id);
                     var rhActiveView = rhdoc.Views.Find(view.ActiveViewportID);
-                    var rhViews2 = rhdoc.Views.GetViewList(true, false);
+                    var rhViews = rhdoc.Views.GetViewList(true, false);
 
 
-                    for (int j = 0; j < rhViews2.Length; ++j)
+                    for (int j = 0; j < rhViews.Length; ++j)
                     {
-                        var ttyyy = rhViews2[j].MainViewport.Name;
-                        if (rhViews2[j].MainViewport.Name == view.ActiveViewport.Name)
+                        if (rhViews[j].MainViewport.Name == view.ActiveViewport.Name)
                         {
-                            bool aaaa = clpl.RemoveClipViewportId(rhViews2[j].MainViewport.Id);
+                            clpl.RemoveClipViewportId(rhViews[j].MainViewport.Id);
                         }
                     }
 
-                    var tres = rhdoc.Views.Find(view.ActiveViewport.Name, false);
-                    
                     bool resultClip = clpl.RemoveClipViewportId(view.ActiveViewportID);
                     rhobj.CommitChanges();
 
