@@ -297,17 +297,17 @@ namespace Corgi
             var farClipYDir = cPlane.PointAt(0, 1, -farOffset);
             Plane farPlane = new Plane(farClipBottom, farClipXDir, farClipYDir);
 
-            ObjectAttributes attributes2 = new ObjectAttributes();
-            attributes2.Visible = false;
-            attributes2.LayerIndex = farClippingIndex;
-            attributes2.Name = name;
+            ObjectAttributes farAttributes = new ObjectAttributes();
+            farAttributes.Visible = false;
+            farAttributes.LayerIndex = farClippingIndex;
+            farAttributes.Name = name;
 
             var farClipGuid = doc.Objects.AddClippingPlane(
                 farPlane,
                 farOffset * 0.5,
                 farOffset * 0.5,
                 detailViewportId,
-                attributes2);
+                farAttributes);
 
 
 

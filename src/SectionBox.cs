@@ -51,7 +51,7 @@ namespace Corgi
       double dz = corners[0].DistanceTo(corners[4]);
       double delta = Math.Min(dz, Math.Min(dx, dy));
       delta *= 0.25;
-      Guid[] vpGuids = new Guid[6];
+      Guid[] clippingPlaneIds = new Guid[6];
       Plane[] planes = new Plane[6];
       planes[0] = new Plane(corners[1], corners[0], corners[5]);
       planes[1] = new Plane(corners[2], corners[1], corners[6]);
@@ -101,12 +101,12 @@ namespace Corgi
         objAttributes.SetUserString(k, v);
 
       Guid[] vpID = new Guid[] { view.ActiveViewportID };
-      vpGuids[0] = doc.Objects.AddClippingPlane(planes[0], delta, delta, vpID, objAttributes);
-      vpGuids[1] = doc.Objects.AddClippingPlane(planes[1], delta, delta, vpID, objAttributes);
-      vpGuids[2] = doc.Objects.AddClippingPlane(planes[2], delta, delta, vpID, objAttributes);
-      vpGuids[3] = doc.Objects.AddClippingPlane(planes[3], delta, delta, vpID, objAttributes);
-      vpGuids[4] = doc.Objects.AddClippingPlane(planes[4], delta, delta, vpID, objAttributes);
-      vpGuids[5] = doc.Objects.AddClippingPlane(planes[5], delta, delta, vpID, objAttributes);
+      clippingPlaneIds[0] = doc.Objects.AddClippingPlane(planes[0], delta, delta, vpID, objAttributes);
+      clippingPlaneIds[1] = doc.Objects.AddClippingPlane(planes[1], delta, delta, vpID, objAttributes);
+      clippingPlaneIds[2] = doc.Objects.AddClippingPlane(planes[2], delta, delta, vpID, objAttributes);
+      clippingPlaneIds[3] = doc.Objects.AddClippingPlane(planes[3], delta, delta, vpID, objAttributes);
+      clippingPlaneIds[4] = doc.Objects.AddClippingPlane(planes[4], delta, delta, vpID, objAttributes);
+      clippingPlaneIds[5] = doc.Objects.AddClippingPlane(planes[5], delta, delta, vpID, objAttributes);
 
       doc.Views.RedrawEnabled = true;
       doc.Views.Redraw();

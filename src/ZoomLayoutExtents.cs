@@ -23,15 +23,15 @@ namespace Corgi
 		protected override Result RunCommand(RhinoDoc doc, RunMode mode)
 		{
 			uint rc = doc.BeginUndoRecord("ZoomDetailExtents");
-			var lst = doc.Views.GetPageViews();
-			for (int i = 0; i < lst.Length; i++)
+			var pageViews = doc.Views.GetPageViews();
+			for (int i = 0; i < pageViews.Length; i++)
 			{
-				lst[i].SetPageAsActive();
-				lst[i].MainViewport.ZoomExtents();
-				var dtls = lst[i].GetDetailViews();
-				if (dtls.Length != 0)
+				pageViews[i].SetPageAsActive();
+				pageViews[i].MainViewport.ZoomExtents();
+				var details = pageViews[i].GetDetailViews();
+				if (details.Length != 0)
 				{
-					lst[i].SetActiveDetail(dtls[0].Id);
+					pageViews[i].SetActiveDetail(details[0].Id);
 				}
 			}
 			doc.EndUndoRecord(rc);
@@ -58,11 +58,11 @@ namespace Corgi
 		protected override Result RunCommand(RhinoDoc doc, RunMode mode)
 		{
 			uint rc = doc.BeginUndoRecord("ZoomLayoutExtents");
-			var lst = doc.Views.GetPageViews();
-			for (int i = 0; i < lst.Length; i++)
+			var pageViews = doc.Views.GetPageViews();
+			for (int i = 0; i < pageViews.Length; i++)
 			{
-				lst[i].SetPageAsActive();
-				lst[i].MainViewport.ZoomExtents();
+				pageViews[i].SetPageAsActive();
+				pageViews[i].MainViewport.ZoomExtents();
 			}
 			doc.EndUndoRecord(rc);
 			return Result.Success;

@@ -76,25 +76,25 @@ namespace Corgi
             int cutLayerIndex = doc.Layers.FindByFullPath("02 GEOMETRY CTRL::Section Cut Line",-1);
             if (cutLayerIndex == -1)
             {
-                Layer child1 = new Layer();
-                child1.ParentLayerId = parentLayer.Id;
-                child1.Name = "Section Cut Line";
-                child1.Color = Color.FromArgb(1,1,1);
-                child1.PlotColor = Color.FromArgb(1,1,1);
-                child1.PlotWeight = 0.7;
-                cutLayerIndex = doc.Layers.Add(child1);
+                Layer cutLineLayer = new Layer();
+                cutLineLayer.ParentLayerId = parentLayer.Id;
+                cutLineLayer.Name = "Section Cut Line";
+                cutLineLayer.Color = Color.FromArgb(1,1,1);
+                cutLineLayer.PlotColor = Color.FromArgb(1,1,1);
+                cutLineLayer.PlotWeight = 0.7;
+                cutLayerIndex = doc.Layers.Add(cutLineLayer);
             }
 
             int farClippingIndex = doc.Layers.FindByFullPath("02 GEOMETRY CTRL::Section Far Clipping",-1);
             if (farClippingIndex == -1)
             {
-                Layer child2 = new Layer();
-                child2.ParentLayerId = parentLayer.Id;
-                child2.Name = "Section Far Clipping";
-                child2.Color = Color.FromArgb(127,127,127);
-                child2.PlotColor = Color.FromArgb(127,127,127);
-                child2.PlotWeight = 0.0;
-                farClippingIndex = doc.Layers.Add(child2);
+                Layer farClippingLayer = new Layer();
+                farClippingLayer.ParentLayerId = parentLayer.Id;
+                farClippingLayer.Name = "Section Far Clipping";
+                farClippingLayer.Color = Color.FromArgb(127,127,127);
+                farClippingLayer.PlotColor = Color.FromArgb(127,127,127);
+                farClippingLayer.PlotWeight = 0.0;
+                farClippingIndex = doc.Layers.Add(farClippingLayer);
             }
             
 
@@ -227,17 +227,17 @@ namespace Corgi
 
                     var planeFC = new Plane(plane.PointAt(0.0, 0.0, -1*farOffset), plane.PointAt(1.0, 0.0, -1*farOffset), plane.PointAt(0.0, 1.0, -1*farOffset));
 
-                    var attributesLine = new ObjectAttributes();
-                    attributesLine.Visible = false;
-                    attributesLine.LayerIndex = farClippingIndex;
-                    attributesLine.Name = viewName + " farClip";
+                    var farAttributes = new ObjectAttributes();
+                    farAttributes.Visible = false;
+                    farAttributes.LayerIndex = farClippingIndex;
+                    farAttributes.Name = viewName + " farClip";
 
 
-                    var clippingPlaneIdLine = doc.Objects.AddClippingPlane(planeFC, farOffset*0.5, farOffset * 0.5, targetViews,attributesLine);
+                    var farClippingPlaneId = doc.Objects.AddClippingPlane(planeFC, farOffset*0.5, farOffset * 0.5, targetViews,farAttributes);
 
                     detail.DetailGeometry.SetUserString("nearClipID",clippingPlaneId.ToString());
                     detail.DetailGeometry.SetUserString("nearClip offset", nearOffset.ToString());
-                    detail.DetailGeometry.SetUserString("farClipID", clippingPlaneIdLine.ToString());
+                    detail.DetailGeometry.SetUserString("farClipID", farClippingPlaneId.ToString());
                     detail.DetailGeometry.SetUserString("farClip offset", farOffset.ToString());
                 }
 

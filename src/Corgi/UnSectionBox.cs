@@ -24,10 +24,10 @@ namespace Corgi
             string key = "Name";
             string value = "SectionBox";
             RhinoObject[] Objects = doc.Objects.FindByUserString(key, value, true);
-            ObjectType attribute = Rhino.DocObjects.ObjectType.ClipPlane;
+            ObjectType clipPlaneType = Rhino.DocObjects.ObjectType.ClipPlane;
             foreach (RhinoObject rhObj in Objects)
             {
-                if (rhObj.ObjectType == attribute)
+                if (rhObj.ObjectType == clipPlaneType)
                 {
                     doc.Objects.Delete(rhObj, true, true);
                 }

@@ -127,15 +127,15 @@ namespace RhinoCommands
                     settings.DrawBackgroundBitmap = false;
                     settings.DrawClippingPlanes = false;
                     settings.DrawAxis = false;
-                    string layerStateFileMod = fileDialog.FileName + "-layout " + view.PageName + "-layerState " + layerStateName + ".png";
+                    string layerStateFileName = fileDialog.FileName + "-layout " + view.PageName + "-layerState " + layerStateName + ".png";
                     if (printLabels)
                     {
-                        settings.FooterText = layerStateFileMod;
+                        settings.FooterText = layerStateFileName;
                     }
                     System.Drawing.Bitmap bitmap = ViewCapture.CaptureToBitmap(settings);
                     if (bitmap != null)
                     {
-                        bitmap.Save(Path.Combine(directory, layerStateFileMod), System.Drawing.Imaging.ImageFormat.Png);
+                        bitmap.Save(Path.Combine(directory, layerStateFileName), System.Drawing.Imaging.ImageFormat.Png);
                         bitmap.Dispose();
                     }
                     count += 1;

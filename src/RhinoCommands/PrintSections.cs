@@ -107,7 +107,7 @@ namespace RhinoCommands
 
             pdf.AddPage(vcs);
 
-            Guid layerGuid = doc.Layers.FindName("Section Far Clipping")?.Id ?? Guid.Empty;
+            Guid farClippingLayerGuid = doc.Layers.FindName("Section Far Clipping")?.Id ?? Guid.Empty;
             Dictionary<Guid, List<Guid>> detailClipDictionary = new Dictionary<Guid, List<Guid>>();
 
             for (int j = 0; j < details.Length; j++)
@@ -115,18 +115,18 @@ namespace RhinoCommands
                 pageViews[i].SetActiveDetail(details[j].Id);
 
                 ClippingPlaneObject[] cpos = doc.Objects.FindClippingPlanesForViewport(pageViews[i].ActiveViewport);
-                var gr = new List<Guid>();
+                var farClipIds = new List<Guid>();
                 for (int k = 0; k < cpos.Length; k++)
                 {
                     int layerIndex = cpos[k].Attributes.LayerIndex;
-                    Guid cpos_guid = doc.Layers.FindIndex(layerIndex).Id;
-                    if (layerGuid == cpos_guid)
+                    Guid cpoLayerGuid = doc.Layers.FindIndex(layerIndex).Id;
+                    if (farClippingLayerGuid == cpoLayerGuid)
                     {
-                        gr.Add(cpos[k].Id);
+                        farClipIds.Add(cpos[k].Id);
                         cpos[k].RemoveClipViewport(pageViews[i].ActiveViewport, true);
                     }
                 }
-                detailClipDictionary.Add(details[j].Id, gr);
+                detailClipDictionary.Add(details[j].Id, farClipIds);
             }
 
             pageViews[i].Redraw();
