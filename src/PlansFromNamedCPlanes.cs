@@ -9,100 +9,67 @@ using Rhino.Display;
 using Rhino.DocObjects;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using System.IO;
 using System.Drawing;
 
 namespace Corgi
 {
-    public class PlansFromRectangles : Command
+    public class PlansFromNamedCPlanes : Command
     {
         ///<summary>Public constructor</summary>
-        public PlansFromRectangles()
+        public PlansFromNamedCPlanes()
         {
             Instance = this;
         }
 
-        ///<summary>The only instance of the PlansFromRectangles command.</summary>
-        public static PlansFromRectangles Instance { get; private set; }
+        ///<summary>The only instance of the PlansFromNamedCPlanes command.</summary>
+        public static PlansFromNamedCPlanes Instance { get; private set; }
 
-        public override string EnglishName => "PlansFromRectangles";
+        public override string EnglishName => "PlansFromNamedCPlanes";
 
         protected override Result RunCommand(RhinoDoc doc, RunMode mode)
         {
-            GetObject go = new GetObject();
-            go.SetCommandPrompt("select Rectangles");
-            go.GeometryFilter = ObjectType.Curve;
-            go.GroupSelect = true;
-            go.SubObjectSelect = true;
-            go.EnableClearObjectsOnEntry(false);
-            go.DeselectAllBeforePostSelect = false;
-            go.EnableHighlight(true);
-
-            // set up options for option dialog
-            var scaleOption = new OptionDouble(0);
-            var farClippingOption = new OptionDouble(4.0, 0, double.MaxValue);
-            go.AddOptionDouble("Scale", ref scaleOption);
-            go.AddOptionDouble("Far_Clipping", ref farClippingOption);
-
-            while (true)
+            // if there are no NamedCPlanes, return
+            if (doc.NamedConstructionPlanes.Count < 1)
             {
-                GetResult res = go.GetMultiple(1, 0);
+                RhinoApp.WriteLine("no Named CPlanes saved in the file. Make 1 Named CPlane to start. Command cancelled.");
+                return Result.Nothing;
+            }
 
-                if (res == GetResult.Option)
-                {
-                    continue;
-                }
+            // ask for the scale of the plan to make
+            double scale = 1200;
+            var result = RhinoGet.GetNumber("Scale 1:x", true, ref scale);
+            if (result != Result.Success) return Result.Cancel;
 
-                if (go.CommandResult() != Result.Success)
-                {
-                    return go.CommandResult();
-                }
-
-                break;
-            } // end while
-
-            // Get the options values
-            double scale = scaleOption.CurrentValue;
-            double farOffset = farClippingOption.CurrentValue;
+            double farOffset = 4.0;
+            result = RhinoGet.GetNumber("Clipping Offset", true, ref farOffset);
+            if (result != Result.Success) return Result.Cancel;
 
             // Define undo
-            var rc = doc.BeginUndoRecord("PlansFromRectangles");
-
+            var rc = doc.BeginUndoRecord("PlansFromNamedCPlanes");
             int i_cutLineLayerIndex = 0;
             int i_farClippingIndex = 0;
             var success = MakeLayers(doc, ref i_cutLineLayerIndex, ref i_farClippingIndex);
 
-
-
-            /////////////// planarBoxes Method ///////////////
-            Curve[] curves = new Curve[go.ObjectCount];
-            Plane[] cPlaneArray = new Plane[go.ObjectCount];
-            Rectangle3d[] rectArray = new Rectangle3d[go.ObjectCount];
-
-
-            for (int i = 0; i < curves.Length; i++)
+            // Get named planes from doc
+            Plane[] cPlaneArray = new Plane[doc.NamedConstructionPlanes.Count];
+            for (int i = 0; i < cPlaneArray.Length; i++)
             {
-                curves[i] = (Curve)go.Object(i).Object().Geometry;
-                curves[i].TryGetPlane(out cPlaneArray[i]);
-
-                Box boundingBox;
-                BoundingBox bBox = curves[i].GetBoundingBox(cPlaneArray[i], out boundingBox);
-                rectArray[i] = new Rectangle3d(cPlaneArray[i], boundingBox.X, boundingBox.Y);
-
-                // This is to get rid of an issue with planes derived from curves placed other than on the right level in world Z-Axis
-                var zHeightPt = rectArray[i].Center;
-                cPlaneArray[i].Origin = zHeightPt;
+                cPlaneArray[i] = doc.NamedConstructionPlanes[i].Plane;
             }
-            Array.Sort(cPlaneArray, rectArray, Comparer<Plane>.Create(delegate(Plane c1, Plane c2) {
+
+            // Sort by height
+            Array.Sort(cPlaneArray, delegate (Plane c1, Plane c2)
+            {
                 return c1.Origin.Z.CompareTo(c2.Origin.Z);
-            }));
+            });
+
+
 
             for (int i = 0; i < cPlaneArray.Length; i++)
             {
-                AddPlan(doc, cPlaneArray[i], scale, rectArray[i], farOffset, i_cutLineLayerIndex, i_farClippingIndex);
+                AddPlan(doc, cPlaneArray[i], scale, farOffset, i_cutLineLayerIndex, i_farClippingIndex);
             }
-            /////////////// planarBoxes Method ///////////////
-
+            
             doc.EndUndoRecord(rc);
 
             return Result.Success;
@@ -175,14 +142,14 @@ namespace Corgi
             return success;
         }
 
-        public static Result AddPlan(RhinoDoc doc, Plane cPlane, double scale, Rectangle3d rect, double farOffset, int cutLineIndex, int farClippingIndex)
+        public static Result AddPlan(RhinoDoc doc, Plane cPlane, double scale, double farOffset, int cutLineIndex, int farClippingIndex)
         {
             // get scaling factor for model units
             double modelUnitScale = RhinoMath.UnitScale(UnitSystem.Meters, doc.ModelUnitSystem);
 
             // get the real heights based on set rules
             double nearOffset = 0;
-            
+
             // Get the near clipping based on fixed value
             nearOffset = 1.2 * modelUnitScale;
             
@@ -191,7 +158,7 @@ namespace Corgi
             double pageMillimeters = RhinoMath.UnitScale(UnitSystem.Millimeters, doc.PageUnitSystem);
 
             // Set page size to 11x17 inches
-            double pageLength= 17.0 * pageUnits;
+            double pageWidth = 17.0 * pageUnits;
             double pageHeight = 11.0 * pageUnits;
 
             var unitSystem = doc.ModelUnitSystem;
@@ -201,7 +168,7 @@ namespace Corgi
               case UnitSystem.Centimeters: metric = true; break;
               case UnitSystem.Decimeters: metric = true; break;
               case UnitSystem.Meters: metric = true; break;
-              case UnitSystem.Decameters: metric = true; break;
+              case UnitSystem.Dekameters: metric = true; break;
               case UnitSystem.Hectometers: metric = true; break;
               case UnitSystem.Kilometers: metric = true; break;
               case UnitSystem.Megameters: metric = true; break;
@@ -210,9 +177,10 @@ namespace Corgi
             }
             if(metric){
                 // A3 paper size
-                pageLength = 420 * pageMillimeters;
+                pageWidth = 420 * pageMillimeters;
                 pageHeight = 297 * pageMillimeters;
             }
+
 
             // Get all current page views
             RhinoPageView[] pageViews = doc.Views.GetPageViews();
@@ -223,7 +191,7 @@ namespace Corgi
 
 
             // Make a page view with the name
-            RhinoPageView layout = doc.Views.AddPageView(name, pageLength, pageHeight);
+            RhinoPageView layout = doc.Views.AddPageView(name, pageWidth, pageHeight);
             //Make sure a valid view got created
             if (layout is null){
               return Result.Failure;
@@ -231,7 +199,7 @@ namespace Corgi
 
             //Define the lower left and uppder right corner of the detail viewport
             Point2d corner1 = new Point2d(0, pageHeight);
-            Point2d corner2 = new Point2d(pageLength, 0);
+            Point2d corner2 = new Point2d(pageWidth, 0);
 
             //Make the Detail viewport
             DetailViewObject detailView = layout.AddDetailView(name, corner1, corner2, DefinedViewportProjection.Top);
@@ -261,14 +229,8 @@ namespace Corgi
             detailView.Viewport.WorldAxesVisible = false;
             detailView.CommitViewportChanges();
 
-            
-            if (scale <= 0)
-            {
-                detailView.DetailGeometry.SetScale(rect.Height, doc.ModelUnitSystem,  pageHeight, doc.PageUnitSystem);
-            }else{
-                // set the scale of the detail viewport
-                detailView.DetailGeometry.SetScale(scale, UnitSystem.Inches, 1, UnitSystem.Inches);
-            }
+            // set the scale of the detail viewport
+            detailView.DetailGeometry.SetScale(scale, UnitSystem.Inches, 1, UnitSystem.Inches);
 
             //Lock the view from changes
             detailView.DetailGeometry.IsProjectionLocked = true;
@@ -297,30 +259,18 @@ namespace Corgi
             var farClipYDir = cPlane.PointAt(0, 1, -farOffset);
             Plane farPlane = new Plane(farClipBottom, farClipXDir, farClipYDir);
 
-            ObjectAttributes attributes2 = new ObjectAttributes();
-            attributes2.Visible = false;
-            attributes2.LayerIndex = farClippingIndex;
-            attributes2.Name = name;
+            ObjectAttributes farAttributes = new ObjectAttributes();
+            farAttributes.Visible = false;
+            farAttributes.LayerIndex = farClippingIndex;
+            farAttributes.Name = name;
 
             var farClipGuid = doc.Objects.AddClippingPlane(
                 farPlane,
                 farOffset * 0.5,
                 farOffset * 0.5,
                 detailViewportId,
-                attributes2);
+                farAttributes);
 
-
-
-            // turn off clipping box and cut line layers for this viewport
-            if( cutLineIndex > 0)
-            {
-                doc.Layers.FindIndex(cutLineIndex).SetPerViewportVisible(detailView.Id, false);
-            }
-            if(farClippingIndex > 0)
-            {
-                doc.Layers.FindIndex(farClippingIndex).SetPerViewportVisible(detailView.Id, false);
-            }
-            
 
             //record clipping plane ids and clipping offsets as user strings
             //so we can find these for later editing
