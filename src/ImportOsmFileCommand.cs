@@ -55,10 +55,9 @@ namespace Corgi
             XmlDocument xmlOSM = new XmlDocument();
             xmlOSM.XmlResolver = null;
 
-            List<string> geometryList = new List<string>();
-            List<Curve> courtyardList = new List<Curve>();
-            List<Curve> buildingList = new List<Curve>();
-            List<Curve> roadList = new List<Curve>();
+            List<Curve> buildingCurves = new List<Curve>();
+            List<Curve> allCurves = new List<Curve>();
+            List<Curve> terminalCurves = new List<Curve>();
             string filePath;
 
             //get file path
@@ -101,15 +100,15 @@ namespace Corgi
             RhinoApp.WriteLine("loading OSM data");
             xmlOSM.Load(filePath);
 
-            Transform earthToModel = RhinoDoc.ActiveDoc.EarthAnchorPoint.GetModelToEarthTransform(UnitSystem.None);
-            Transform modelToEarth;
+            Transform modelToEarth = RhinoDoc.ActiveDoc.EarthAnchorPoint.GetModelToEarthTransform(UnitSystem.None);
+            Transform earthToModel;
 
-            earthToModel.TryGetInverse(out modelToEarth);
+            modelToEarth.TryGetInverse(out earthToModel);
 
             XmlNodeList osm_nodes = xmlOSM.GetElementsByTagName("node");
 
             //building lists
-            Dictionary<string, List<double>> building_nodes = new Dictionary<string, List<double>>();
+            Dictionary<string, List<double>> nodeCoordinates = new Dictionary<string, List<double>>();
 
 
             for (int n = 0; n < osm_nodes.Count; n++)
@@ -125,7 +124,7 @@ namespace Corgi
                 point.Add(longitude);
 
 
-                building_nodes.Add(node_id, point);
+                nodeCoordinates.Add(node_id, point);
             }
 
 
@@ -135,7 +134,7 @@ namespace Corgi
 
             for (int w = 0; w < osm_ways.Count; w++)
             {
-                List<Point3d> initialRoadList = new List<Point3d>();
+                List<Point3d> wayPoints = new List<Point3d>();
 
                 foreach (XmlNode Node in osm_ways[w].ChildNodes)
                 {
@@ -143,20 +142,20 @@ namespace Corgi
                     {
                         string refName = Node.Attributes["ref"].Value;
 
-                        if (building_nodes.ContainsKey(refName))
+                        if (nodeCoordinates.ContainsKey(refName))
                         {
-                            List<double> point = building_nodes[refName];
-                            Point3d cvPoint = new Point3d(point[1], point[0], 0);
-                            Point3d cvPoint2 = modelToEarth * cvPoint / RhinoMath.UnitScale(RhinoDoc.ActiveDoc.ModelUnitSystem, UnitSystem.Meters);
+                            List<double> point = nodeCoordinates[refName];
+                            Point3d earthPoint = new Point3d(point[1], point[0], 0);
+                            Point3d modelPoint = earthToModel * earthPoint / RhinoMath.UnitScale(RhinoDoc.ActiveDoc.ModelUnitSystem, UnitSystem.Meters);
 
-                            initialRoadList.Add(cvPoint2);
+                            wayPoints.Add(modelPoint);
                         }
                     }
                 }
 
-                Curve roadCrv = new PolylineCurve(initialRoadList).ToNurbsCurve();
-                if (roadCrv != null)
-                    buildingList.Add(roadCrv);
+                Curve wayCrv = new PolylineCurve(wayPoints).ToNurbsCurve();
+                if (wayCrv != null)
+                    allCurves.Add(wayCrv);
 
                 //-------------------------------
                 //building
@@ -176,7 +175,7 @@ namespace Corgi
                 {
                     if (buildingB[w1])
                     {
-                        List<Point3d> initial_buildingList = new List<Point3d>();
+                        List<Point3d> buildingPoints = new List<Point3d>();
 
                         foreach (XmlNode Node in osm_ways[w1].ChildNodes)
                         {
@@ -184,20 +183,20 @@ namespace Corgi
                             {
                                 string refName = Node.Attributes["ref"].Value;
 
-                                if (building_nodes.ContainsKey(refName))
+                                if (nodeCoordinates.ContainsKey(refName))
                                 {
-                                    List<double> point = building_nodes[refName];
-                                    Point3d cvPoint = new Point3d(point[1], point[0], 0);
-                                    Point3d cvPoint2 = modelToEarth * cvPoint / RhinoMath.UnitScale(RhinoDoc.ActiveDoc.ModelUnitSystem, UnitSystem.Meters);
+                                    List<double> point = nodeCoordinates[refName];
+                                    Point3d earthPoint = new Point3d(point[1], point[0], 0);
+                                    Point3d modelPoint = earthToModel * earthPoint / RhinoMath.UnitScale(RhinoDoc.ActiveDoc.ModelUnitSystem, UnitSystem.Meters);
 
-                                    initial_buildingList.Add(cvPoint2);
+                                    buildingPoints.Add(modelPoint);
                                 }
                             }
                         }
 
-                        Curve buildingCrv = new PolylineCurve(initial_buildingList).ToNurbsCurve();
+                        Curve buildingCrv = new PolylineCurve(buildingPoints).ToNurbsCurve();
                         if (buildingCrv != null)
-                            courtyardList.Add(buildingCrv);
+                            buildingCurves.Add(buildingCrv);
                     }
                 }
 
@@ -220,7 +219,7 @@ namespace Corgi
                 {
                     if (aerowayB[w1])
                     {
-                        List<Point3d> initial_terminalList = new List<Point3d>();
+                        List<Point3d> terminalPoints = new List<Point3d>();
 
                         foreach (XmlNode Node in osm_ways[w1].ChildNodes)
                         {
@@ -228,51 +227,51 @@ namespace Corgi
                             {
                                 string refName = Node.Attributes["ref"].Value;
 
-                                if (building_nodes.ContainsKey(refName))
+                                if (nodeCoordinates.ContainsKey(refName))
                                 {
-                                    List<double> point = building_nodes[refName];
-                                    Point3d cvPoint = new Point3d(point[1], point[0], 0);
-                                    Point3d cvPoint2 = modelToEarth * cvPoint / RhinoMath.UnitScale(RhinoDoc.ActiveDoc.ModelUnitSystem, UnitSystem.Meters);
+                                    List<double> point = nodeCoordinates[refName];
+                                    Point3d earthPoint = new Point3d(point[1], point[0], 0);
+                                    Point3d modelPoint = earthToModel * earthPoint / RhinoMath.UnitScale(RhinoDoc.ActiveDoc.ModelUnitSystem, UnitSystem.Meters);
 
-                                    initial_terminalList.Add(cvPoint2);
+                                    terminalPoints.Add(modelPoint);
                                 }
                             }
                         }
 
-                        Curve terminalCrv = new PolylineCurve(initial_terminalList).ToNurbsCurve();
+                        Curve terminalCrv = new PolylineCurve(terminalPoints).ToNurbsCurve();
                         if (terminalCrv != null)
-                            roadList.Add(terminalCrv);
+                            terminalCurves.Add(terminalCrv);
                     }
                 }
 
             }
 
             //try making layers
-            string lightLayerPath1 = "5-light";
+            string lightLayerPath = "5-light";
             string middlePath = "1-heavy";
             string heavyLayerPath = "0-x-heavy";
 
             //building layer
-            Layer layer1 = null;
-            layer1 = doc.Layers.FindName(lightLayerPath1);
+            Layer lightLayer = null;
+            lightLayer = doc.Layers.FindName(lightLayerPath);
 
-            if (layer1 == null)
+            if (lightLayer == null)
             {
-                Layer newLayer1 = new Layer();
-                newLayer1.Name = lightLayerPath1;
-                newLayer1.Color = System.Drawing.Color.FromArgb(209, 209, 209);
-                newLayer1.PlotWeight = 0.13;
-                layer1 = doc.Layers.FindIndex(doc.Layers.Add(newLayer1));
+                Layer newLightLayer = new Layer();
+                newLightLayer.Name = lightLayerPath;
+                newLightLayer.Color = System.Drawing.Color.FromArgb(209, 209, 209);
+                newLightLayer.PlotWeight = 0.13;
+                lightLayer = doc.Layers.FindIndex(doc.Layers.Add(newLightLayer));
             }
 
-            ObjectAttributes layerAttribute1 = new ObjectAttributes();
-            layerAttribute1.LayerIndex = layer1.Index;
-            layerAttribute1.DisplayOrder = -1;
+            ObjectAttributes lightAttribute = new ObjectAttributes();
+            lightAttribute.LayerIndex = lightLayer.Index;
+            lightAttribute.DisplayOrder = -1;
 
             //add layer curves
-            for (int c = 0; c < buildingList.Count; c++)
+            for (int c = 0; c < allCurves.Count; c++)
             {
-                doc.Objects.AddCurve(buildingList[c], layerAttribute1);
+                doc.Objects.AddCurve(allCurves[c], lightAttribute);
             }
 
             //courtyard layer   
@@ -293,33 +292,31 @@ namespace Corgi
             middleAttribute.DisplayOrder = +1;
 
             //add layer curves
-            for (int c = 0; c < courtyardList.Count; c++)
+            for (int c = 0; c < buildingCurves.Count; c++)
             {
-                ObjectAttributes courtyardAttribute = new ObjectAttributes();
-                doc.Objects.AddCurve(courtyardList[c], middleAttribute);
+                doc.Objects.AddCurve(buildingCurves[c], middleAttribute);
             }
 
             //road layer
-            Layer layerPath3 = null;
-            layerPath3 = doc.Layers.FindName(heavyLayerPath);
+            Layer heavyLayer = null;
+            heavyLayer = doc.Layers.FindName(heavyLayerPath);
 
-            if (layerPath3 == null)
+            if (heavyLayer == null)
             {
-                Layer newLayer3 = new Layer();
-                newLayer3.Name = heavyLayerPath;
-                newLayer3.Color = System.Drawing.Color.FromArgb(17, 17, 17);
-                newLayer3.PlotWeight = 0.7;
-                layerPath3 = doc.Layers.FindIndex(doc.Layers.Add(newLayer3));
+                Layer newHeavyLayer = new Layer();
+                newHeavyLayer.Name = heavyLayerPath;
+                newHeavyLayer.Color = System.Drawing.Color.FromArgb(17, 17, 17);
+                newHeavyLayer.PlotWeight = 0.7;
+                heavyLayer = doc.Layers.FindIndex(doc.Layers.Add(newHeavyLayer));
             }
 
-            ObjectAttributes layerAttribute3 = new ObjectAttributes();
-            layerAttribute3.LayerIndex = layerPath3.Index;
-            layerAttribute3.DisplayOrder = +2;
+            ObjectAttributes heavyAttribute = new ObjectAttributes();
+            heavyAttribute.LayerIndex = heavyLayer.Index;
+            heavyAttribute.DisplayOrder = +2;
 
-            for (int c = 0; c < roadList.Count; c++)
+            for (int c = 0; c < terminalCurves.Count; c++)
             {
-                ObjectAttributes roadAttribute = new ObjectAttributes();
-                doc.Objects.AddCurve(roadList[c], layerAttribute3);
+                doc.Objects.AddCurve(terminalCurves[c], heavyAttribute);
             }
 
 
