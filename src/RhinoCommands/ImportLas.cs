@@ -47,7 +47,7 @@ namespace Corgi
                 char[] signatureChars = new char[4];//  先頭4バイトLASF文字列のはずを読み取るため、
                 string signature;
                 uint offset = 0; // Offset to point data in first four bytes.
-                int offset_data_uint = 0;//分類データの位置を保持
+                int classificationOffset = 0;//分類データの位置を保持
                 ulong pointNum = 0;
                 char globalEncoding_1 = 'a';//globalEncodingの1バイト目
                 char globalEncoding_2 = 'b';//globalEncodingの２バイト目
@@ -127,7 +127,7 @@ namespace Corgi
                         case 3:
                         case 4:
                         case 5:
-                            offset_data_uint= 15;
+                            classificationOffset= 15;
                             for (int j = 0; j < ptrs.Length; j++)
                             {
 
@@ -149,7 +149,7 @@ namespace Corgi
                                 {
                                     intensity = 255;
                                 }
-                                int classification = valuesAsBytes[offset + offset_data_uint] & 0x1F;
+                                int classification = valuesAsBytes[offset + classificationOffset] & 0x1F;
                                 ptrs[j] = new Point3d(converted_point_x, converted_point_y, converted_point_z
                                                         
                                                         );
@@ -166,7 +166,7 @@ namespace Corgi
 
                         case 6://point format 6 and later
                         default:
-                            offset_data_uint = 16;
+                            classificationOffset = 16;
                             for (int j = 0; j < ptrs.Length; j++)
                             {
                                 long p_x = BitConverter.ToInt32(valuesAsBytes, (int)offset);//
@@ -187,7 +187,7 @@ namespace Corgi
                                 {
                                     intensity = 255;
                                 }
-                                int classification = valuesAsBytes[offset + offset_data_uint];
+                                int classification = valuesAsBytes[offset + classificationOffset];
 
                                 ptrs[j] = new Point3d(converted_point_x, converted_point_y, converted_point_z);
                                 cols[j] = System.Drawing.Color.FromArgb(intensity, intensity, intensity);
@@ -293,9 +293,9 @@ namespace Corgi
             return count - 1 <= (available - readSize) / (ulong)recordSize;
         }
 
-        private string getClassification(int hash)
+        private string getClassification(int classification)
         {
-            switch (hash)
+            switch (classification)
             {
                 case 0:
                     return "Never classified";
