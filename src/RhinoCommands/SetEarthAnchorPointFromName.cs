@@ -29,17 +29,17 @@ namespace Corgi
             getString.Get();
             string sName = getString.StringResult();
 
-            var buildings = GetEPWInfo();
-            for (int i = 0; i < buildings.Length / 5; i++)
+            var stations = GetEPWInfo();
+            for (int i = 0; i < stations.Length / 5; i++)
             {
-                if (buildings[i, 0].ToUpper() == sName.ToUpper())
+                if (stations[i, 0].ToUpper() == sName.ToUpper())
                 {
-                    var epw_lat = double.Parse(buildings[i, 1]);
-                    var epw_lon = double.Parse(buildings[i, 2]);
+                    var epw_lat = double.Parse(stations[i, 1]);
+                    var epw_lon = double.Parse(stations[i, 2]);
                     double epw_alt = 0.0;
                     try
                     {
-                        epw_alt = double.Parse(buildings[i, 3]);
+                        epw_alt = double.Parse(stations[i, 3]);
                     }
                     catch (Exception)
                     {
