@@ -65,11 +65,11 @@ namespace Corgi{
             // Get Rectangle and manipulat object to prepare boundaries
             Point3d[] rectCorners;
             if (RhinoGet.GetRectangle(out rectCorners) != Result.Success || rectCorners == null) { return Result.Cancel; }
-            Point3d[] eightPoints = new Point3d[rectCorners.Length];
-            for (int n=0; n < eightPoints.Length; n++)
+            Point3d[] earthCorners = new Point3d[rectCorners.Length];
+            for (int n=0; n < earthCorners.Length; n++)
             {
-                eightPoints[n] = rectCorners[n];
-                eightPoints[n].Transform(modelToEarthXform);
+                earthCorners[n] = rectCorners[n];
+                earthCorners[n].Transform(modelToEarthXform);
             }
 
             Plane earthPlane = new Plane(rectCorners[0], rectCorners[1], rectCorners[3]);
