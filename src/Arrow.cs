@@ -75,9 +75,7 @@ namespace Corgi
                 ObjectAttributes attributes = curveRefs[i].Object().Attributes;
                 attributes.AddToGroup(groupIndex);
                 attributes.Name = "Arrow";
-                string key = "Name";
-                string value = "Arrow";
-                attributes.SetUserString(key, value);
+                attributes.SetUserString("Name", "Arrow");
 
                 doc.Objects.AddPolyline(arrowHead, attributes);
                 if (filletedCurve != null)
