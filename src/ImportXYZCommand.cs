@@ -55,7 +55,6 @@ namespace Corgi
             System.Drawing.Color[] colors;
             int count = 0;
 
-            PointCloud ptCloud = new PointCloud();
             PointCloud newPtCloud;
 
             if (result == DialogResult.OK)

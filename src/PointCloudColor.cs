@@ -96,7 +96,6 @@ namespace Corgi
               brep.Surfaces[0].ClosestPoint(pc[hits[l]].Location, out cu_0, out cv_0);
               var uv = new Rhino.Geometry.Point3d((cu_0 - u0) / (u1 - u0), (cv_0 - v0) / (v1 - v0), 0);
               var col = evaluator.GetColor(uv, fake_normal, fake_normal);
-              var sysCol = col.AsSystemColor();
               pc[hits[l]].Color = col.AsSystemColor();
             }
             evaluator.Dispose();
