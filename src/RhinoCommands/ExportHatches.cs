@@ -134,7 +134,7 @@ namespace Corgi
 
         private string exportAreas(RhinoDoc doc, RhinoObject[] rhobjs)
         {
-            List<string> ColumnNames = new List<string>();
+            List<string> columnNames = new List<string>();
             List<string> FilesToAdd = new List<string>();
             List<string> ProgramCatToAdd = new List<string>();
             List<double> TotalAreaToAdd = new List<double>();
@@ -151,23 +151,23 @@ namespace Corgi
             TotalAreaToAdd.Clear();
 
             string lengthUnit = doc.GetUnitSystemName(true, true, true, true);
-            ColumnNames.Add("Program Category");
-            ColumnNames.Add("Room Name");
-            ColumnNames.Add("Area (" + lengthUnit + ")");
-            ColumnNames.Add("Elevation");
-            ColumnNames.Add("Building");
-            ColumnNames.Add("Phase");
-            ColumnNames.Add("Filename");
-            ColumnNames.Add("Layer");
-            ColumnNames.Add("Date Updated");
+            columnNames.Add("Program Category");
+            columnNames.Add("Room Name");
+            columnNames.Add("Area (" + lengthUnit + ")");
+            columnNames.Add("Elevation");
+            columnNames.Add("Building");
+            columnNames.Add("Phase");
+            columnNames.Add("Filename");
+            columnNames.Add("Layer");
+            columnNames.Add("Date Updated");
 
             //第一行
             string rst = "";
-            for (int i = 0; i < ColumnNames.Count; i++)
+            for (int i = 0; i < columnNames.Count; i++)
             {
-                rst += ColumnNames[i];
+                rst += columnNames[i];
 
-                if (i < ColumnNames.Count - 1)
+                if (i < columnNames.Count - 1)
                 {
                     rst += "\t";
                 }
